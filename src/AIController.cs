@@ -1,0 +1,4 @@
+#pragma warning disable
+public interface AIController {
+	void OnLeave(AIState state);
+}
