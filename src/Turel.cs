@@ -126,7 +126,7 @@ public class Turel : Photon.MonoBehaviour, IInvisible
 		}
 	}
 
-	public void InitPersonal(bool local, int team = -1, int playerId = -1)
+	public virtual void InitPersonal(bool local, int team = -1, int playerId = -1)
 	{
 		unit.InitPersonal(local, team, playerId);
 	}
@@ -160,7 +160,7 @@ public class Turel : Photon.MonoBehaviour, IInvisible
 		unit = UnitBase.Find(this.gameObject);
 	}
 
-	void Start()
+	protected virtual void Start()
 	{
 		
 		_collider = this.GetComponentInChildren<Collider>();
@@ -425,7 +425,13 @@ public class Turel : Photon.MonoBehaviour, IInvisible
 		}
 
 		// Sent to Others only; the master keeps its own list.
-		photonView.RPC ("RPCTargetsChanged", PhotonTargets.Others, waveIds.ToArray (), playerIds.ToArray (), towerIds.ToArray ());
+		SendTargets(waveIds.ToArray (), playerIds.ToArray (), towerIds.ToArray ());
+	}
+
+	// Built towers have no network view and send through TowersController instead (Tower).
+	protected virtual void SendTargets(int[] waveIds, int[] playerIds, int[] towerIds)
+	{
+		photonView.RPC ("RPCTargetsChanged", PhotonTargets.Others, waveIds, playerIds, towerIds);
 	}
 
 	[PunRPC]
@@ -462,7 +468,7 @@ public class Turel : Photon.MonoBehaviour, IInvisible
 	}
 
 	// Update is called once per frame
-	void Update () 
+	protected virtual void Update () 
 	{
 		if (shooting && state != State.STATE_Stoped)
 		{

@@ -1,0 +1,7 @@
+/// <summary>
+/// Layer numbers the code tests by value.
+/// </summary>
+public enum GameLayers
+{
+	FOG_OF_WAR = 17,
+}
