@@ -15,7 +15,7 @@ public class ActivateTowerLayersOnCaptured : OnPolicyCapturedPolicy
 		{
 			// Fetched again for every listed object; all layers whose mesh matches get the same
 			// team and permission.
-			TowersController.TowerLayer[] ls = TowersController.GetTowerLayers();
+			TowersController.TowerLayer[] ls = TowersController.GetTowerLayers().ToArray();
 			
 			foreach (TowersController.TowerLayer l in ls)
 			{
@@ -33,7 +33,7 @@ public class ActivateTowerLayersOnCaptured : OnPolicyCapturedPolicy
 	{
 		foreach (GameObject go in TowerLayers)
 		{
-			TowersController.TowerLayer[] ls = TowersController.GetTowerLayers();
+			TowersController.TowerLayer[] ls = TowersController.GetTowerLayers().ToArray();
 			
 			foreach (TowersController.TowerLayer l in ls)
 			{

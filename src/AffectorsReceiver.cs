@@ -194,7 +194,7 @@ public class AffectorsReceiver : MonoBehaviour
 			return false;
 		}
 
-		if(af.affectTeam == GroupCtrl.AffectTeam.Allies &&
+		if(af.affectTeam == GroupCtrl.AffectTeam.Teammates &&
 			myGroup.teamId != affectorCreatorGroup.teamId)
 		{
 			GameObject.Destroy(af.gameObject);

@@ -44,7 +44,7 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
     public AudioClip firingEndSound;
     public AudioClip reloadingSound;
     //hitSound
-    public SoundCollideCtrl.BulletSoundType bulletSoundType = SoundCollideCtrl.BulletSoundType.bullet;
+    public SoundCollideCtrl.BulletSoundType bulletSoundType = SoundCollideCtrl.BulletSoundType.Bullet;
 
 
     //...reloading manage
@@ -192,7 +192,7 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
     /// </summary>
     public static float CalculateDamage(Health targetHealth, ref Hashtable custom, float damage,
         DamageMultiplierForBodyType[] bodyTypeMultipliers,
-        List<AffectorCriticalStrikes.CriticalStricke> criticalStrices, List<float> healStricesfactors = null)
+        List<AffectorCriticalStrikes.CriticalStricke> criticalStrices = null, List<float> healStricesfactors = null)
     {
         if (targetHealth != null && bodyTypeMultipliers != null && bodyTypeMultipliers.Length > 0)
         {
@@ -320,7 +320,7 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
     }
 
     // calls damage for every health of the selected unit groups
-    public static void DoDamage(Action<UnitBase> damage, bool processWaves, bool processPlayers, bool processTowers, bool processWalls)
+    public static void DoDamage(Action<UnitBase> damage, bool processWaves = true, bool processPlayers = true, bool processTowers = true, bool processWalls = true)
     {
         if (processWaves)
         {
@@ -576,7 +576,7 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
     /// Both on-hit and permanent affectors are applied on every successful hit, scaled by the perk
     /// chance multiplier. The int argument is not read.
     /// </summary>
-    public void ApplyAffectorsTo(GameObject target, int olol)
+    public void ApplyAffectorsTo(GameObject target, int olol = 0)
     {
         if (gunAffectorsOnHit != null && gunAffectorsOnHit.Length > 0)
         {

@@ -173,9 +173,9 @@ public class FireCtrlMeleStamina : FireCtrlBase
                 {
                     if (!AceptTarget(target, shotDirs[i]))
                         return;
-                    Hashtable custom;
+                    Hashtable custom = null;
 
-                    float damage = CalculateDamage(target.health, out custom);
+                    float damage = CalculateDamage(target.health, ref custom);
 
                     if (damageDelay == 0)
                     {

@@ -57,8 +57,8 @@ public class FireCtrlMelee : FireCtrlBase
                 {
                     if (!AceptTarget(target, shotDirs[i]))
                         return;
-                    Hashtable custom;
-                    float damage = CalculateDamage(target.health, out custom); 
+                    Hashtable custom = null;
+                    float damage = CalculateDamage(target.health, ref custom); 
                     
                     if ( target.Damage(damage, owner, custom))
                     {

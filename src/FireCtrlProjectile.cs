@@ -69,9 +69,9 @@ public class FireCtrlProjectile : FireCtrlBase
             projectileScript.group = ownerUnit.health.group;
         }
 		projectileScript.bodyTypeMultipliers = bodyTypeMultipliers;
-        Hashtable custom;
+        Hashtable custom = null;
         // Damage is computed without a target, so target health cannot affect it.
-        projectileScript.damage = CalculateDamage(null, out custom);
+        projectileScript.damage = CalculateDamage(null, ref custom);
         projectileScript.custom = custom;
 
         projectileScript.destination = shotOrigin + dir * distToTarget;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using PathologicalGames;
 
 /// <summary>
 /// Player variant: aims at the first shot point rather than at acquired targets.

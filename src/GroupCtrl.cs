@@ -164,6 +164,8 @@ public class GroupCtrl : MonoBehaviour
 		Wall				= 600, // applayed to behaviours
 
         Projectile				= 700, // applayed to behaviours
+
+		All					= 1000, // any group
 	}
 
 	public enum BodyType

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Mobile.Touch;
 
 /// <summary>
 /// Shows upgrade, sell or cancel buttons around one selected tower owned by the local player and

@@ -6,7 +6,6 @@ using ExitGames.Client.Photon.Chat;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
-using BeldaZa.Services;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using Hashtable = System.Collections.Hashtable;
@@ -369,7 +368,7 @@ public class PhotonChatCtrl : UnityEngine.MonoBehaviour, IChatClientListener
 
 	void OnGameStateChanged(GameState.State state)
 	{
-		if(state == GameState.State.Main)
+		if(state == GameState.State.InMenu)
 		{
 			// Status shows Online in the main menu and Playing in any other state.
 			chatClient.SetOnlineStatus(ChatUserStatus.Online);

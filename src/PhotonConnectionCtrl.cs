@@ -4,7 +4,6 @@ using PlayFab;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
-using BeldaZa.Services;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public class PhotonConnectionCtrl : Photon.MonoBehaviour

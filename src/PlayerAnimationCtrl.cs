@@ -21,7 +21,7 @@ public class PlayerAnimationCtrl : PlayerAnimationBase
 	void Start () 
 	{
 		// An unset gun falls back to heavy at start.
-		if( currentGun == GunController.Type.unknown )
+		if( currentGun == GunController.Type.NaN )
 			ChangeGunType(GunController.Type.heavy);
 	}
 	void OnEnable () 

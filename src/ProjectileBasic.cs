@@ -95,7 +95,7 @@ public abstract class ProjectileBasic : MonoBehaviour, IInvisible, ITarget
     /// </summary>
     public virtual void Explode()
     {
-        if (explosionSoundPrefab != null && FogOfWarUnit.IsVisible(transform.position))
+        if (explosionSoundPrefab != null && FogOfWarUnit.IsVisible(transform.position, 0))
         {
             Spawner.Spawn(explosionSoundPrefab, transform.position, Quaternion.identity);
         }

@@ -34,7 +34,7 @@ public class TalentUIHandler : UIHandler
     protected override void Start()
     {
         // In menu, loading and tutorial-menu states the level is hidden. base.Start is not called.
-        if (GameState.activeState == GameState.State.Menu || GameState.activeState == GameState.State.Tutorial_Menu || GameState.activeState == GameState.State.LoadingScene)
+        if (GameState.activeState == GameState.State.InMenu || GameState.activeState == GameState.State.Tutorial_Menu || GameState.activeState == GameState.State.LoadingScene)
         {
             if (levelLabel != null)
                 levelLabel.gameObject.SetActive(false);

@@ -13,7 +13,8 @@ public class TowersController : Photon.MonoBehaviour
    everybody = 0,
    nobody = 10,
    teammates = 20,
-   enemy = 30
+   enemy = 30,
+   HIDDEN = nobody
   }
   [Serializable]
   public class TowerLayer

@@ -63,7 +63,7 @@ public class UIHandler : MonoBehaviour
             unlocked = true;
 
         // Outside the menu, results and loading screens the "Background-Back" child is hidden.
-        if (GameState.activeState != GameState.State.MainMenu &&
+        if (GameState.activeState != GameState.State.InMenu &&
             GameState.activeState != GameState.State.Tutorial_Menu &&
             GameState.activeState != GameState.State.FinisBoard &&
             GameState.activeState != GameState.State.LoadingScene)
@@ -263,7 +263,7 @@ public class WeaponUIHandler : UIHandler
 
         description = GetComponent<DescriptionUnit>();
         // Perk slots and stars display only in the main menu, tutorial menu and loading screen.
-        if (GameState.activeState != GameState.State.MainMenu &&
+        if (GameState.activeState != GameState.State.InMenu &&
             GameState.activeState != GameState.State.Tutorial_Menu &&
             GameState.activeState != GameState.State.LoadingScene)
         {

@@ -50,8 +50,8 @@ public class UserFriends
             return;
         }
 
-        // Invites carrying this player's own PlayFab id are ignored.
-        if (dict["inviteFrom"] == PlayFabCtrl.PlayFabId)
+        // Invites carrying this player's own name are ignored.
+        if (dict["inviteFrom"] == PlayFabCtrl.UserName)
         {
             return;
         }
