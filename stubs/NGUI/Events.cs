@@ -142,6 +142,7 @@ public class UICamera : MonoBehaviour
 	public delegate void VectorDelegate(GameObject go, Vector2 delta);
 
 	// Called for every OnDrag that is sent, with the dragged object and the pointer's move in pixels.
+	static UICamera() { Host.resetting += () => { onDrag = null; hoveredObject = null; lastHit = new RaycastHit(); lastTouchPosition = Vector2.zero; }; }
 	public static VectorDelegate onDrag;
 	public static GameObject hoveredObject;
 	// The hit on the object the last event went to (its collider, when it has one).

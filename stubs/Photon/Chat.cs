@@ -50,6 +50,7 @@ namespace ExitGames.Client.Photon.Chat
 
 	public class ChatClient
 	{
+		internal static void ClearServer() { ChatServer.Clear(); }
 		readonly IChatClientListener listener;
 		readonly Queue<Action> incoming = new Queue<Action>();
 		internal readonly HashSet<string> friends = new HashSet<string>();
@@ -135,6 +136,7 @@ namespace ExitGames.Client.Photon.Chat
 	{
 		static Dictionary<string, ChatClient> users = new Dictionary<string, ChatClient>();
 		static Dictionary<string, HashSet<ChatClient>> channels = new Dictionary<string, HashSet<ChatClient>>();
+		internal static void Clear() { users.Clear(); channels.Clear(); }
 
 		internal static string Connect(ChatClient c)
 		{

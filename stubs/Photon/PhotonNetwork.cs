@@ -24,6 +24,18 @@ public static class PhotonNetwork
 	static int session;
 	static List<Action> held = new List<Action>();
 
+	// A fresh server and client for each run of the host (Host.Reset).
+	static PhotonNetwork()
+	{
+		Host.resetting += () =>
+		{
+			offline = busy = false; queueRunning = true; session++; held.Clear(); allocated.Clear();
+			room = null; connectionState = ConnectionState.Disconnected; insideLobby = false;
+			localPlayer.ID = -1; localPlayer.customProperties.Clear();
+			PhotonServer.Clear(); PhotonView.views.Clear(); ExitGames.Client.Photon.Chat.ChatClient.ClearServer();
+		};
+	}
+
 	public static PhotonPlayer player { get { return localPlayer; } }
 	public static Room room { get; private set; }
 	public static ConnectionState connectionState { get; private set; }
@@ -290,6 +302,7 @@ public static class PhotonNetwork
 static class PhotonServer
 {
 	static Dictionary<string, Room> rooms = new Dictionary<string, Room>();
+	internal static void Clear() { rooms.Clear(); }
 
 	// Custom authentication: the auth service would check the token the client got from its login.
 	internal static string Authenticate(AuthenticationValues auth)

@@ -25,6 +25,7 @@ namespace PlayFab
 
 		// The session ticket of this client; the Backend knows which account holds it.
 		static string sessionTicket;
+		static PlayFabClientAPI() { UnityEngine.Host.resetting += () => sessionTicket = null; }
 
 		public static bool IsClientLoggedIn() { return Backend.HasSession(sessionTicket); }
 

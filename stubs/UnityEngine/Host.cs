@@ -55,8 +55,11 @@ namespace UnityEngine
 		public static void Post(Action action) { lock (posted) posted.Add(action); }
 
 		// Forgets every object, scene and queued work: a fresh engine for the next test.
+		public static event Action resetting;
 		public static void Reset()
 		{
+			foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
+			if (resetting != null) resetting();
 			objects.Clear(); destroyQueue.Clear(); scenes.Clear(); sceneNames.Clear(); posted.Clear(); log.Clear();
 			levelToLoad = -1; loadedLevel = 0; physicsStep = Physics.Step;
 			Time.Reset(); Input.Reset();
