@@ -1,0 +1,148 @@
+// The host's part of scenes 0 and 1 (the scenes are not in the repository): the objects they hold, built of the
+// game's own components with the fields the scene sets.
+using System;
+using UnityEngine;
+
+public static class MenuScenes
+{
+	public static UserPanel userPanel;
+	public static GameObject signInButton, signUpButton, mainPanel;
+
+	public static void Register()
+	{
+		Host.RegisterScene(0, BootScene);
+		Host.RegisterScene(1, MenuScene);
+	}
+
+	// Scene 0: PhotonNet with its PhotonView; it keeps itself and loads the menu.
+	static void BootScene()
+	{
+		var net = Make("PhotonNet", null, typeof(PhotonView), typeof(PhotonNet));
+		net.GetComponent<PhotonView>().viewID = 1;
+	}
+
+	// Scene 1: the menu's controllers, the login panel and the main panel it opens.
+	static void MenuScene()
+	{
+		var ctrl = Make("Controllers", null, typeof(PlayFabCtrl), typeof(GameState), typeof(Equipment), typeof(LevelingSystem));
+		ctrl.GetComponent<PlayFabCtrl>().titleId = "HEROES";
+		ctrl.GetComponent<GameState>().state = GameState.State.InMenu;
+		ctrl.GetComponent<Equipment>().defaultGuns = new string[0];
+		ctrl.GetComponent<Equipment>().defaultTowers = new Tower.Type[0];
+		ctrl.GetComponent<Equipment>().defaultAbilities = new string[0];
+		ctrl.GetComponent<Equipment>().defaultReinforcement = new string[0];
+		ctrl.GetComponent<Equipment>().defaultTalents = new string[0];
+		ctrl.GetComponent<LevelingSystem>().levels = new Level[0];
+		ctrl.GetComponent<LevelingSystem>().playerSkills = new LevelingParameter[0];
+		ctrl.GetComponent<LevelingSystem>().towersSkills = new LevelingParameter[0];
+		var guns = ctrl.AddComponent<GunController>();
+		guns.guns = new[] { Gun("Machinegun", GunController.Type.middle, 8, 12, 30, 40), Gun("Shotgun", GunController.Type.heavy, 25, 35, 6, 8), Gun("Sword", GunController.Type.sword, 30, 45, 1, 1) };
+		guns.defaultGun = "Machinegun";
+		guns.gunPrice = 100; guns.randomGunPrice = 60; guns.sellReturn = 40;
+		var photon = Make("Photon", null, typeof(PhotonView), typeof(PhotonConnectionCtrl), typeof(PhotonChatCtrl), typeof(PhotonMatchCtrl));
+		photon.GetComponent<PhotonView>().viewID = 2;
+
+		var root = Make("UI Root", null, typeof(UIRoot));
+		Slots(root.transform);
+		mainPanel = MainPanel(root.transform);
+
+		var login = Make("LoginPanel", root.transform, typeof(UserPanel));
+		userPanel = login.GetComponent<UserPanel>();
+		userPanel.panel = mainPanel;
+		userPanel.userName = Input("UserName", login.transform).label;
+		userPanel.userPassword = Input("Password", login.transform).label;
+		userPanel.loginWithFacebook = Make("Facebook", login.transform, typeof(UIButton));
+		userPanel.alert = Make("Alert", login.transform);
+		userPanel.alertLabel = Make("AlertLabel", userPanel.alert.transform, typeof(UILabel)).GetComponent<UILabel>();
+		userPanel.connectingScreen = Make("Connecting", login.transform);
+		userPanel.connectingScreen.SetActive(false);
+		signInButton = Button("SignIn", login.transform, userPanel, "OnSignIn");
+		signUpButton = Button("SignUp", login.transform, userPanel, "OnSignUp");
+	}
+
+	// The main panel and the parts of it that it switches.
+	static GameObject MainPanel(Transform root)
+	{
+		var go = Make("MainPanel", root);
+		go.SetActive(false);
+		var panel = go.AddComponent<MatchGamePanel>();
+		panel.money = Label("Money", go.transform);
+		panel.userName = Label("UserName", go.transform);
+		panel.levelNumber = Label("Level", go.transform);
+		panel.connectingStatus = Label("ConnectingStatus", go.transform);
+		panel.unreadedMessageCount = Label("Unread", go.transform);
+		panel.equipment = Make("Equipment", go.transform);
+		panel.matchLayer = Make("MatchLayer", go.transform);
+		panel.armory = Make("Armory", go.transform);
+		panel.shop = Make("Shop", go.transform);
+		panel.friends = Make("Friends", go.transform);
+		panel.settingsPanel = Make("Settings", go.transform);
+		panel.libraryPanel = Make("Library", go.transform);
+		panel.connecting = Make("Connecting", go.transform);
+		panel.CharacterCamera = Make("CharacterCamera", go.transform);
+		panel.newTitleNewsIndicator = Make("NewsIndicator", go.transform);
+		foreach (var name in new[] { "Single", "Match", "Start", "Ready", "NotReady", "AbortMatch" })
+		{
+			var button = Make(name + "Button", go.transform, typeof(UIButton));
+			typeof(MatchGamePanel).GetField(char.ToLower(name[0]) + name.Substring(1) + "Button").SetValue(panel, button);
+		}
+		return go;
+	}
+
+	// The private room's 2x2 team slots with their invite buttons and ready marks.
+	static void Slots(Transform root)
+	{
+		var slots = Make("Slots", root).AddComponent<MatchSlotsCtrl>();
+		slots.team1 = new[] { Label("Team1Slot0", slots.transform), Label("Team1Slot1", slots.transform) };
+		slots.team2 = new[] { Label("Team2Slot0", slots.transform), Label("Team2Slot1", slots.transform) };
+		slots.inviteButtons = new InviteButton[4];
+		slots.readyIndicators = new GameObject[4];
+		for (int i = 0; i < 4; i++)
+		{
+			var invite = Make("Invite" + i, slots.transform, typeof(UIButton), typeof(UISprite)).AddComponent<InviteButton>();
+			invite.index = i;
+			invite.button = invite.GetComponent<UIButton>();
+			invite.sprite = invite.GetComponent<UISprite>();
+			invite.back = Make("Back", invite.transform, typeof(UISprite)).GetComponent<UISprite>();
+			slots.inviteButtons[i] = invite;
+			slots.readyIndicators[i] = Make("Ready" + i, slots.transform, typeof(UISprite));
+		}
+	}
+
+	// A gun class as the scene's GunController lists it (the same stat ranges as the title's craft rules).
+	public static GunController.GunSettings Gun(string name, GunController.Type type, float damageMin, float damageMax, int clipMin, int clipMax)
+	{
+		return new GunController.GunSettings
+		{
+			name = name, unlocked = true, availablePerks = new GunController.StringProbability[0], customPrototypes = new GunController.Prototype[0],
+			defaultPrototype = new GunController.Prototype { type = type, customPerks = new string[0], damageMin = damageMin, damageMax = damageMax, clipSizeMin = clipMin, clipSizeMax = clipMax, reloadTimeMin = 1, reloadTimeMax = 2 },
+		};
+	}
+
+	public static GameObject Make(string name, Transform parent, params Type[] components)
+	{
+		var go = new GameObject(name, components);
+		if (parent != null) go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	public static UILabel Label(string name, Transform parent)
+	{
+		return Make(name, parent, typeof(UILabel)).GetComponent<UILabel>();
+	}
+
+	// An input field: typing sets its value, which its label shows.
+	public static UIInput Input(string name, Transform parent)
+	{
+		var input = Make(name, parent, typeof(UILabel), typeof(UIInput)).GetComponent<UIInput>();
+		input.label = input.GetComponent<UILabel>();
+		return input;
+	}
+
+	public static GameObject Button(string name, Transform parent, MonoBehaviour target, string method)
+	{
+		var go = Make(name, parent, typeof(UIButton));
+		go.GetComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+		return go;
+	}
+}
