@@ -44,6 +44,7 @@ public static class MenuScenes
 
 		var root = Make("UI Root", null, typeof(UIRoot));
 		Slots(root.transform);
+		LoadingScreen();
 		mainPanel = MainPanel(root.transform);
 
 		var login = Make("LoginPanel", root.transform, typeof(UserPanel));
@@ -81,12 +82,45 @@ public static class MenuScenes
 		panel.connecting = Make("Connecting", go.transform);
 		panel.CharacterCamera = Make("CharacterCamera", go.transform);
 		panel.newTitleNewsIndicator = Make("NewsIndicator", go.transform);
-		foreach (var name in new[] { "Single", "Match", "Start", "Ready", "NotReady", "AbortMatch" })
-		{
-			var button = Make(name + "Button", go.transform, typeof(UIButton));
-			typeof(MatchGamePanel).GetField(char.ToLower(name[0]) + name.Substring(1) + "Button").SetValue(panel, button);
-		}
+		panel.chooseFriend = Make("ChooseFriend", go.transform).AddComponent<ChooseFriendPanel>();
+		panel.chooseFriend.gameObject.SetActive(false);
+		panel.chooseFriend.matchPanel = panel;
+		panel.chooseFriend.grid = Make("Grid", panel.chooseFriend.transform, typeof(UIGrid)).GetComponent<UIGrid>();
+		panel.chooseFriend.element = FriendRow();
+		panel.chooseFriend.addFriendsTip = Make("AddFriendsTip", panel.chooseFriend.transform);
+		panel.singleButton = Button("SingleButton", go.transform, panel, "OnStartSingle");
+		panel.matchButton = Button("MatchButton", go.transform, panel, "OnMatchGame");
+		panel.startButton = Button("StartButton", go.transform, panel, "OnStartBtn");
+		panel.readyButton = Button("ReadyButton", go.transform, panel, "OnReadyBtn");
+		panel.notReadyButton = Button("NotReadyButton", go.transform, panel, "OnNotReadyBtn");
+		panel.abortMatchButton = Button("AbortMatchButton", go.transform, panel, "OnAbortMatch");
+		panel.notMyButtons.Add(panel.abortMatchButton.GetComponent<UIButton>());
 		return go;
+	}
+
+	// A friend row (prefab): the name, a button, a collider for the UI camera, the status icons.
+	static GameObject FriendRow()
+	{
+		var row = Host.Prefab(Make("FriendRow", null, typeof(UILabel), typeof(UIButton), typeof(BoxCollider), typeof(FriendUnit)));
+		var unit = row.GetComponent<FriendUnit>();
+		unit.onlineColor = Color.green;
+		unit.battleColor = Color.yellow;
+		unit.battleIcon = Make("BattleIcon", row.transform);
+		unit.messageIcon = Make("MessageIcon", row.transform);
+		unit.addToFriendBtn = Make("AddButton", row.transform, typeof(UIButton));
+		unit.addToFriendBtn.SetActive(false);
+		return row;
+	}
+
+	// The overlay that fades in, loads the match and shows the players of the 2x2 slots.
+	static void LoadingScreen()
+	{
+		var go = Make("LoadingScreen", null);
+		var loading = go.AddComponent<LoadingScreenCtrl>();
+		loading.panel = Make("Panel", go.transform, typeof(UIPanel)).GetComponent<UIPanel>();
+		loading.backTexture = Make("Back", loading.panel.transform, typeof(UITexture)).GetComponent<UITexture>();
+		for (int i = 0; i < 4; i++)
+			loading.playersVisualInfos.Add(new DisconnectionPanel.PlayerVisualInfo { nameLabel = Label("Player" + i, loading.panel.transform), eqipmentGrid = Make("Equipment" + i, loading.panel.transform, typeof(UIGrid)).GetComponent<UIGrid>() });
 	}
 
 	// The private room's 2x2 team slots with their invite buttons and ready marks.

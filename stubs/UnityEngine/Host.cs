@@ -58,7 +58,7 @@ namespace UnityEngine
 		public static event Action resetting;
 		public static void Reset()
 		{
-			foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
+			foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
 			if (resetting != null) resetting();
 			objects.Clear(); destroyQueue.Clear(); scenes.Clear(); sceneNames.Clear(); posted.Clear(); log.Clear();
 			levelToLoad = -1; loadedLevel = 0; physicsStep = Physics.Step;
@@ -77,12 +77,13 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			Time.Advance(frameTime);
-			Action[] work;
-			lock (posted) { work = posted.ToArray(); posted.Clear(); }
-			foreach (var a in work) Guard(a);
 			var behaviours = Live();
 			foreach (var mb in behaviours)
 				if (!mb.started && Runs(mb)) { mb.started = true; Call(mb, "Start", null, false); }
+			// Network and web answers arrive after the Starts, as a network script's Update delivers them.
+			Action[] work;
+			lock (posted) { work = posted.ToArray(); posted.Clear(); }
+			foreach (var a in work) Guard(a);
 			foreach (var mb in behaviours) if (Runs(mb)) Call(mb, "FixedUpdate", null, false);
 			if (physicsStep != null) Guard(physicsStep);
 			foreach (var mb in behaviours) if (Runs(mb)) Call(mb, "Update", null, false);
@@ -206,7 +207,10 @@ namespace UnityEngine
 			{
 				foreach (var child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
 				bool active = go.activeInHierarchy;
-				foreach (var c in go.components.ToArray()) DestroyComponent(c, active);
+				// As Unity: the object's scripts are all disabled (their siblings still there) before any is destroyed.
+				foreach (var c in go.components.ToArray())
+					if (active && c is MonoBehaviour && ((MonoBehaviour)c).awoken && ((MonoBehaviour)c).enabled) Call((MonoBehaviour)c, "OnDisable", null, false);
+				foreach (var c in go.components.ToArray()) DestroyComponent(c, false);
 				if (go.transform._parent != null) go.transform._parent.children.Remove(go.transform);
 				go.destroyed = true;
 				objects.Remove(go);
