@@ -612,7 +612,7 @@ public class TowersController : Photon.MonoBehaviour
           Player.localPlayer.teamID, 
           towerUniqueId, 
           seedPoint.index, 
-          builtTower.tower.towerType);
+          (int)builtTower.tower.towerType);
       // send info abut build on node
     }
     else if (shouldBuild is TowerNode)
@@ -765,7 +765,7 @@ public class TowersController : Photon.MonoBehaviour
         Player.localPlayer.teamID, 
         towerUniqueId, 
         onSeed.index, 
-        tower);
+        (int)tower);
 
     This.towersTable[towerUniqueId] = bt.towerShell;
 
