@@ -721,7 +721,7 @@ public class CapturePoint : MonoBehaviour {
 				if (_state == State.Lock) {
 					RPCLock(new object[] { (bool)true });
 				}
-				if (state == State.Lock) {
+				else if (state == State.Lock) {
 					RPCLock(new object[] { (bool)false });
 				}
 				if (_state == State.Captured) {

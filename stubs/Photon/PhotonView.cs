@@ -81,10 +81,11 @@ public class PhotonView : UnityEngine.MonoBehaviour
 	void Unregister() { PhotonView v; if (views.TryGetValue(viewIdField, out v) && ReferenceEquals(v, this)) views.Remove(viewIdField); }
 
 	// All runs here now, ViaServer when the server relays it back; MasterClient runs here when this client is master;
-	// Others reach nobody: there is no other client in this process.
+	// Others reach nobody here: no other client runs in this process (PhotonHost.sent keeps what went to them).
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{
 		if (!PhotonNetwork.CanSend(methodName)) return;
+		if (target != PhotonTargets.MasterClient || !PhotonNetwork.isMasterClient) PhotonHost.Record(this, methodName, target, null, parameters);
 		switch (target)
 		{
 			case PhotonTargets.All:
@@ -105,6 +106,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
 	{
 		if (!PhotonNetwork.CanSend(methodName)) return;
 		if (targetPlayer != null && targetPlayer.isLocal) Execute(methodName, parameters);
+		else if (targetPlayer != null) PhotonHost.Record(this, methodName, PhotonTargets.Others, targetPlayer, parameters);
 	}
 
 	// Runs the [PunRPC] method of that name and these arguments on every script of this GameObject, with a
