@@ -1,28 +1,14 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 /// <summary>
 /// Touch dispatcher of the match. The static part switches the camera between following the player
 /// and the tactic view. The component, on one object of the match scene, watches the first touch
 /// (or the left mouse button): a press that starts off the HUD is a press on the game layer, and
-/// its begin and end go to the subscribers and to the tower build and tower manipulate panels.
+/// its begin and end go to the tower build and tower manipulate panels.
 /// </summary>
 public class TouchCtrl : MonoBehaviour
 {
-	static List<TouchCtrlSub> subscribers = new List<TouchCtrlSub>();
-
 	bool pressed = false;
-
-	public static void Subscribe(TouchCtrlSub sub)
-	{
-		if (!subscribers.Contains(sub))
-			subscribers.Add(sub);
-	}
-
-	public static void Unsubscribe(TouchCtrlSub sub)
-	{
-		subscribers.Remove(sub);
-	}
 
 	/// <summary>
 	/// The camera stops following the player, when the level allows the tactic view.
@@ -62,14 +48,6 @@ public class TouchCtrl : MonoBehaviour
 
 	void GameLayerTouched(bool isDown)
 	{
-		foreach (TouchCtrlSub sub in subscribers.ToArray())
-		{
-			if (isDown)
-				sub.OnTouchBegin();
-			else
-				sub.OnTouchEnd();
-		}
-
 		NGUIManipulateTower manipulate = FindObjectOfType(typeof(NGUIManipulateTower)) as NGUIManipulateTower;
 		if (manipulate != null)
 			manipulate.NGUITouchedGameLayer(isDown);

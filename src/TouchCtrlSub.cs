@@ -1,5 +1,5 @@
 /// <summary>
-/// Told by TouchCtrl when a press on the game layer begins and ends.
+/// Told when a press begins and ends; FireCtrlBase implements it, and Player tells the fire controls from its input.
 /// </summary>
 public interface TouchCtrlSub
 {

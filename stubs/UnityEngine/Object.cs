@@ -111,11 +111,15 @@ namespace UnityEngine
 		public bool CompareTag(string t) { return tag == t; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+		// Types whose required components are being added: two that require each other are added once each.
+		static readonly List<Type> requiring = new List<Type>();
 		public Component AddComponent(Type type)
 		{
+			requiring.Add(type);
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (t != null && GetComponent(t) == null) AddComponent(t);
+					if (t != null && !requiring.Contains(t) && GetComponent(t) == null) AddComponent(t);
+			requiring.Remove(type);
 			var c = (Component)Activator.CreateInstance(type);
 			c.go = this;
 			components.Add(c);

@@ -1,0 +1,76 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 12: keys and the move stick move the local player, the camera follows it, the tactic camera switches,
+// and at zero health the player dies and respawns at its team spawn after the respawn time.
+public class PlayerControlTests : EngineTest
+{
+	static string[] Faults() { return Host.log.Where(l => l.StartsWith("Exception: ") || l.StartsWith("Error: ")).ToArray(); }
+
+	[Fact]
+	public void KeysAndStickMoveThePlayerAndTheCameraFollows()
+	{
+		MatchScene.Start(0, 0, false);
+		var player = Player.localPlayer.transform;
+		var camera = CameraManager.This.transform;
+		Vector3 p0 = player.position, c0 = camera.position;
+
+		// Right arrow: the player walks along +x (the camera looks along +z) and the camera comes after it.
+		Input.SetAxis("Horizontal", 1);
+		Host.RunSeconds(1);
+		Input.SetAxis("Horizontal", 0);
+		Host.RunSeconds(1);
+		Assert.True(player.position.x - p0.x > 1.5f, "moved " + (player.position - p0));
+		Assert.InRange(player.position.z - p0.z, -0.1f, 0.1f);
+		Assert.True(camera.position.x - c0.x > 1f, "camera moved " + (camera.position - c0));
+
+		// The move stick pushed up: the player walks along +z.
+		Vector3 p1 = player.position;
+		UICamera.Notify(MatchScene.movementJoystick.gameObject, "OnPress", true);
+		UICamera.Notify(MatchScene.movementJoystick.gameObject, "OnDrag", new Vector2(0, 200));
+		Host.RunSeconds(1);
+		UICamera.Notify(MatchScene.movementJoystick.gameObject, "OnPress", false);
+		Assert.True(player.position.z - p1.z > 1.5f, "moved " + (player.position - p1));
+
+		// The tactic camera stops following; moving ends it.
+		Host.RunSeconds(1);
+		TouchCtrl.StartTacticCamera();
+		Host.RunFrames(1);
+		Assert.True(CameraManager.This.tacticsMode);
+		Assert.False(CameraManager.This.playerModeConstrain.activeSelf);
+		Input.SetAxis("Vertical", 1);
+		Host.RunFrames(1);
+		Input.SetAxis("Vertical", 0);
+		Assert.False(CameraManager.This.tacticsMode);
+		Assert.Empty(Faults());
+	}
+
+	[Fact]
+	public void PlayerDiesAtZeroHealthAndRespawnsAtItsSpawnAfterTheRespawnTime()
+	{
+		MatchScene.Start(1, 0, false);
+		var player = Player.localPlayer;
+		Input.SetAxis("Vertical", -1);
+		Host.RunSeconds(1);
+		Input.SetAxis("Vertical", 0);
+		Assert.True(Vector3.Distance(player.transform.position, MatchScene.team1Spawns[0]) > 1.5f);
+
+		player.health.OnDamage(1000, null, null);
+		Assert.True(player.IsRespawning());
+		Assert.True(CameraManager.This.tacticsMode);
+		// 5 s, plus up to 10 s over the first 100 s of the match.
+		float expected = 5f + 10f * TimeCtrl.time / 100f;
+		Assert.Equal(expected, player.currRespawnTime, 2);
+
+		Host.RunSeconds(expected - 0.2f);
+		Assert.True(player.IsRespawning());
+		Host.RunSeconds(0.4f);
+		Assert.False(player.IsRespawning());
+		Assert.Equal(MatchScene.team1Spawns[0], player.transform.position);
+		Assert.Equal(player.health.currentMaxHealth, player.health.CurrHealth());
+		Assert.False(player.health.IsDead());
+		Assert.False(CameraManager.This.tacticsMode);
+		Assert.Empty(Faults());
+	}
+}
