@@ -66,8 +66,17 @@ namespace UnityEngine
 		}
 		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) { return NavMesh.CalculatePath(transform.position, targetPosition, NavMesh.AllAreas, path); }
 
-		// Distance on the ground plane: the agent walks flat and takes the destination's height.
-		public float remainingDistance { get { return hasTarget ? Flat(target - transform.position).magnitude : 0f; } }
+		// Distance on the ground plane: the agent walks flat and takes the destination's height. An agent that has
+		// walked up to its stopping distance (within rounding) reports that distance, so it counts as arrived.
+		public float remainingDistance
+		{
+			get
+			{
+				if (!hasTarget) return 0f;
+				float d = Flat(target - transform.position).magnitude;
+				return d - stoppingDistance < 1e-4f ? Mathf.Min(d, stoppingDistance) : d;
+			}
+		}
 		public Vector3 desiredVelocity
 		{
 			get
