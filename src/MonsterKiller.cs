@@ -269,6 +269,7 @@ public class MonsterKiller : Photon.MonoBehaviour
 			bool victory = (Player.localPlayer.teamID == team);
 
 			Player.localPlayer.win = !victory;
+			VictoryPointsLeft = count;
 			FinishGameCtrl.FinishThisGame(victory);
 			gameFinished = true;
 		}

@@ -1,0 +1,383 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// Builds the parts of the match scene (scene 2) that the economy and victory jobs run on, as the scene holds
+// them: the main camera with MoneyController, the local player, both teams' MonsterKillers, the finish
+// controllers and the HUD with its finish board. Offline mode (one player, master) unless a test joins a room.
+public class EconomyScene
+{
+	public GameObject cameraGo, playerGo, hudGo, finishBoard, exitButton, runtimeUI, winVision;
+	public MoneyController money;
+	public Player player;
+	public MonsterKiller[] killers = new MonsterKiller[2];
+	public NGUIWinnerPanel winnerPanel;
+	public FinishBoardUI board;
+	public UnlockLineCtrl line;
+	public InGameStatisticCtrl statistic;
+	public GameObject teamStatsPrefab;
+	public List<GameObject> menuObjects = new List<GameObject>();
+
+	public static GameObject Go(string name, GameObject parent = null)
+	{
+		var go = new GameObject(name);
+		if (parent != null) go.transform.parent = parent.transform;
+		return go;
+	}
+
+	// Some of the game's classes are internal to its assembly: reached by name.
+	public static Component Add(GameObject go, string type, params object[] fieldsAndValues)
+	{
+		var c = go.AddComponent(typeof(Player).Assembly.GetType(type));
+		for (int i = 0; i < fieldsAndValues.Length; i += 2) Set(c, (string)fieldsAndValues[i], fieldsAndValues[i + 1]);
+		return c;
+	}
+	public static void Set(object o, string field, object value) { o.GetType().GetField(field).SetValue(o, value); }
+	public static object Get(System.Type t, string member)
+	{
+		var p = t.GetProperty(member, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+		return p != null ? p.GetValue(null) : t.GetField(member).GetValue(null);
+	}
+	public static object Get(string type, string member) { return Get(typeof(Player).Assembly.GetType(type), member); }
+
+	// Unity's serializer gives a script's serializable class fields an instance even without an initializer.
+	public static void Serialized(object script)
+	{
+		foreach (var f in script.GetType().GetFields())
+			if (f.GetValue(script) == null && (f.FieldType == typeof(LevelingFloat) || f.FieldType == typeof(LevelingInt)))
+				f.SetValue(script, System.Activator.CreateInstance(f.FieldType));
+	}
+
+	static UILabel Label(string name, GameObject parent) { return Go(name, parent).AddComponent<UILabel>(); }
+	static UISprite Sprite(string name, GameObject parent) { return Go(name, parent).AddComponent<UISprite>(); }
+
+	// The game's statics outlive a test's objects (Unity would have run OnDestroy on scene unload).
+	public static void ForgetOldScene()
+	{
+		Player.allPlayers.Clear();
+		Player.remotePlayers.Clear();
+		Bonus.allBonuses.Clear();
+		var counters = (List<MonsterKiller>)typeof(MonsterKiller).GetField("allCounters", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		counters.Clear();
+		GameAnalyticsSDK.GameAnalytics.events.Clear();
+	}
+
+	// Errors and exceptions in the game's log, but for the player's missing gun (the gun is job 13's part).
+	public static List<string> Errors()
+	{
+		var list = new List<string>();
+		foreach (var line in Host.log)
+			if ((line.StartsWith("Error: ") || line.StartsWith("Exception: ")) && !line.Contains("Player.PlayerFireSynch")) list.Add(line);
+		return list;
+	}
+
+	// Scene 0 (PhotonNet, kept for the whole run), scene 1 (the menu's keepers: PlayFabCtrl, levels, guns) and
+	// scene 2 (this match, built by Make); then starts at scene 0, which loads the menu, and signs a new user up
+	// through PlayFabCtrl, reading the account's currencies and level as the menu does.
+	public static EconomyScene Start(string user, int team = 0)
+	{
+		ForgetOldScene();
+		PhotonNetwork.offlineMode = true;
+		var s = new EconomyScene();
+		Host.RegisterScene(0, () =>
+		{
+			var net = Go("PhotonNet");
+			net.AddComponent<PhotonView>().viewID = 1;
+			net.AddComponent<PhotonNet>().teamID = team;
+			net.AddComponent<EventsHistory>();
+		});
+		Host.RegisterScene(1, () =>
+		{
+			Go("GameState").AddComponent<GameState>().state = GameState.State.InMenu;
+			if (PlayFabUserInfoCtrl.onUpdateCurrency == null) PlayFabUserInfoCtrl.onUpdateCurrency = () => { };
+			var pf = Go("PlayFab").AddComponent<PlayFabCtrl>();
+			pf.titleId = "TEST";
+			pf.debugLogToMonitor = false;
+			var lv = Go("Leveling").AddComponent<LevelingSystem>();
+			lv.levels = new[] { new Level(), new Level { pointsForLevelUp = 100 }, new Level { pointsForLevelUp = 200 }, new Level { pointsForLevelUp = 300 } };
+			lv.playerSkills = new LevelingParameter[0];
+			lv.towersSkills = new LevelingParameter[0];
+			Go("Guns").AddComponent<GunController>().guns = new GunController.GunSettings[0];
+			s.menuObjects.Add(pf.gameObject);
+		});
+		Host.RegisterScene(2, () => s.Make(team));
+		Host.LoadLevel(0);
+		Host.RunUntil(() => Application.loadedLevel == 1);
+		Host.RunFrames(1);
+
+		bool? ok = null;
+		string error = null;
+		PlayFabCtrl.RegisterPlayFabUser(user, "password1", (r, e) => { ok = r; error = e; });
+		Host.RunUntil(() => ok != null);
+		if (ok != true) throw new System.Exception("login failed: " + error);
+		bool? info = null;
+		PlayFabUserInfoCtrl.UpdateUserInfo(r => info = r);
+		Host.RunUntil(() => info != null);
+		return s;
+	}
+
+	// The match starts as the menu starts it: player properties set, then PhotonNet.LoadLevel(2).
+	public void LoadMatch()
+	{
+		var props = new ExitGames.Client.Photon.Hashtable();
+		props["playFabId"] = PlayFabCtrl.PlayFabId;
+		props["team"] = team;
+		props["seq_id"] = 0;
+		PhotonNetwork.player.SetCustomProperties(props);
+		PhotonNetwork.CreateRoom("offline", new RoomOptions(), TypedLobby.Default);
+		Host.RunUntil(() => PhotonNetwork.room != null);
+		GameState.OnStartGame();
+		PhotonNet.LoadLevel(2);
+		Host.RunUntil(() => Player.localPlayer != null && Player.localPlayer.gameObject.activeInHierarchy && money != null && money.curMoneyCount > 0);
+		player = Player.localPlayer;
+		playerGo = player.gameObject;
+		Host.RunFrames(10);
+	}
+
+	int team;
+
+	void Make(int team)
+	{
+		this.team = team;
+		Go("GameState").AddComponent<GameState>().state = GameState.State.InGame;
+		var selection = Host.Prefab(Go("selection_sprite"));
+		selection.AddComponent<UISprite>();
+		var reinf = Host.Prefab(Go("Reinf_Level1"));
+		reinf.AddComponent<UIButton>();
+		var reinfButton = reinf.AddComponent<ReinforcementUIHandler>();
+		reinfButton.unlockLevel = 1;
+		reinfButton.cost = Label("Cost", reinf);
+		reinfButton.spawnedPoints = new[] { Go("Dot1", reinf), Go("Dot2", reinf) };
+		foreach (var dot in reinfButton.spawnedPoints) dot.AddComponent<UISprite>();
+		var none = new GameObject[0];
+		Add(Go("Buttons"), "GameButtonPrefabs", "towers", none, "abilities", none, "aditionalAbilities", none, "weapons", none,
+			"perks", none, "skills", none, "smiles", none, "selection", selection, "reinforcements", new[] { reinf });
+
+		// Sounds: the GUI channels.
+		var sounds = Go("GuiSounds");
+		var gui = sounds.AddComponent<GuiSoundsController>();
+		gui.channel = Channel("Main", sounds);
+		gui.chanelSpeechComment = Channel("Comment", sounds);
+		gui.chanelSpeechPlayer = Channel("Player", sounds);
+		gui.chanelSpeechOther = Channel("Other", sounds);
+
+		// Main camera: money and the camera manager.
+		cameraGo = Go("Main Camera");
+		cameraGo.tag = "MainCamera";
+		cameraGo.transform.position = new Vector3(0, 20, -10);
+		cameraGo.transform.rotation = Quaternion.Euler(60, 0, 0);
+		cameraGo.AddComponent<Camera>();
+		cameraGo.AddComponent<PhotonView>().viewID = 2;
+		money = cameraGo.AddComponent<MoneyController>();
+		money.startSessionMouneyCount = 100;
+		money.moneyPerTick = 5;
+		money.moneyTickDelay = 2f;
+		var cm = cameraGo.AddComponent<CameraManager>();
+		cm.phontomePrefab = Host.Prefab(Go("Phantom"));
+		cm.phontomePrefab.AddComponent<Rigidbody>();
+		cm.playerModeConstrain = Go("PlayerModeConstrain");
+
+		// The local player: GameManager puts a copy of the prefab at the team's spawn point.
+		var prefab = Host.Prefab(Go("Player"));
+		prefab.AddComponent<PhotonView>();
+		prefab.AddComponent<CapsuleCollider>();
+		// No gravity: the player stands still on the spawn point (walking on the map is job 12's part).
+		prefab.AddComponent<Rigidbody>().useGravity = false;
+		Add(prefab, "HealthPlayer", "myGroup", GroupCtrl.Group.Player, "drawHealth", false);
+		var p = prefab.AddComponent<Player>();
+		p.remotePlayerPrefab = Host.Prefab(Go("RemotePlayer"));
+		p.autoAimingGroups = new Player.AutoAimingGroup[0];
+		prefab.AddComponent<PlayerMovementController>().rotationBone = prefab.transform;
+		Add(prefab, "PlayerBehaviourController");
+		// Talents: a picked T_AbilityCooldown bonus makes ability cooldowns shorter per level, for 20 s.
+		var talentPrefab = Host.Prefab(Go("Talent_Cooldown"));
+		var talent = talentPrefab.AddComponent<TalentAbilityCooldownFactor>();
+		talent.cooldownFactors = new[] { 0.8f, 0.6f, 0.5f };
+		talent.lifeTime = 20;
+		prefab.AddComponent<TalentsManager>().talentPrefabs = new[] { new TalentsManager.TalentPrefab { type = Talent.TalentType.T_AbilityCooldown, prefab = talentPrefab } };
+		var abilityPrefab = Host.Prefab(Go("AB_Dash"));
+		var ability = abilityPrefab.AddComponent<Ability>();
+		ability.abilityId = "AB_Dash";
+		Serialized(ability);
+		prefab.AddComponent<AbilityController>().abilities = new[] { new AbilityTemplate { abilityPrefab = abilityPrefab } };
+		prefab.AddComponent<PlayerBonusController>();
+		var gm = Go("GameManager");
+		gm.AddComponent<PhotonView>().viewID = 3;
+		var manager = gm.AddComponent<GameManager>();
+		manager.spawnAI = false;
+		manager.playerPrefab = prefab;
+		manager.teamSpawn1 = new[] { Go("Spawn_T0", gm) };
+		manager.teamSpawn2 = new[] { Go("Spawn_T1", gm) };
+		manager.teamSpawn2[0].transform.position = new Vector3(40, 0, 0);
+		var waves = Go("Waves");
+		waves.AddComponent<PhotonView>().viewID = 4;
+		var wc = waves.AddComponent<WaveController>();
+		wc.enemies = new GameObject[0];
+		wc.whoFlying = new GameObject[0];
+
+		// Victory points of both teams, at their bases.
+		for (int t = 0; t < 2; t++)
+		{
+			var go = Go("MonsterKiller_T" + t);
+			go.transform.position = new Vector3(t == 0 ? -20 : 60, 0, 0);
+			go.AddComponent<PhotonView>().viewID = 10 + t;
+			go.AddComponent<BoxCollider>().isTrigger = true;
+			var mk = go.AddComponent<MonsterKiller>();
+			mk.team = t;
+			mk.VictoryPointsLeft = 50;
+			mk.missMyMonsterSounds = new AudioClip[] { new AudioClip() };
+			mk.missEnemyMonsterSounds = new AudioClip[] { new AudioClip() };
+			killers[t] = mk;
+		}
+
+		// Match-wide controllers.
+		var ctrl = Go("GameControllers");
+		var gold = ctrl.AddComponent<PlayerLevelGold>();
+		gold.winGold = 200;
+		gold.lostGold = 50;
+		Add(ctrl, "PlayerLevelPoints", "winPoints", 150, "lostPoints", 40, "pointsPerLosedVictoryPoint", 0.5f);
+		var statGo = Go("Statistic", ctrl);
+		statGo.AddComponent<PhotonView>().viewID = 12;
+		statistic = statGo.AddComponent<InGameStatisticCtrl>();
+		statistic.monsterGroups = new List<GroupCtrl.Group> { GroupCtrl.Group.Monster };
+		statistic.reinforcementGroups = new List<GroupCtrl.Group>();
+		statistic.playerGroups = new List<GroupCtrl.Group> { GroupCtrl.Group.Player };
+		statistic.towerGroups = new List<GroupCtrl.Group>();
+		var towers = Go("Towers");
+		towers.AddComponent<PhotonView>().viewID = 5;
+		var tc = towers.AddComponent<TowersController>();
+		tc.visibilityLayers = new string[0];
+		tc.autoSeedPoints = true;
+		var hs = Go("HealthSync", ctrl);
+		hs.AddComponent<PhotonView>().viewID = 14;
+		hs.AddComponent<HealthSync>();
+		var pause = Go("Pause", ctrl);
+		pause.AddComponent<PhotonView>().viewID = 13;
+		pause.AddComponent<PauseCtrl>();
+		var finish = ctrl.AddComponent<FinishGameCtrl>();
+		finish.t0winCameraPos = Go("T0Win", ctrl).transform;
+		finish.t0winCameraPos.position = new Vector3(-30, 0, 0);
+		finish.t1winCameraPos = Go("T1Win", ctrl).transform;
+		finish.t1winCameraPos.position = new Vector3(30, 0, 0);
+		winVision = Go("FinishVision", ctrl);
+		winVision.AddComponent<MeshRenderer>();
+		finish.finishGameVision = winVision.AddComponent<FogOfWarPlaneVision>();
+		winVision.SetActive(false);
+
+		MakeHud();
+	}
+
+	static SoundsChannel Channel(string name, GameObject parent)
+	{
+		var go = Go(name, parent);
+		go.AddComponent<AudioSource>();
+		return go.AddComponent<SoundsChannel>();
+	}
+
+	void MakeHud()
+	{
+		hudGo = Go("HUD");
+		hudGo.AddComponent<Camera>();
+		var hud = hudGo.AddComponent<NGUIMainHUD>();
+		hud.allowStartWithoutAvatar = true;
+		runtimeUI = Go("RuntimeUI", hudGo);
+		hud.runtimeUI = runtimeUI;
+		hud.fade = Go("Fade", hudGo);
+		Label("Label_Coins", runtimeUI);
+		var texts = Go("EventTexts", runtimeUI).AddComponent<NGUIEventTextController>();
+		texts.root = hudGo.AddComponent<UIRoot>();
+		texts.textTemplate = Host.Prefab(Go("EventText"));
+		texts.textTemplate.AddComponent<UILabel>();
+
+		// Victory point bars.
+		var bars = Go("WinnerPanel", runtimeUI);
+		winnerPanel = bars.AddComponent<NGUIWinnerPanel>();
+		winnerPanel.spriteT0 = Sprite("T0", bars);
+		winnerPanel.spriteT1 = Sprite("T1", bars);
+		winnerPanel.spriteT0Change = Sprite("T0Change", bars);
+		winnerPanel.spriteT0Change.gameObject.AddComponent<TweenAlpha>();
+		winnerPanel.spriteT1Change = Sprite("T1Change", bars);
+		winnerPanel.spriteT1Change.gameObject.AddComponent<TweenAlpha>();
+		winnerPanel.spriteT0.width = winnerPanel.spriteT1.width = 200;
+
+		// Missed monsters and capture point marks.
+		var brake = Go("MonsterBrake", runtimeUI).AddComponent<NGUIMonsterBrakeCtrl>();
+		brake.warningsPos_t0 = Go("W0", brake.gameObject).transform;
+		brake.warningsPos_t1 = Go("W1", brake.gameObject).transform;
+		brake.spritePrefab = Host.Prefab(Go("Warning"));
+		brake.spritePrefab.AddComponent<UISprite>();
+		brake.missMonsterPrefab = Host.Prefab(Go("Missed"));
+		brake.missMonsterPrefab.AddComponent<UISprite>();
+		brake.misMonstersGrid_t0 = Go("G0", brake.gameObject).AddComponent<UIGrid>();
+		brake.misMonstersGrid_t1 = Go("G1", brake.gameObject).AddComponent<UIGrid>();
+
+		// Finish board: team statistics, gold and experience, and the level line.
+		finishBoard = Go("FinishBoard", hudGo);
+		board = finishBoard.AddComponent<FinishBoardUI>();
+		board.bandana = Sprite("Bandana", finishBoard);
+		board.t0Color = Color.red;
+		board.t1Color = Color.blue;
+		board.timeLabel = Label("Time", finishBoard);
+		board.goldLabel = Label("Gold", finishBoard);
+		board.expLabel = Label("Exp", finishBoard);
+		board.soundSource = finishBoard.AddComponent<AudioSource>();
+		board.expirienceSound = new AudioClip();
+		board.winnerStatsPos = Go("WinnerPos", finishBoard).transform;
+		board.loserStatsPos = Go("LoserPos", finishBoard).transform;
+		board.teamStatsPrefab = teamStatsPrefab = Host.Prefab(TeamStatsPrefab());
+
+		var lineGo = Go("UnlockLine", finishBoard);
+		lineGo.AddComponent<UISprite>();
+		line = lineGo.AddComponent<UnlockLineCtrl>();
+		line.expSprite_lock = Sprite("Lock", lineGo);
+		line.expSprite_left = Sprite("Left", lineGo);
+		line.expSprite_unlock = Sprite("Unlock", lineGo);
+		line.scrollView = Go("Scroll", finishBoard).AddComponent<UIScrollView>();
+		line.levelCirclePrefab = Host.Prefab(CirclePrefab());
+		line.animScalerPrefab = Host.Prefab(Go("AnimScaler"));
+		line.animScalerPrefab.AddComponent<TweenScale>();
+
+		exitButton = Go("Exit", finishBoard);
+		exitButton.AddComponent<BoxCollider>();
+		exitButton.AddComponent<UIButton>().onClick.Add(new EventDelegate(hud, "OnExitToMenu"));
+		hud.finishBoard = finishBoard;
+		finishBoard.SetActive(false);
+	}
+
+	static GameObject TeamStatsPrefab()
+	{
+		var go = Go("TeamStats");
+		var ts = go.AddComponent<TeamStatsUIHandler>();
+		ts.winBackt0 = Go("Win0", go);
+		ts.winBackt1 = Go("Win1", go);
+		ts.loserBackt0 = Go("Lose0", go);
+		ts.loserBackt1 = Go("Lose1", go);
+		ts.player1Handler = PlayerStats("P1", go);
+		ts.player2Handler = PlayerStats("P2", go);
+		return go;
+	}
+
+	static PlayerStatsUIHandler PlayerStats(string name, GameObject parent)
+	{
+		var go = Go(name, parent);
+		var p = go.AddComponent<PlayerStatsUIHandler>();
+		p.name = Label("Name", go);
+		p.killsPlayers = Label("KP", go);
+		p.killsReinforcemetns = Label("KR", go);
+		p.killsMonsters = Label("KM", go);
+		p.killsTowers = Label("KT", go);
+		p.death = Label("D", go);
+		return p;
+	}
+
+	static GameObject CirclePrefab()
+	{
+		var go = Go("LevelCircle");
+		var c = go.AddComponent<UnlockLineLevelCircleCtrl>();
+		c.circleBlue = Go("Blue", go);
+		c.circleRed = Go("Red", go);
+		c.levelText = Label("Level", go);
+		c.btnPos = Go("Buttons", go);
+		c.unlockFx = Host.Prefab(Go("UnlockFx"));
+		return go;
+	}
+}
