@@ -1,0 +1,137 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class GunTests : EngineTest
+{
+	static void Fire(bool on) { UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", on); }
+
+	// Job 13: the player's gun comes from the equipped loadout; holding fire spends the clip, reloads from the
+	// reserve and kills the target, each hit doing the gun's damage times the target's body-type multiplier.
+	[Fact]
+	public void PlayerFiresLoadoutGunReloadsAndKillsTarget()
+	{
+		var s = CombatScene.Build();
+		Host.RunFrames(2);
+		var fire = s.localPlayer.fireController;
+		Assert.Equal(CombatScene.GunId, s.localPlayer.gunController.GetGun().gunSpecification.uniqueId);
+		Assert.Equal(3, fire.magazineBulletCount);
+
+		Fire(true);
+		Assert.True(Host.RunUntil(() => fire.magazineBulletCount == 0, 40));
+		Assert.Equal(100 - 3 * 15f, s.monsterHealth.CurrHealth());   // 10 damage x 1.5 for Mechanical
+		Assert.True(Host.RunUntil(() => fire.IsReloading(), 20));
+		Assert.True(Host.RunUntil(() => s.monsterHealth.IsDead(), 200));
+		Assert.Equal(60 - 6, fire.bulletCount);   // two reloads of 3 from the reserve
+		Host.RunFrames(2);
+		Assert.True(s.monster == null);            // Walls removes the dead unit
+		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
+	}
+
+	// Switching to the second equipped gun (a sword) holds fire for switchFireDelay; then each swing hits the unit
+	// in the sector ahead.
+	[Fact]
+	public void SwitchToSwordAndSwing()
+	{
+		var s = CombatScene.Build(CombatScene.Rifle(), CombatScene.Sword());
+		s.monster.transform.position = new Vector3(0, 0, 1.5f);
+		Host.RunFrames(2);
+		s.localPlayer.gunController.ChooseNextGun();
+		var melee = Assert.IsType<FireCtrlMelee>(s.localPlayer.fireController);
+		Assert.Equal(1, s.localPlayer.gunController.SelectedGun);
+		Fire(true);
+		Host.RunSeconds(0.4f);
+		Assert.Equal(100f, s.monsterHealth.CurrHealth());
+		Assert.True(Host.RunUntil(() => s.monsterHealth.CurrHealth() < 100, 20));
+		Assert.Equal(100 - 20f, s.monsterHealth.CurrHealth());
+		s.localPlayer.gunController.ChooseNextGun();
+		Assert.IsType<FireCtrl>(s.localPlayer.fireController);
+		Assert.False(melee.gameObject.activeSelf);
+		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
+	}
+
+	// A gun's crit perk gives its fire controller a critical strike when the gun is spawned.
+	[Fact]
+	public void CritPerkDoublesHits()
+	{
+		var s = CombatScene.Build(CombatScene.Rifle("crit"));
+		Host.RunFrames(2);
+		Fire(true);
+		Assert.True(Host.RunUntil(() => s.monsterHealth.CurrHealth() < 100, 20));
+		Assert.Equal(100 - 10 * 1.5f * 2, s.monsterHealth.CurrHealth());
+		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
+	}
+
+	// FireCtrlBase.CalculateDamage: every matching body-type entry multiplies; the best rolled critical applies
+	// once and marks custom; a critical already marked is not rolled again; heal factors add up in custom.
+	[Fact]
+	public void DamageByBodyTypeAndCriticals()
+	{
+		Health mech = null, bio = null;
+		Host.Build(() =>
+		{
+			mech = CombatScene.Add<Health>(new GameObject("mech")); mech.bodyType = GroupCtrl.BodyType.Mechanical;
+			bio = CombatScene.Add<Health>(new GameObject("bio")); bio.bodyType = GroupCtrl.BodyType.Biological;
+		});
+		var mults = new[]
+		{
+			new FireCtrlBase.DamageMultiplierForBodyType { bodyType = GroupCtrl.BodyType.Mechanical, multiplier = 1.5f },
+			new FireCtrlBase.DamageMultiplierForBodyType { bodyType = GroupCtrl.BodyType.Mechanical, multiplier = 2f },
+		};
+		Hashtable custom = null;
+		Assert.Equal(60f, FireCtrlBase.CalculateDamage(mech, ref custom, 20, mults));
+		Assert.Equal(20f, FireCtrlBase.CalculateDamage(bio, ref custom, 20, mults));
+		Assert.Equal(20f, FireCtrlBase.CalculateDamage(null, ref custom, 20, mults));
+		Assert.Null(custom);
+
+		var crits = new List<AffectorCriticalStrikes.CriticalStricke>
+		{
+			new AffectorCriticalStrikes.CriticalStricke(1f, 2f),
+			new AffectorCriticalStrikes.CriticalStricke(1f, 3f),
+			new AffectorCriticalStrikes.CriticalStricke(0f, 10f),
+		};
+		Assert.Equal(60f, FireCtrlBase.CalculateDamage(bio, ref custom, 20, mults, crits));
+		Assert.True((bool)custom["critical"]);
+		Assert.Equal(20f, FireCtrlBase.CalculateDamage(bio, ref custom, 20, mults, crits));
+
+		custom = new Hashtable { { "healstrike", 0.5f } };
+		FireCtrlBase.CalculateDamage(bio, ref custom, 20, mults, null, new List<float> { 0.25f, 0.25f });
+		Assert.Equal(1f, (float)custom["healstrike"]);
+	}
+
+	// The clip rules of FireCtrlBase: a reload fills the clip from what the reserve holds, a partly spent clip
+	// reloads by itself after autoReloadingDelay, firing with rounds left cancels a reload, and no reserve means
+	// no reload.
+	[Fact]
+	public void ClipAndReload()
+	{
+		var s = CombatScene.Build();
+		Host.RunFrames(2);
+		var fire = s.localPlayer.fireController;
+		fire.magazineBulletCount = 1;
+		fire.bulletCount = 1;
+		fire.InstantReload();
+		Assert.Equal(2, fire.magazineBulletCount);
+		Assert.Equal(0, fire.bulletCount);
+		fire.Reload();
+		Assert.False(fire.IsReloading());
+
+		fire.bulletCount = 10;
+		fire.autoReloadingDelay = 0.5f;
+		Host.RunSeconds(0.6f);
+		Assert.True(fire.IsReloading());
+		fire.reloadingSpeedFactor = 2f;   // a 1 s reload takes 0.5 s
+		Assert.True(Host.RunUntil(() => !fire.IsReloading(), 12));
+		Assert.Equal(3, fire.magazineBulletCount);
+		Assert.Equal(9, fire.bulletCount);
+
+		fire.magazineBulletCount = 2;
+		fire.Reload();
+		Fire(true);
+		Host.RunFrames(2);
+		Assert.False(fire.IsReloading());
+		Assert.True(fire.magazineBulletCount < 2);
+		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
+	}
+}
