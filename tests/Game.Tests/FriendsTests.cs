@@ -1,0 +1,148 @@
+using System.Collections.Generic;
+using ExitGames.Client.Photon.Chat;
+using PlayFab.Json;
+using UnityEngine;
+using Xunit;
+
+// Job 3: friends by PlayFab, private chat and room invitations over Photon Chat, from the main panel.
+public class FriendsTests : EngineTest
+{
+	[Fact]
+	public void AddAFriendChatAndInviteBothWays()
+	{
+		string bobId = FriendsPanels.SignUp("alice", "bob", dataFolder);
+		string aliceId = PlayFabCtrl.PlayFabId;
+		var bob = ChatFriend.Connect(bobId);
+
+		// Friends: add bob by name; the row shows him online.
+		FriendsPanels.Click(FriendsPanels.friendsButton);
+		FriendsPanels.friendName.value = "bob";
+		FriendsPanels.Click(FriendsPanels.addButton);
+		bob.client.SetOnlineStatus(ChatUserStatus.Online);
+		Assert.True(Host.RunUntil(() => FriendsPanels.Row("bob") != null && FriendsPanels.Row("bob").GetComponent<UILabel>().color == Color.green, 50));
+
+		// Private chat: alice writes to bob; bob's answer shows in the open chat.
+		FriendsPanels.Click(FriendsPanels.Row("bob").gameObject);
+		Assert.True(FriendsPanels.chat.gameObject.activeInHierarchy);
+		Assert.Equal("bob", FriendsPanels.chat.friendName.text);
+		FriendsPanels.message.value = "hi bob";
+		FriendsPanels.Click(FriendsPanels.sendButton);
+		Assert.True(Host.RunUntil(() => bob.received.Count == 1, 10));
+		Assert.Equal(new[] { "[@type-message@]", "hi bob", "alice" }, bob.received[0]);
+		bob.Send(aliceId, "[@type-message@]", "hello alice", "bob");
+		Assert.True(Host.RunUntil(() => FriendsPanels.chat.messagesLabel.text.Contains("[bob]: hello alice"), 10));
+		Assert.Contains("[alice]: hi bob", FriendsPanels.chat.messagesLabel.text);
+
+		// Invite out: slot Invite1 -> choose bob; bob gets alice's room.
+		string room = PhotonNetwork.room.name;
+		MatchGamePanel.This.OnInviteFriendT1(GameObject.Find("Invite1"));
+		var rows = MatchGamePanel.This.chooseFriend.grid.GetComponentsInChildren<FriendUnit>();
+		FriendsPanels.Click(System.Array.Find(rows, r => r.userName == "bob").gameObject);
+		Assert.True(Host.RunUntil(() => bob.received.Count == 2, 10));
+		Assert.Equal("[@type-invite@]", bob.received[1][0]);
+		var invite = JsonConvert.DeserializeObject<Dictionary<string, string>>(bob.received[1][1]);
+		Assert.Equal("alice", invite["inviteFrom"]);
+		Assert.Equal(room, invite["room"]);
+
+		// Invite in: bob's room; the badge's accept enters it.
+		PhotonHost.Join("bobs-room", "bob", null);
+		bob.Invite(aliceId, "bob", "bobs-room");
+		Assert.True(Host.RunUntil(() => FriendsPanels.invitations.grid.transform.childCount == 1, 10));
+		var badge = FriendsPanels.invitations.grid.transform.GetChild(0);
+		Assert.Equal("bob", badge.GetComponent<InviteHandler>().fromLabel.text);
+		FriendsPanels.Click(badge.Find("Accept").gameObject);
+		Assert.True(Host.RunUntil(() => PhotonNetwork.inRoom && PhotonNetwork.room.name == "bobs-room", 300));
+		Assert.Equal(2, PhotonNetwork.playerList.Length);
+	}
+
+	[Fact]
+	public void AnUnknownNameIsAnErrorOnTheMonitorAndAddsNoRow()
+	{
+		FriendsPanels.SignUp("alice", null, dataFolder);
+		FriendsPanels.Click(FriendsPanels.friendsButton);
+		FriendsPanels.friendName.value = "carol";
+		FriendsPanels.Click(FriendsPanels.addButton);
+
+		Assert.True(Host.RunUntil(() => FriendsPanels.monitor.text.Contains("User not found: carol"), 10));
+		Host.RunFrames(3);
+		Assert.Empty(PlayFabFriendsCtrl.friendList);
+		Assert.Equal(0, FriendsPanels.friends.frendsListGrid.transform.childCount);
+	}
+
+	[Fact]
+	public void StatusColoursTheFriendRow()
+	{
+		string bobId = FriendsPanels.SignUp("alice", "bob", dataFolder);
+		AddBob();
+		var bob = ChatFriend.Connect(bobId);
+		Assert.Equal(Color.gray, FriendsPanels.Row("bob").GetComponent<UILabel>().color);
+
+		bob.client.SetOnlineStatus(ChatUserStatus.Online);
+		Assert.True(Host.RunUntil(() => FriendsPanels.Row("bob").GetComponent<UILabel>().color == Color.green, 5));
+		Assert.False(FriendsPanels.Row("bob").battleIcon.activeSelf);
+
+		bob.client.SetOnlineStatus(ChatUserStatus.Playing);
+		Assert.True(Host.RunUntil(() => FriendsPanels.Row("bob").GetComponent<UILabel>().color == Color.yellow, 5));
+		Assert.True(FriendsPanels.Row("bob").battleIcon.activeSelf);
+
+		bob.client.Disconnect();
+		Assert.True(Host.RunUntil(() => FriendsPanels.Row("bob").GetComponent<UILabel>().color == Color.gray, 5));
+		Assert.False(FriendsPanels.Row("bob").battleIcon.activeSelf);
+	}
+
+	[Fact]
+	public void UnreadMessagesMarkTheRowsAndCountOnTheMainPanelUntilTheChatOpens()
+	{
+		string bobId = FriendsPanels.SignUp("alice", "bob", dataFolder);
+		string aliceId = PlayFabCtrl.PlayFabId;
+		AddBob();
+		var unread = MatchGamePanel.This.unreadedMessageCount;
+		Assert.False(unread.gameObject.activeSelf);
+
+		ChatFriend.Connect(bobId).Send(aliceId, "[@type-message@]", "hi", "bob");
+		ChatFriend.Connect("dave-id").Send(aliceId, "[@type-message@]", "who are you", "dave");
+		Assert.True(Host.RunUntil(() => FriendsPanels.Row("dave") != null, 5));
+		Assert.True(FriendsPanels.Row("bob").messageIcon.activeSelf);
+		Assert.True(FriendsPanels.Row("dave").messageIcon.activeSelf && FriendsPanels.Row("dave").addToFriendBtn.activeSelf);
+		Assert.False(FriendsPanels.Row("bob").addToFriendBtn.activeSelf);
+		Assert.True(unread.gameObject.activeSelf);
+		Assert.Equal("2", unread.text);
+
+		FriendsPanels.Click(FriendsPanels.Row("bob").gameObject);
+		Assert.Contains("[bob]: hi", FriendsPanels.chat.messagesLabel.text);
+		Assert.False(FriendsPanels.Row("bob").messageIcon.activeSelf);
+		Assert.Equal("1", unread.text);
+	}
+
+	[Fact]
+	public void AnInviteShowsOncePerRoomAndNotFromOneself()
+	{
+		FriendsPanels.SignUp("alice", null, dataFolder);
+		string aliceId = PlayFabCtrl.PlayFabId;
+		var bob = ChatFriend.Connect("bob-id");
+		var badges = FriendsPanels.invitations.grid.transform;
+
+		bob.Invite(aliceId, "alice", "room-a");
+		bob.Invite(aliceId, "bob", "room-b");
+		bob.Invite(aliceId, "bob", "room-b");
+		bob.Invite(aliceId, "carol", "room-b");
+		Host.RunFrames(5);
+		Assert.Equal(1, badges.childCount);
+		Assert.Equal("room-b", badges.GetChild(0).GetComponent<InviteHandler>().joinRoom);
+
+		bob.Invite(aliceId, "carol", "room-c");
+		Assert.True(Host.RunUntil(() => badges.childCount == 2, 5));
+		FriendsPanels.Click(badges.GetChild(0).Find("Decline").gameObject);
+		Host.Frame();
+		Assert.Equal("carol", badges.GetChild(0).GetComponent<InviteHandler>().fromLabel.text);
+	}
+
+	// Opens the friends panel and adds bob by name; returns when his row shows.
+	static void AddBob()
+	{
+		FriendsPanels.Click(FriendsPanels.friendsButton);
+		FriendsPanels.friendName.value = "bob";
+		FriendsPanels.Click(FriendsPanels.addButton);
+		Host.RunUntil(() => FriendsPanels.Row("bob") != null, 20);
+	}
+}
