@@ -16,6 +16,7 @@ public class MatchGamePanel : MonoBehaviour
   public GameObject friends;
   public GameObject settingsPanel;
   public GameObject libraryPanel;
+  public GameObject skillsPanel;
   public GameObject connecting;
   public GameObject singleButton;
   public GameObject matchButton;
@@ -350,6 +351,13 @@ public class MatchGamePanel : MonoBehaviour
   {
     libraryPanel.GetComponent<LibraryPanel>().backPanel = gameObject;
     libraryPanel.SetActive(true);
+    gameObject.SetActive(false);
+  }
+
+  public void OnSkills()
+  {
+    skillsPanel.GetComponent<AdjustSkills>().backPanel = gameObject;
+    skillsPanel.SetActive(true);
     gameObject.SetActive(false);
   }
 
