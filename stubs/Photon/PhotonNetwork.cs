@@ -182,7 +182,7 @@ public static class PhotonNetwork
 
 	public static bool LeaveRoom()
 	{
-		if (room == null || busy) { Debug.LogWarning("PhotonNetwork.LeaveRoom: " + (busy ? "busy" : "not in a room")); return false; }
+		if (room == null || busy || connectionState == ConnectionState.Disconnecting) { Debug.LogWarning("PhotonNetwork.LeaveRoom: " + (busy ? "busy" : room == null ? "not in a room" : "disconnecting")); return false; }
 		busy = true;
 		Answer(() =>
 		{
