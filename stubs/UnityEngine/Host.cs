@@ -62,7 +62,7 @@ namespace UnityEngine
 			if (resetting != null) resetting();
 			objects.Clear(); destroyQueue.Clear(); scenes.Clear(); sceneNames.Clear(); posted.Clear(); log.Clear();
 			levelToLoad = -1; loadedLevel = 0; physicsStep = Physics.Step;
-			Time.Reset(); Input.Reset();
+			Time.Reset(); Input.Reset(); Random.Reset();
 		}
 
 		public static void RunFrames(int count) { for (int i = 0; i < count; i++) Frame(); }

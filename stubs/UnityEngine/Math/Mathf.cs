@@ -81,6 +81,7 @@ namespace UnityEngine
 	{
 		// Fixed seed so runs repeat.
 		static System.Random rng = new System.Random(12345);
+		internal static void Reset() { rng = new System.Random(12345); }
 
 		/// <summary>Integer in [min, max); min when max &lt;= min.</summary>
 		public static int Range(int min, int max)
