@@ -66,6 +66,25 @@ namespace UnityEngine
 			if (comp != null) Host.Added(comp);
 		}
 
+		// As Unity's serializer leaves them: serialized arrays and lists empty, serializable classes made, never null.
+		internal static void FillDefaults(object o, int depth)
+		{
+			foreach (var f in Fields(o.GetType()))
+			{
+				if (f.GetValue(o) != null) continue;
+				var t = f.FieldType;
+				object v = null;
+				if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+				else if (depth < 7 && t.IsClass && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && t.IsSerializable)
+				{
+					v = t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : RuntimeHelpers.GetUninitializedObject(t);
+					FillDefaults(v, depth + 1);
+				}
+				if (v != null) f.SetValue(o, v);
+			}
+		}
+
 		// Engine types keep all their state; scripts keep public and [SerializeField] fields, as Unity serializes them.
 		static Type[] stop = { typeof(object), typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour) };
 		static Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();

@@ -167,6 +167,7 @@ namespace UnityEngine
 		{
 			var mb = c as MonoBehaviour;
 			if (mb == null) return;
+			Cloner.FillDefaults(mb, 0);
 			if (pendingAwake != null) pendingAwake.Add(mb);
 			else if (c.go.activeInHierarchy) Wake(mb);
 		}

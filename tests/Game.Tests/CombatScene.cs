@@ -226,6 +226,7 @@ public class CombatScene
 			var cam = new GameObject("Main Camera");
 			cam.tag = "MainCamera";
 			cam.AddComponent<Camera>();
+			cam.AddComponent<PhotonView>();
 			Add<MoneyController>(cam);
 			var sounds = Add<SoundCollideCtrl>(new GameObject("SoundCollideCtrl"));
 			sounds.listener = cam.AddComponent<AudioListener>();

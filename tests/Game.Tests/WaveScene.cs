@@ -62,6 +62,7 @@ public static class WaveScene
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
 		camera.AddComponent<AudioListener>();
+		camera.AddComponent<PhotonView>();
 		var money = camera.AddComponent<MoneyController>();
 		money.startSessionMouneyCount = 0;
 		money.moneyPerTick = 0;
