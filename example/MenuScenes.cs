@@ -14,10 +14,10 @@ public static class MenuScenes
 		Host.RegisterScene(1, MenuScene);
 	}
 
-	// Scene 0: PhotonNet with its PhotonView; it keeps itself and loads the menu.
+	// Scene 0: PhotonNet with its PhotonView and the reliable RPC history; it keeps itself and loads the menu.
 	static void BootScene()
 	{
-		var net = Make("PhotonNet", null, typeof(PhotonView), typeof(PhotonNet));
+		var net = Make("PhotonNet", null, typeof(PhotonView), typeof(PhotonNet), typeof(EventsHistory));
 		net.GetComponent<PhotonView>().viewID = 1;
 	}
 
@@ -46,6 +46,13 @@ public static class MenuScenes
 		Slots(root.transform);
 		LoadingScreen();
 		mainPanel = MainPanel(root.transform);
+		// The panels that take the main panel's place on screen sit beside it, closed.
+		var panel = mainPanel.GetComponent<MatchGamePanel>();
+		foreach (var beside in new[] { panel.armory, panel.shop, panel.settingsPanel, panel.libraryPanel })
+		{
+			beside.transform.SetParent(root.transform, false);
+			beside.SetActive(false);
+		}
 
 		var login = Make("LoginPanel", root.transform, typeof(UserPanel));
 		userPanel = login.GetComponent<UserPanel>();
@@ -126,7 +133,8 @@ public static class MenuScenes
 	// The private room's 2x2 team slots with their invite buttons and ready marks.
 	static void Slots(Transform root)
 	{
-		var slots = Make("Slots", root).AddComponent<MatchSlotsCtrl>();
+		var slots = Make("Slots", root, typeof(PhotonView)).AddComponent<MatchSlotsCtrl>();
+		slots.photonView.viewID = 3;
 		slots.team1 = new[] { Label("Team1Slot0", slots.transform), Label("Team1Slot1", slots.transform) };
 		slots.team2 = new[] { Label("Team2Slot0", slots.transform), Label("Team2Slot1", slots.transform) };
 		slots.inviteButtons = new InviteButton[4];

@@ -167,7 +167,7 @@ namespace UnityEngine
 					else
 					{
 						string msg = was ? "OnCollisionStay" : "OnCollisionEnter";
-						Vector3 n = (p - q).sqrMagnitude > 1e-12f ? (p - q).normalized : Vector3.up;
+						Vector3 n = (p - q).sqrMagnitude > 1e-12f ? (p - q).normalized : (boxes[i].center.y >= boxes[j].center.y ? Vector3.up : Vector3.down);
 						Vector3 point = (p - n * shapes[i].r + q + n * shapes[j].r) * 0.5f;
 						events.Add(() => { Send(a, msg, Hit(a, b, point, n)); Send(b, msg, Hit(b, a, point, -n)); });
 						Separate(ra, rb, n, shapes[i].r + shapes[j].r - (p - q).magnitude);

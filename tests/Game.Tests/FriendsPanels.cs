@@ -41,10 +41,6 @@ public static class FriendsPanels
 		{
 			var main = MatchGamePanel.This;
 			var root = main.transform.parent;
-			// The private room's master answers ready changes by a reliable RPC on the slots' view: PhotonNet holds
-			// EventsHistory (as in the match scene) and the slots have a PhotonView.
-			PhotonNet.This.gameObject.AddComponent<EventsHistory>();
-			GameObject.Find("Slots").AddComponent<PhotonView>().viewID = 3;
 			monitor = MenuScenes.Make("PlayFabMonitor", root, typeof(UILabel), typeof(NGUIPlayFabMonitor)).GetComponent<UILabel>();
 			friendsButton = MenuScenes.Button("FriendsButton", main.transform, main, "OnFriends");
 

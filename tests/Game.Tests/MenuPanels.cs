@@ -90,11 +90,6 @@ public static class MenuPanels
 		Controllers();
 		ButtonPrefabs();
 		Loadout(main);
-		// The armory and the shop replace the main panel on screen, so they sit beside it, closed.
-		main.armory.transform.SetParent(root, false);
-		main.armory.SetActive(false);
-		main.shop.transform.SetParent(root, false);
-		main.shop.SetActive(false);
 		Armory(main);
 		Shop(main);
 		Skills(main, root);

@@ -47,15 +47,13 @@ public static class SettingsPanels
 			confirmYes = Button("Yes", confirm.transform, confirm, "OnClickYes");
 			confirm.gameObject.SetActive(false);
 			panel.confirmWindow = confirm;
-			Settings(panel.settingsPanel, root);
-			Library(panel.libraryPanel, root);
+			Settings(panel.settingsPanel);
+			Library(panel.libraryPanel);
 		});
 	}
 
-	static void Settings(GameObject go, Transform root)
+	static void Settings(GameObject go)
 	{
-		go.SetActive(false);
-		go.transform.SetParent(root, false);
 		settings = go.AddComponent<FrontendSettingsPanel>();
 		toggles = go.AddComponent<NGUISettingsPanel>();
 		toggles.shadowToggle = Make("Shadow", go.transform, typeof(UIToggle)).GetComponent<UIToggle>();
@@ -82,10 +80,8 @@ public static class SettingsPanels
 	}
 
 	// The library: category and unit grids filled from its LibraryData, tutorial/glossary/news tabs, the news list.
-	static void Library(GameObject go, Transform root)
+	static void Library(GameObject go)
 	{
-		go.SetActive(false);
-		go.transform.SetParent(root, false);
 		library = go.AddComponent<LibraryPanel>();
 		library.categoryGrid = Make("Categories", go.transform, typeof(UIGrid)).GetComponent<UIGrid>();
 		library.unitScrollView = Make("Units", go.transform, typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
