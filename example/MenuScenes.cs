@@ -14,10 +14,11 @@ public static class MenuScenes
 		Host.RegisterScene(1, MenuScene);
 	}
 
-	// Scene 0: PhotonNet with its PhotonView and the reliable RPC history; it keeps itself and loads the menu.
+	// Scene 0: PhotonNet with its PhotonView, the reliable RPC history and the Photon connection, chat and match
+	// controllers, which live on with it past every scene; it loads the menu.
 	static void BootScene()
 	{
-		var net = Make("PhotonNet", null, typeof(PhotonView), typeof(PhotonNet), typeof(EventsHistory));
+		var net = Make("PhotonNet", null, typeof(PhotonView), typeof(PhotonNet), typeof(EventsHistory), typeof(PhotonConnectionCtrl), typeof(PhotonChatCtrl), typeof(PhotonMatchCtrl));
 		net.GetComponent<PhotonView>().viewID = 1;
 	}
 
@@ -27,20 +28,10 @@ public static class MenuScenes
 		var ctrl = Make("Controllers", null, typeof(PlayFabCtrl), typeof(GameState), typeof(Equipment), typeof(LevelingSystem));
 		ctrl.GetComponent<PlayFabCtrl>().titleId = "HEROES";
 		ctrl.GetComponent<GameState>().state = GameState.State.InMenu;
-		ctrl.GetComponent<Equipment>().defaultGuns = new string[0];
-		ctrl.GetComponent<Equipment>().defaultTowers = new Tower.Type[0];
-		ctrl.GetComponent<Equipment>().defaultAbilities = new string[0];
-		ctrl.GetComponent<Equipment>().defaultReinforcement = new string[0];
-		ctrl.GetComponent<Equipment>().defaultTalents = new string[0];
-		ctrl.GetComponent<LevelingSystem>().levels = new Level[0];
-		ctrl.GetComponent<LevelingSystem>().playerSkills = new LevelingParameter[0];
-		ctrl.GetComponent<LevelingSystem>().towersSkills = new LevelingParameter[0];
 		var guns = ctrl.AddComponent<GunController>();
 		guns.guns = new[] { Gun("Machinegun", GunController.Type.middle, 8, 12, 30, 40), Gun("Shotgun", GunController.Type.heavy, 25, 35, 6, 8), Gun("Sword", GunController.Type.sword, 30, 45, 1, 1) };
 		guns.defaultGun = "Machinegun";
 		guns.gunPrice = 100; guns.randomGunPrice = 60; guns.sellReturn = 40;
-		var photon = Make("Photon", null, typeof(PhotonView), typeof(PhotonConnectionCtrl), typeof(PhotonChatCtrl), typeof(PhotonMatchCtrl));
-		photon.GetComponent<PhotonView>().viewID = 2;
 
 		var root = Make("UI Root", null, typeof(UIRoot));
 		Slots(root.transform);
