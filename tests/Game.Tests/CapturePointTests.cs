@@ -22,9 +22,8 @@ public class CapturePointTests : EngineTest
 	{
 		Host.Build(() =>
 		{
-			var managers = WaveScene.Managers();
 			var guard = guardPrefab = WaveScene.Monster("Guard", attacks: false);
-			managers.GetComponent<WaveController>().enemies = new[] { guard };
+			WaveScene.Managers(guard);
 			WaveScene.Walls();
 			WaveScene.Match(Vector3.zero);
 			point = WaveScene.CapturePoint("Mill", Vector3.zero);
@@ -50,7 +49,7 @@ public class CapturePointTests : EngineTest
 			seed = new GameObject("Seed").AddComponent<TowerSeedPoint>();
 			seed.enabled = false;
 			foreach (var holder in point.teamActions)
-				WaveScene.Set(WaveScene.Add(holder, "ActivateSeedsOnCaptured"), "seeds", new[] { seed });
+				holder.AddComponent<ActivateSeedsOnCaptured>().seeds = new[] { seed };
 		});
 
 		Assert.True(Host.RunUntil(() => point.IsFullyCaptured(), 220));
@@ -126,12 +125,11 @@ public class CapturePointTests : EngineTest
 			teleport = tp.AddComponent<Teleport>();
 			teleport.destination = new GameObject("TeleportExit").transform;
 			teleport.destination.position = new Vector3(-20, 0, 40);
-			WaveScene.Set(WaveScene.Add(holder, "ActivateTeleportOnCaptured"), "teleports", new[] { teleport });
+			holder.AddComponent<ActivateTeleportOnCaptured>().teleports = new[] { teleport };
 
 			mine = new GameObject("GoldMine").AddComponent<GoldMine>();
 			mine.goaldPerTick = 5;
 			mine.tickFrequency = 1f;
-			mine.particles = new ParticleSystem[0];
 			holder.AddComponent<ActiveGoldMineOnCaptured>().goldMines = new[] { mine };
 
 			vision = new GameObject("Vision").AddComponent<FogOfWarCircleVision>();
@@ -139,7 +137,7 @@ public class CapturePointTests : EngineTest
 
 			backup = WaveScene.TeamWaves("Backup", backupXml, 0, WaveScene.Point("backup-start", new Vector3(30, 0, -30)), guardPrefab);
 			backup.restartOnSuspend = true;
-			WaveScene.Set(WaveScene.Add(holder, "BackupOnCaptured"), "behaviours", new[] { backup });
+			holder.AddComponent<BackupOnCaptured>().behaviours = new[] { backup };
 		});
 		var money = MoneyController.instance;
 

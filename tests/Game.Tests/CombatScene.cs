@@ -1,8 +1,6 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
+using static MatchScene;
 
 // Builds the parts of the match scene (scene 2) that guns and abilities run in: the scene's managers, the local
 // player made from its prefab by GameManager, and a monster-like target of the other team.
@@ -13,99 +11,47 @@ public class CombatScene
 	public Health monsterHealth;
 	public const string GunId = "rifle-0001";
 
-	// Unity's serializer never leaves an inspector array, list or serializable class null: fill them as it would.
-	public static T Inspector<T>(T obj, int depth = 0) where T : class
-	{
-		for (var t = obj.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
-			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true))) continue;
-				var ft = f.FieldType;
-				var v = f.GetValue(obj);
-				if (v == null)
-				{
-					if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
-					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
-					else if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft != typeof(string)
-						&& !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null && depth < 4)
-						v = Inspector(Activator.CreateInstance(ft), depth + 1);
-					else continue;
-					f.SetValue(obj, v);
-				}
-			}
-		return obj;
-	}
-
-	public static T Add<T>(GameObject go) where T : Component { return Inspector(go.AddComponent<T>()); }
-	// For the game's internal classes (HealthPlayer, PlayerBehaviourController).
-	public static Component Add(GameObject go, string type) { return Inspector(go.AddComponent(typeof(Player).Assembly.GetType(type))); }
-
-	public static GameObject Child(GameObject parent, string name, Vector3 localPos)
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		go.transform.localPosition = localPos;
-		return go;
-	}
-
 	// The gun's prefab: a FireCtrl whose shots leave from spawnPoint.
 	public static GameObject GunPrefab(float frequency = 10f)
 	{
-		GameObject gun = null;
-		Host.Build(() => { gun = new GameObject("Rifle"); Host.Prefab(gun);
-		var fire = Add<FireCtrl>(gun);
-		fire.spawnPoint = Child(gun, "spawn", new Vector3(0, 0, 0.5f)).transform;
+		var gun = Host.Prefab(new GameObject("Rifle"));
+		var fire = gun.AddComponent<FireCtrl>();
+		fire.spawnPoint = Go("spawn", gun, new Vector3(0, 0, 0.5f)).transform;
 		fire.frequency = frequency;
 		fire.shootingDistance = 30f;
 		fire.horizontalSpreading = 0f;
 		fire.verticalSpreading = 0f;
 		fire.bulletMaxOffset = 0f;
 		fire.bodyTypeMultipliers = new[] { new FireCtrlBase.DamageMultiplierForBodyType { bodyType = GroupCtrl.BodyType.Mechanical, multiplier = 1.5f } };
-		});
 		return gun;
 	}
 
 	// A melee weapon's prefab: each swing hits every unit in a sector ahead.
 	public static GameObject SwordPrefab()
 	{
-		GameObject sword = null;
-		Host.Build(() =>
-		{
-			sword = new GameObject("Sword"); Host.Prefab(sword);
-			var melee = Add<FireCtrlMelee>(sword);
-			melee.spawnPoint = Child(sword, "spawn", Vector3.zero).transform;
-			melee.frequency = 2f;
-			melee.sectorRadius = new LevelingFloat(2f);
-			melee.sectorAngle = new LevelingFloat(90f);
-			melee.UnlimitedAmmo = true;
-		});
+		var sword = Host.Prefab(new GameObject("Sword"));
+		var melee = sword.AddComponent<FireCtrlMelee>();
+		melee.spawnPoint = Go("spawn", sword).transform;
+		melee.frequency = 2f;
+		melee.sectorRadius = new LevelingFloat(2f);
+		melee.sectorAngle = new LevelingFloat(90f);
+		melee.UnlimitedAmmo = true;
 		return sword;
 	}
 
 	// A crit perk: its affector prefab gives the gun a critical strike (chance 1, x2).
 	public static GameObject CritPrefab()
 	{
-		GameObject crit = null;
-		Host.Build(() =>
-		{
-			crit = new GameObject("CritPerk"); Host.Prefab(crit);
-			var af = Add<AffectorCriticalStrikes>(crit);
-			af.criticalChance = 1f; af.criticalMult = 2f;
-		});
+		var crit = Host.Prefab(new GameObject("CritPerk"));
+		var af = crit.AddComponent<AffectorCriticalStrikes>();
+		af.criticalChance = 1f; af.criticalMult = 2f;
 		return crit;
 	}
 
 	static GunController.GunSettings Settings(string name, GunController.Type type, GameObject prefab)
 	{
-		var settings = Inspector(new GunController.GunSettings());
-		settings.name = name;
-		settings.unlocked = true;
-		settings.defaultPrototype.type = type;
-		settings.defaultPrototype.prefab = prefab;
-		settings.defaultPrototype.damageMin = 10; settings.defaultPrototype.damageMax = 20;
-		settings.defaultPrototype.clipSizeMin = 3; settings.defaultPrototype.clipSizeMax = 6;
-		settings.defaultPrototype.reloadTimeMin = 1; settings.defaultPrototype.reloadTimeMax = 2;
-		return settings;
+		return Gun(name, new GunController.Prototype { type = type, prefab = prefab,
+			damageMin = 10, damageMax = 20, clipSizeMin = 3, clipSizeMax = 6, reloadTimeMin = 1, reloadTimeMax = 2 });
 	}
 
 	public static GunController.SpecificGun Rifle(params string[] perks)
@@ -121,65 +67,53 @@ public class CombatScene
 	// An ability of the player's prefab: wind-up, rage cost, cooldown, and affectors put on units in its circle.
 	public static GameObject AbilityPrefab(params Affector[] inCircle)
 	{
-		GameObject a = null;
-		Host.Build(() =>
-		{
-			a = new GameObject("Stomp"); Host.Prefab(a);
-			var ab = Add<Ability>(a);
-			ab.abilityId = "stomp";
-			ab.rageCost = new LevelingFloat(20);
-			ab.coolDownTime = new LevelingFloat(5);
-			ab.precastTime = new LevelingFloat(0.5f);
-			ab.circleRadius = new LevelingFloat(5);
-			ab.affectorsInCircle = inCircle;
-		});
+		var a = Host.Prefab(new GameObject("Stomp"));
+		var ab = a.AddComponent<Ability>();
+		ab.abilityId = "stomp";
+		ab.rageCost = new LevelingFloat(20);
+		ab.coolDownTime = new LevelingFloat(5);
+		ab.precastTime = new LevelingFloat(0.5f);
+		ab.circleRadius = new LevelingFloat(5);
+		ab.affectorsInCircle = inCircle;
 		return a;
 	}
 
 	// An affector prefab of type T lasting seconds.
 	public static T AffectorPrefab<T>(float seconds) where T : Affector
 	{
-		T af = null;
-		Host.Build(() =>
-		{
-			var go = new GameObject(typeof(T).Name); Host.Prefab(go);
-			af = Add<T>(go);
-			af.time = new LevelingFloat(seconds);
-		});
+		var af = Host.Prefab(new GameObject(typeof(T).Name)).AddComponent<T>();
+		af.time = new LevelingFloat(seconds);
 		return af;
 	}
 
 	public static GameObject PlayerPrefab(GameObject minimapIcon, bool remote = false, GameObject ability = null)
 	{
-		GameObject p = null;
-		Host.Build(() => { p = new GameObject("Player"); Host.Prefab(p);
+		var p = Host.Prefab(new GameObject("Player"));
 		p.tag = "Player";
-		Add<Rigidbody>(p);
+		p.AddComponent<Rigidbody>();
 		var col = p.AddComponent<CapsuleCollider>();
 		col.radius = 0.5f; col.height = 2f; col.center = new Vector3(0, 1, 0);
-		Add<PhotonView>(p);
-		var h = (Health)Add(p, "HealthPlayer");
+		p.AddComponent<PhotonView>();
+		var h = p.AddComponent<HealthPlayer>();
 		h.bodyType = GroupCtrl.BodyType.Biological;
 		h.myGroup = GroupCtrl.Group.Player;
-		var move = Add<PlayerMovementController>(p);
+		var move = p.AddComponent<PlayerMovementController>();
 		move.rotationBone = p.transform;
-		Add<PlayerInputController>(p);
-		Add(p, "PlayerBehaviourController");
-		var guns = Add<PlayerGunController>(p);
-		guns.gunPosition = Child(p, "GunPos", new Vector3(0, 1, 0.3f)).transform;
-		guns.gunFirePos = Child(p, "FirePos", new Vector3(0, 1, 0.8f)).transform;
-		var shower = Add<MinimapObjectShower>(Child(p, "MinimapIcon", Vector3.zero));
+		p.AddComponent<PlayerInputController>();
+		p.AddComponent<PlayerBehaviourController>();
+		var guns = p.AddComponent<PlayerGunController>();
+		guns.gunPosition = Go("GunPos", p, new Vector3(0, 1, 0.3f)).transform;
+		guns.gunFirePos = Go("FirePos", p, new Vector3(0, 1, 0.8f)).transform;
+		var shower = Go("MinimapIcon", p).AddComponent<MinimapObjectShower>();
 		shower.spriteTemplate = minimapIcon;
 		shower.type = MinimapObjectShower.minimapObjetType.player;
-		var abilities = Add<AbilityController>(p);
-		if (ability != null) abilities.abilities = new[] { Inspector(new AbilityTemplate { abilityPrefab = ability }) };
+		var abilities = p.AddComponent<AbilityController>();
+		if (ability != null) abilities.abilities = new[] { new AbilityTemplate { abilityPrefab = ability } };
 		if (remote) p.AddComponent<NavMeshObstacle>();
-		Add<AffectorsReceiver>(p);
-		var pl = Add<Player>(p);
-		pl.autoAimingGroups = new Player.AutoAimingGroup[0];
+		p.AddComponent<AffectorsReceiver>();
+		var pl = p.AddComponent<Player>();
 		pl.enableAutoFiring = false;
 		pl.remotePlayer = remote;
-		});
 		return p;
 	}
 
@@ -190,14 +124,14 @@ public class CombatScene
 		m.transform.position = pos;
 		var col = m.AddComponent<BoxCollider>();
 		col.size = new Vector3(1, 2, 1); col.center = new Vector3(0, 1, 0);
-		var h = Add<Health>(m);
+		var h = m.AddComponent<Health>();
 		h.bodyType = body;
 		h.myGroup = GroupCtrl.Group.Monster;
 		h.health = new LevelingFloat(health);
 		h.drawHealth = false;
 		h.playDeathSound = false;
-		Add<StaticBehaviourCtrl>(m).innerId = 7;
-		Add<AffectorsReceiver>(m);
+		m.AddComponent<StaticBehaviourCtrl>().innerId = 7;
+		m.AddComponent<AffectorsReceiver>();
 		return m;
 	}
 
@@ -209,79 +143,54 @@ public class CombatScene
 		if (loadout.Length == 0) loadout = new[] { Rifle() };
 		var s = new CombatScene();
 		PhotonNetwork.offlineMode = true;
-		Player.allPlayers.Clear();
-		Player.remotePlayers.Clear();
 		PlayFabEquipmentCtrl.loaded = true;   // the menu has loaded the loadout (job 4)
 		GameState.OnStartGame();
 		s.gunPrefab = GunPrefab();
 		s.swordPrefab = SwordPrefab();
 		var critPrefab = CritPrefab();
-		MinimapObjectShower.allMapObjects.Clear();
-		GameObject icon = null;
-		Host.Build(() => { icon = new GameObject("Icon"); Host.Prefab(icon); Add<UISprite>(icon); });
+		var icon = Host.Prefab(new GameObject("Icon"));
+		icon.AddComponent<UISprite>();
 		var playerPrefab = PlayerPrefab(icon, false, ability);
 		playerPrefab.GetComponent<Player>().remotePlayerPrefab = PlayerPrefab(icon, true);
 		Host.Build(() =>
 		{
-			var cam = new GameObject("Main Camera");
-			cam.tag = "MainCamera";
-			cam.AddComponent<Camera>();
-			cam.AddComponent<PhotonView>();
-			Add<MoneyController>(cam);
-			var sounds = Add<SoundCollideCtrl>(new GameObject("SoundCollideCtrl"));
+			var cam = MainCamera();
+			var sounds = new GameObject("SoundCollideCtrl").AddComponent<SoundCollideCtrl>();
 			sounds.listener = cam.AddComponent<AudioListener>();
 			sounds.maxDistance = 100;
-			var gui = Add<GuiSoundsController>(new GameObject("GuiSounds"));
-			var channel = Child(gui.gameObject, "Channel", Vector3.zero);
-			channel.AddComponent<AudioSource>();
-			gui.channel = gui.chanelSpeechComment = gui.chanelSpeechPlayer = gui.chanelSpeechOther = Add<SoundsChannel>(channel);
-			cam.transform.position = new Vector3(0, 20, -10);
-			cam.transform.LookAt(Vector3.zero);
+			GuiSounds();
+			Ground();
+			new GameObject("GroupCtrl").AddComponent<GroupCtrl>();
+			Viewed<HealthSync>("HealthSync");
+			Viewed<WaveController>("WaveController");
+			Viewed<TowersController>("TowersController");
 
-			var ground = new GameObject("Ground");
-			ground.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
-			ground.transform.position = new Vector3(0, -0.5f, 0);
-			Add<GroupCtrl>(new GameObject("GroupCtrl"));
-			var hs = new GameObject("HealthSync"); Add<PhotonView>(hs); Add<HealthSync>(hs);
-			var wc = new GameObject("WaveController"); Add<PhotonView>(wc); Add<WaveController>(wc);
-			var tc = new GameObject("TowersController"); Add<PhotonView>(tc); Add<TowersController>(tc);
+			Guns(Settings("rifle", GunController.Type.middle, s.gunPrefab), Settings("sword", GunController.Type.sword, s.swordPrefab));
+			Viewed<GunAffectorsController>("GunAffectorsController").gunAffectorsList = new[] { new GunAffectorsController.GunAffectors { name = "crit", chance = 1f, affectorPrefabs = new[] { critPrefab } } };
 
-			var gc = Add<GunController>(new GameObject("GunController"));
-			gc.guns = new[] { Settings("rifle", GunController.Type.middle, s.gunPrefab), Settings("sword", GunController.Type.sword, s.swordPrefab) };
-			gc.defaultGun = "rifle";
-			var perks = new GameObject("GunAffectorsController"); Add<PhotonView>(perks);
-			Add<GunAffectorsController>(perks).gunAffectorsList = new[] { new GunAffectorsController.GunAffectors { name = "crit", chance = 1f, affectorPrefabs = new[] { critPrefab } } };
-
-			var eq = Add<Equipment>(new GameObject("Equipment"));
-			Equipment.This = eq;
+			Equipment.This = Go("Equipment").AddComponent<Equipment>();
 
 			s.spawn = new GameObject("Spawn0");
-			var gm = new GameObject("GameManager"); Add<PhotonView>(gm);
-			var manager = Add<GameManager>(gm);
+			var manager = Viewed<GameManager>("GameManager");
 			manager.playerPrefab = playerPrefab;
 			manager.teamSpawn1 = new[] { s.spawn };
 			manager.teamSpawn2 = new[] { s.spawn };
 			manager.spawnAI = false;
 
-			var stats = new GameObject("InGameStatisticCtrl"); Add<PhotonView>(stats); Add<InGameStatisticCtrl>(stats);
+			Viewed<InGameStatisticCtrl>("InGameStatisticCtrl");
 			var hud = new GameObject("HUD");
-			Add<NGUIHealthBarsController>(hud);
-			var map = Add<NGUIMiniMapController>(Child(hud, "MiniMap", Vector3.zero));
-			map.container = Add<UIWidget>(Child(map.gameObject, "Container", Vector3.zero));
-			map.basicMapSprite = Add<UISprite>(Child(map.gameObject, "Map", Vector3.zero));
+			hud.AddComponent<NGUIHealthBarsController>();
+			var map = Go("MiniMap", hud).AddComponent<NGUIMiniMapController>();
+			map.container = Go("Container", map.gameObject).AddComponent<UIWidget>();
+			map.basicMapSprite = Go("Map", map.gameObject).AddComponent<UISprite>();
 			map.leftButtomWorldPoint = new Vector2(-50, -50);
 			map.RightTopWorldPoint = new Vector2(50, 50);
-			var main = Add<NGUIMainHUD>(hud);
-			main.allowStartWithoutAvatar = true;
-			main.movementJoystick = Add<NGUIJoystick>(Child(hud, "MoveStick", Vector3.zero));
-			main.firingJoystick = Add<NGUIJoystick>(Child(hud, "FireStick", Vector3.zero));
-			main.fade = Child(hud, "Fade", Vector3.zero);
-			Add<UILabel>(Child(hud, "Label_Coins", Vector3.zero));
+			MainHud(hud, hud);
 
 			s.monster = Monster(new Vector3(0, 0, 10), GroupCtrl.BodyType.Mechanical, 100);
 			// The map's static units of the other team stand in Walls, which sets their team (1).
-			var walls = Add<Walls>(new GameObject("Walls"));
-			walls.wallsInfo.Add(Inspector(new Walls.WallInfo { team = 1, wall = s.monster }));
+			var walls = new GameObject("Walls").AddComponent<Walls>();
+			walls.wallsInfo.Add(new Walls.WallInfo { team = 1, wall = s.monster });
 		});
 		// The owned gun and the equipped loadout, as the menu left them.
 		var ids = new List<string>();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using static MatchScene;
 
 // Builds the parts of the match scene (scene 2) that the economy and victory jobs run on, as the scene holds
 // them: the main camera with MoneyController, the local player, both teams' MonsterKillers, the finish
@@ -17,49 +18,8 @@ public class EconomyScene
 	public GameObject teamStatsPrefab;
 	public List<GameObject> menuObjects = new List<GameObject>();
 
-	public static GameObject Go(string name, GameObject parent = null)
-	{
-		var go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent.transform;
-		return go;
-	}
-
-	// Some of the game's classes are internal to its assembly: reached by name.
-	public static Component Add(GameObject go, string type, params object[] fieldsAndValues)
-	{
-		var c = go.AddComponent(typeof(Player).Assembly.GetType(type));
-		for (int i = 0; i < fieldsAndValues.Length; i += 2) Set(c, (string)fieldsAndValues[i], fieldsAndValues[i + 1]);
-		return c;
-	}
-	public static void Set(object o, string field, object value) { o.GetType().GetField(field).SetValue(o, value); }
-	public static object Get(System.Type t, string member)
-	{
-		var p = t.GetProperty(member, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
-		return p != null ? p.GetValue(null) : t.GetField(member).GetValue(null);
-	}
-	public static object Get(string type, string member) { return Get(typeof(Player).Assembly.GetType(type), member); }
-
-	// Unity's serializer gives a script's serializable class fields an instance even without an initializer.
-	public static void Serialized(object script)
-	{
-		foreach (var f in script.GetType().GetFields())
-			if (f.GetValue(script) == null && (f.FieldType == typeof(LevelingFloat) || f.FieldType == typeof(LevelingInt)))
-				f.SetValue(script, System.Activator.CreateInstance(f.FieldType));
-	}
-
 	static UILabel Label(string name, GameObject parent) { return Go(name, parent).AddComponent<UILabel>(); }
 	static UISprite Sprite(string name, GameObject parent) { return Go(name, parent).AddComponent<UISprite>(); }
-
-	// The game's statics outlive a test's objects (Unity would have run OnDestroy on scene unload).
-	public static void ForgetOldScene()
-	{
-		Player.allPlayers.Clear();
-		Player.remotePlayers.Clear();
-		Bonus.allBonuses.Clear();
-		var counters = (List<MonsterKiller>)typeof(MonsterKiller).GetField("allCounters", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-		counters.Clear();
-		GameAnalyticsSDK.GameAnalytics.events.Clear();
-	}
 
 	// Errors and exceptions in the game's log, but for the player's missing gun (the gun is job 13's part).
 	public static List<string> Errors()
@@ -75,16 +35,10 @@ public class EconomyScene
 	// through PlayFabCtrl, reading the account's currencies and level as the menu does.
 	public static EconomyScene Start(string user, int team = 0)
 	{
-		ForgetOldScene();
+		GameAnalyticsSDK.GameAnalytics.events.Clear();
 		PhotonNetwork.offlineMode = true;
 		var s = new EconomyScene();
-		Host.RegisterScene(0, () =>
-		{
-			var net = Go("PhotonNet");
-			net.AddComponent<PhotonView>().viewID = 1;
-			net.AddComponent<PhotonNet>().teamID = team;
-			net.AddComponent<EventsHistory>();
-		});
+		Host.RegisterScene(0, () => Net().teamID = team);
 		Host.RegisterScene(1, () =>
 		{
 			Go("GameState").AddComponent<GameState>().state = GameState.State.InMenu;
@@ -94,9 +48,7 @@ public class EconomyScene
 			pf.debugLogToMonitor = false;
 			var lv = Go("Leveling").AddComponent<LevelingSystem>();
 			lv.levels = new[] { new Level(), new Level { pointsForLevelUp = 100 }, new Level { pointsForLevelUp = 200 }, new Level { pointsForLevelUp = 300 } };
-			lv.playerSkills = new LevelingParameter[0];
-			lv.towersSkills = new LevelingParameter[0];
-			Go("Guns").AddComponent<GunController>().guns = new GunController.GunSettings[0];
+			Go("Guns").AddComponent<GunController>();
 			s.menuObjects.Add(pf.gameObject);
 		});
 		Host.RegisterScene(2, () => s.Make(team));
@@ -148,46 +100,33 @@ public class EconomyScene
 		reinfButton.cost = Label("Cost", reinf);
 		reinfButton.spawnedPoints = new[] { Go("Dot1", reinf), Go("Dot2", reinf) };
 		foreach (var dot in reinfButton.spawnedPoints) dot.AddComponent<UISprite>();
-		var none = new GameObject[0];
-		Add(Go("Buttons"), "GameButtonPrefabs", "towers", none, "abilities", none, "aditionalAbilities", none, "weapons", none,
-			"perks", none, "skills", none, "smiles", none, "selection", selection, "reinforcements", new[] { reinf });
+		var buttons = Go("Buttons").AddComponent<GameButtonPrefabs>();
+		buttons.selection = selection;
+		buttons.reinforcements = new[] { reinf };
 
-		// Sounds: the GUI channels.
-		var sounds = Go("GuiSounds");
-		var gui = sounds.AddComponent<GuiSoundsController>();
-		gui.channel = Channel("Main", sounds);
-		gui.chanelSpeechComment = Channel("Comment", sounds);
-		gui.chanelSpeechPlayer = Channel("Player", sounds);
-		gui.chanelSpeechOther = Channel("Other", sounds);
+		GuiSounds();
+		Ground();
 
 		// Main camera: money and the camera manager.
-		cameraGo = Go("Main Camera");
-		cameraGo.tag = "MainCamera";
-		cameraGo.transform.position = new Vector3(0, 20, -10);
-		cameraGo.transform.rotation = Quaternion.Euler(60, 0, 0);
-		cameraGo.AddComponent<Camera>();
-		cameraGo.AddComponent<PhotonView>().viewID = 2;
-		money = cameraGo.AddComponent<MoneyController>();
+		cameraGo = MainCamera();
+		money = cameraGo.GetComponent<MoneyController>();
 		money.startSessionMouneyCount = 100;
 		money.moneyPerTick = 5;
 		money.moneyTickDelay = 2f;
-		var cm = cameraGo.AddComponent<CameraManager>();
-		cm.phontomePrefab = Host.Prefab(Go("Phantom"));
-		cm.phontomePrefab.AddComponent<Rigidbody>();
-		cm.playerModeConstrain = Go("PlayerModeConstrain");
+		CameraRig(cameraGo);
 
 		// The local player: GameManager puts a copy of the prefab at the team's spawn point.
 		var prefab = Host.Prefab(Go("Player"));
 		prefab.AddComponent<PhotonView>();
 		prefab.AddComponent<CapsuleCollider>();
-		// No gravity: the player stands still on the spawn point (walking on the map is job 12's part).
-		prefab.AddComponent<Rigidbody>().useGravity = false;
-		Add(prefab, "HealthPlayer", "myGroup", GroupCtrl.Group.Player, "drawHealth", false);
+		prefab.AddComponent<Rigidbody>();
+		var health = prefab.AddComponent<HealthPlayer>();
+		health.myGroup = GroupCtrl.Group.Player;
+		health.drawHealth = false;
 		var p = prefab.AddComponent<Player>();
 		p.remotePlayerPrefab = Host.Prefab(Go("RemotePlayer"));
-		p.autoAimingGroups = new Player.AutoAimingGroup[0];
 		prefab.AddComponent<PlayerMovementController>().rotationBone = prefab.transform;
-		Add(prefab, "PlayerBehaviourController");
+		prefab.AddComponent<PlayerBehaviourController>();
 		// Talents: a picked T_AbilityCooldown bonus makes ability cooldowns shorter per level, for 20 s.
 		var talentPrefab = Host.Prefab(Go("Talent_Cooldown"));
 		var talent = talentPrefab.AddComponent<TalentAbilityCooldownFactor>();
@@ -197,28 +136,19 @@ public class EconomyScene
 		var abilityPrefab = Host.Prefab(Go("AB_Dash"));
 		var ability = abilityPrefab.AddComponent<Ability>();
 		ability.abilityId = "AB_Dash";
-		Serialized(ability);
 		prefab.AddComponent<AbilityController>().abilities = new[] { new AbilityTemplate { abilityPrefab = abilityPrefab } };
 		prefab.AddComponent<PlayerBonusController>();
-		var gm = Go("GameManager");
-		gm.AddComponent<PhotonView>().viewID = 3;
-		var manager = gm.AddComponent<GameManager>();
+		var manager = Viewed<GameManager>("GameManager", 3);
 		manager.spawnAI = false;
 		manager.playerPrefab = prefab;
-		manager.teamSpawn1 = new[] { Go("Spawn_T0", gm) };
-		manager.teamSpawn2 = new[] { Go("Spawn_T1", gm) };
-		manager.teamSpawn2[0].transform.position = new Vector3(40, 0, 0);
-		var waves = Go("Waves");
-		waves.AddComponent<PhotonView>().viewID = 4;
-		var wc = waves.AddComponent<WaveController>();
-		wc.enemies = new GameObject[0];
-		wc.whoFlying = new GameObject[0];
+		manager.teamSpawn1 = new[] { Go("Spawn_T0", manager.gameObject) };
+		manager.teamSpawn2 = new[] { Go("Spawn_T1", manager.gameObject, new Vector3(40, 0, 0)) };
+		Viewed<WaveController>("Waves", 4);
 
 		// Victory points of both teams, at their bases.
 		for (int t = 0; t < 2; t++)
 		{
-			var go = Go("MonsterKiller_T" + t);
-			go.transform.position = new Vector3(t == 0 ? -20 : 60, 0, 0);
+			var go = Go("MonsterKiller_T" + t, null, new Vector3(t == 0 ? -20 : 60, 0, 0));
 			go.AddComponent<PhotonView>().viewID = 10 + t;
 			go.AddComponent<BoxCollider>().isTrigger = true;
 			var mk = go.AddComponent<MonsterKiller>();
@@ -234,43 +164,25 @@ public class EconomyScene
 		var gold = ctrl.AddComponent<PlayerLevelGold>();
 		gold.winGold = 200;
 		gold.lostGold = 50;
-		Add(ctrl, "PlayerLevelPoints", "winPoints", 150, "lostPoints", 40, "pointsPerLosedVictoryPoint", 0.5f);
-		var statGo = Go("Statistic", ctrl);
-		statGo.AddComponent<PhotonView>().viewID = 12;
-		statistic = statGo.AddComponent<InGameStatisticCtrl>();
+		var points = ctrl.AddComponent<PlayerLevelPoints>();
+		points.winPoints = 150;
+		points.lostPoints = 40;
+		points.pointsPerLosedVictoryPoint = 0.5f;
+		statistic = Viewed<InGameStatisticCtrl>("Statistic", 12, ctrl);
 		statistic.monsterGroups = new List<GroupCtrl.Group> { GroupCtrl.Group.Monster };
-		statistic.reinforcementGroups = new List<GroupCtrl.Group>();
 		statistic.playerGroups = new List<GroupCtrl.Group> { GroupCtrl.Group.Player };
-		statistic.towerGroups = new List<GroupCtrl.Group>();
-		var towers = Go("Towers");
-		towers.AddComponent<PhotonView>().viewID = 5;
-		var tc = towers.AddComponent<TowersController>();
-		tc.visibilityLayers = new string[0];
-		tc.autoSeedPoints = true;
-		var hs = Go("HealthSync", ctrl);
-		hs.AddComponent<PhotonView>().viewID = 14;
-		hs.AddComponent<HealthSync>();
-		var pause = Go("Pause", ctrl);
-		pause.AddComponent<PhotonView>().viewID = 13;
-		pause.AddComponent<PauseCtrl>();
+		Viewed<TowersController>("Towers", 5).autoSeedPoints = true;
+		Viewed<HealthSync>("HealthSync", 14, ctrl);
+		Viewed<PauseCtrl>("Pause", 13, ctrl);
 		var finish = ctrl.AddComponent<FinishGameCtrl>();
-		finish.t0winCameraPos = Go("T0Win", ctrl).transform;
-		finish.t0winCameraPos.position = new Vector3(-30, 0, 0);
-		finish.t1winCameraPos = Go("T1Win", ctrl).transform;
-		finish.t1winCameraPos.position = new Vector3(30, 0, 0);
+		finish.t0winCameraPos = Go("T0Win", ctrl, new Vector3(-30, 0, 0)).transform;
+		finish.t1winCameraPos = Go("T1Win", ctrl, new Vector3(30, 0, 0)).transform;
 		winVision = Go("FinishVision", ctrl);
 		winVision.AddComponent<MeshRenderer>();
 		finish.finishGameVision = winVision.AddComponent<FogOfWarPlaneVision>();
 		winVision.SetActive(false);
 
 		MakeHud();
-	}
-
-	static SoundsChannel Channel(string name, GameObject parent)
-	{
-		var go = Go(name, parent);
-		go.AddComponent<AudioSource>();
-		return go.AddComponent<SoundsChannel>();
 	}
 
 	void MakeHud()

@@ -11,7 +11,7 @@ public class EconomyTests : EngineTest
 		Health health = null;
 		Host.Build(() =>
 		{
-			var go = EconomyScene.Go(name);
+			var go = MatchScene.Go(name);
 			go.transform.position = at;
 			go.AddComponent<PhotonView>();
 			go.AddComponent<SphereCollider>();
@@ -53,16 +53,15 @@ public class EconomyTests : EngineTest
 		Host.RunFrames(1);
 		Assert.True(monster.IsDead());
 		Assert.Equal(m + 2 + 2 + 15, s.money.curMoneyCount);
-		Assert.Equal(1 + 1 + 10, PlayerLevelPointsAccumulated());
+		Assert.Equal(1 + 1 + 10, PlayerLevelPoints.accumulatedPoints);
 		Assert.Equal(3, PlayerLevelGold.accumulatedGold);
 		Assert.Equal(1, InGameStatisticCtrl.localPlayerStatistic.kills_Monsters);
 
 		// A gold mine on a point team 0 captured pays 10 a second (money ticks off from here).
 		s.money.moneyPerTick = 0;
-		var mine = EconomyScene.Go("GoldMine").AddComponent<GoldMine>();
+		var mine = MatchScene.Go("GoldMine").AddComponent<GoldMine>();
 		mine.goaldPerTick = 10;
 		mine.tickFrequency = 1;
-		mine.particles = new ParticleSystem[0];
 		var policy = mine.gameObject.AddComponent<ActiveGoldMineOnCaptured>();
 		policy.goldMines = new[] { mine };
 		Host.RunFrames(1);
@@ -74,15 +73,12 @@ public class EconomyTests : EngineTest
 		// Bonuses spawn where the player stands: each pick raises the cooldown talent's level.
 		Host.Build(() =>
 		{
-			var bonus = Host.Prefab(EconomyScene.Go("Bonus_Cooldown"));
+			var bonus = Host.Prefab(MatchScene.Go("Bonus_Cooldown"));
 			var col = bonus.AddComponent<SphereCollider>();
 			col.isTrigger = true;
 			bonus.AddComponent<Bonus>().talent = Talent.TalentType.T_AbilityCooldown;
-			var sync = EconomyScene.Go("Bonuses");
-			sync.AddComponent<PhotonView>().viewID = 20;
-			var point = EconomyScene.Go("BonusPoint", sync);
-			point.transform.position = s.playerGo.transform.position;
-			var bns = sync.AddComponent<BonusNetSync>();
+			var bns = MatchScene.Viewed<BonusNetSync>("Bonuses", 20);
+			var point = MatchScene.Go("BonusPoint", bns.gameObject, s.playerGo.transform.position);
 			bns.bonusPrefabs = new[] { bonus };
 			bns.spawnPoints = new[] { point.transform };
 			bns.spawnPeriod = 3;
@@ -106,19 +102,17 @@ public class EconomyTests : EngineTest
 		s.money.moneyPerTick = 0;
 		int m = s.money.curMoneyCount;
 
-		var stranger = EconomyScene.Go("Stranger");
+		var stranger = MatchScene.Go("Stranger");
 		Monster("Orc", new Vector3(5, 0, 0), 7).Kill(stranger);
 		Assert.Equal(m, s.money.curMoneyCount);
-		Assert.Equal(0, PlayerLevelPointsAccumulated());
+		Assert.Equal(0, PlayerLevelPoints.accumulatedPoints);
 
 		var goblin = Monster("Goblin", new Vector3(-5, 0, 0), 8);
 		goblin.Kill(s.playerGo);
 		goblin.Kill(s.playerGo);
 		Assert.Equal(m + 15, s.money.curMoneyCount);
-		Assert.Equal(10, PlayerLevelPointsAccumulated());
+		Assert.Equal(10, PlayerLevelPoints.accumulatedPoints);
 		Assert.Equal(3, PlayerLevelGold.accumulatedGold);
 		Assert.Empty(EconomyScene.Errors());
 	}
-
-	static int PlayerLevelPointsAccumulated() { return (int)EconomyScene.Get("PlayerLevelPoints", "accumulatedPoints"); }
 }

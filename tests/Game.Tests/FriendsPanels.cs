@@ -3,6 +3,7 @@ using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Chat;
 using PlayFab.Json;
 using UnityEngine;
+using static MenuScenes;
 
 // The friends, private chat and invitations panels as the menu scene holds them, built on the objects of the start's
 // scene 1 (MenuScenes) once the main panel is open; and a friend played by a second chat client of this process.
@@ -28,7 +29,6 @@ public static class FriendsPanels
 			Host.dataPath = dataFolder;
 			PlayerPrefs.DeleteAll();
 		}
-		PhotonChatCtrl.unreadedMessagesFrom.Clear();
 		Menu.SignUp(player);
 		Build();
 		Host.RunUntil(() => PhotonMatchCtrl.state == PhotonMatchCtrl.State.InPrivateRoom, 200);
@@ -41,34 +41,34 @@ public static class FriendsPanels
 		{
 			var main = MatchGamePanel.This;
 			var root = main.transform.parent;
-			monitor = MenuScenes.Make("PlayFabMonitor", root, typeof(UILabel), typeof(NGUIPlayFabMonitor)).GetComponent<UILabel>();
-			friendsButton = MenuScenes.Button("FriendsButton", main.transform, main, "OnFriends");
+			monitor = Make("PlayFabMonitor", root, typeof(UILabel), typeof(NGUIPlayFabMonitor)).GetComponent<UILabel>();
+			friendsButton = Button("FriendsButton", main.transform, main, "OnFriends");
 
 			var t = main.friends.transform;
 			friends = main.friends.AddComponent<FriendsPanel>();
-			friendName = MenuScenes.Input("FriendId", t);
+			friendName = Input("FriendId", t);
 			friends.friendId = friendName.label;
-			friends.frendsListGrid = MenuScenes.Make("Grid", t, typeof(UIGrid)).GetComponent<UIGrid>();
+			friends.frendsListGrid = Make("Grid", t, typeof(UIGrid)).GetComponent<UIGrid>();
 			friends.friendElementPrefab = main.chooseFriend.element;
-			friends.aboutChatMessage = MenuScenes.Make("AboutChat", t, typeof(UILabel));
-			addButton = MenuScenes.Button("Add", t, friends, "Add");
+			friends.aboutChatMessage = Make("AboutChat", t, typeof(UILabel));
+			addButton = Button("Add", t, friends, "Add");
 
-			var c = MenuScenes.Make("PrivateChat", t);
+			var c = Make("PrivateChat", t);
 			c.SetActive(false);
 			chat = c.AddComponent<PrivateChatPanel>();
 			chat.friendPanel = friends;
 			chat.matchPanel = main;
-			chat.scrollView = MenuScenes.Make("Scroll", c.transform, typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
-			chat.messagesLabel = MenuScenes.Label("Messages", chat.scrollView.transform);
-			chat.friendName = MenuScenes.Label("FriendName", c.transform);
-			message = MenuScenes.Input("Message", c.transform);
+			chat.scrollView = Make("Scroll", c.transform, typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+			chat.messagesLabel = Label("Messages", chat.scrollView.transform);
+			chat.friendName = Label("FriendName", c.transform);
+			message = Input("Message", c.transform);
 			chat.messageForSend = message.label;
-			sendButton = MenuScenes.Button("Send", c.transform, chat, "OnSend");
+			sendButton = Button("Send", c.transform, chat, "OnSend");
 			friends.privateChatPanel = chat;
 
-			var i = MenuScenes.Make("Invitations", root);
+			var i = Make("Invitations", root);
 			invitations = i.AddComponent<InvitationsPanel>();
-			invitations.grid = MenuScenes.Make("Grid", i.transform, typeof(UIGrid)).GetComponent<UIGrid>();
+			invitations.grid = Make("Grid", i.transform, typeof(UIGrid)).GetComponent<UIGrid>();
 			invitations.matchGamePanel = main;
 			invitations.badge = Badge();
 		});
@@ -77,19 +77,12 @@ public static class FriendsPanels
 	// The invitation badge (prefab): who invites, accept and decline buttons.
 	static GameObject Badge()
 	{
-		var badge = Host.Prefab(MenuScenes.Make("InviteBadge", null));
+		var badge = Host.Prefab(Make("InviteBadge", null));
 		var h = badge.AddComponent<InviteHandler>();
-		h.fromLabel = MenuScenes.Label("From", badge.transform);
-		MenuScenes.Button("Accept", badge.transform, h, "OnAccept");
-		MenuScenes.Button("Decline", badge.transform, h, "OnDecline");
+		h.fromLabel = Label("From", badge.transform);
+		Button("Accept", badge.transform, h, "OnAccept");
+		Button("Decline", badge.transform, h, "OnDecline");
 		return badge;
-	}
-
-	public static void Click(GameObject go)
-	{
-		UICamera.Notify(go, "OnPress", true);
-		UICamera.Notify(go, "OnPress", false);
-		UICamera.Notify(go, "OnClick", null);
 	}
 
 	public static FriendUnit Row(string userName)

@@ -15,18 +15,18 @@ public class FriendsTests : EngineTest
 		var bob = ChatFriend.Connect(bobId);
 
 		// Friends: add bob by name; the row shows him online.
-		FriendsPanels.Click(FriendsPanels.friendsButton);
+		MenuPanels.Press(FriendsPanels.friendsButton);
 		FriendsPanels.friendName.value = "bob";
-		FriendsPanels.Click(FriendsPanels.addButton);
+		MenuPanels.Press(FriendsPanels.addButton);
 		bob.client.SetOnlineStatus(ChatUserStatus.Online);
 		Assert.True(Host.RunUntil(() => FriendsPanels.Row("bob") != null && FriendsPanels.Row("bob").GetComponent<UILabel>().color == Color.green, 50));
 
 		// Private chat: alice writes to bob; bob's answer shows in the open chat.
-		FriendsPanels.Click(FriendsPanels.Row("bob").gameObject);
+		MenuPanels.Press(FriendsPanels.Row("bob").gameObject);
 		Assert.True(FriendsPanels.chat.gameObject.activeInHierarchy);
 		Assert.Equal("bob", FriendsPanels.chat.friendName.text);
 		FriendsPanels.message.value = "hi bob";
-		FriendsPanels.Click(FriendsPanels.sendButton);
+		MenuPanels.Press(FriendsPanels.sendButton);
 		Assert.True(Host.RunUntil(() => bob.received.Count == 1, 10));
 		Assert.Equal(new[] { "[@type-message@]", "hi bob", "alice" }, bob.received[0]);
 		bob.Send(aliceId, "[@type-message@]", "hello alice", "bob");
@@ -37,7 +37,7 @@ public class FriendsTests : EngineTest
 		string room = PhotonNetwork.room.name;
 		MatchGamePanel.This.OnInviteFriendT1(GameObject.Find("Invite1"));
 		var rows = MatchGamePanel.This.chooseFriend.grid.GetComponentsInChildren<FriendUnit>();
-		FriendsPanels.Click(System.Array.Find(rows, r => r.userName == "bob").gameObject);
+		MenuPanels.Press(System.Array.Find(rows, r => r.userName == "bob").gameObject);
 		Assert.True(Host.RunUntil(() => bob.received.Count == 2, 10));
 		Assert.Equal("[@type-invite@]", bob.received[1][0]);
 		var invite = JsonConvert.DeserializeObject<Dictionary<string, string>>(bob.received[1][1]);
@@ -50,7 +50,7 @@ public class FriendsTests : EngineTest
 		Assert.True(Host.RunUntil(() => FriendsPanels.invitations.grid.transform.childCount == 1, 10));
 		var badge = FriendsPanels.invitations.grid.transform.GetChild(0);
 		Assert.Equal("bob", badge.GetComponent<InviteHandler>().fromLabel.text);
-		FriendsPanels.Click(badge.Find("Accept").gameObject);
+		MenuPanels.Press(badge.Find("Accept").gameObject);
 		Assert.True(Host.RunUntil(() => PhotonNetwork.inRoom && PhotonNetwork.room.name == "bobs-room", 300));
 		Assert.Equal(2, PhotonNetwork.playerList.Length);
 	}
@@ -59,9 +59,9 @@ public class FriendsTests : EngineTest
 	public void AnUnknownNameIsAnErrorOnTheMonitorAndAddsNoRow()
 	{
 		FriendsPanels.SignUp("alice", null, dataFolder);
-		FriendsPanels.Click(FriendsPanels.friendsButton);
+		MenuPanels.Press(FriendsPanels.friendsButton);
 		FriendsPanels.friendName.value = "carol";
-		FriendsPanels.Click(FriendsPanels.addButton);
+		MenuPanels.Press(FriendsPanels.addButton);
 
 		Assert.True(Host.RunUntil(() => FriendsPanels.monitor.text.Contains("User not found: carol"), 10));
 		Host.RunFrames(3);
@@ -108,7 +108,7 @@ public class FriendsTests : EngineTest
 		Assert.True(unread.gameObject.activeSelf);
 		Assert.Equal("2", unread.text);
 
-		FriendsPanels.Click(FriendsPanels.Row("bob").gameObject);
+		MenuPanels.Press(FriendsPanels.Row("bob").gameObject);
 		Assert.Contains("[bob]: hi", FriendsPanels.chat.messagesLabel.text);
 		Assert.False(FriendsPanels.Row("bob").messageIcon.activeSelf);
 		Assert.Equal("1", unread.text);
@@ -132,7 +132,7 @@ public class FriendsTests : EngineTest
 
 		bob.Invite(aliceId, "carol", "room-c");
 		Assert.True(Host.RunUntil(() => badges.childCount == 2, 5));
-		FriendsPanels.Click(badges.GetChild(0).Find("Decline").gameObject);
+		MenuPanels.Press(badges.GetChild(0).Find("Decline").gameObject);
 		Host.Frame();
 		Assert.Equal("carol", badges.GetChild(0).GetComponent<InviteHandler>().fromLabel.text);
 	}
@@ -140,9 +140,9 @@ public class FriendsTests : EngineTest
 	// Opens the friends panel and adds bob by name; returns when his row shows.
 	static void AddBob()
 	{
-		FriendsPanels.Click(FriendsPanels.friendsButton);
+		MenuPanels.Press(FriendsPanels.friendsButton);
 		FriendsPanels.friendName.value = "bob";
-		FriendsPanels.Click(FriendsPanels.addButton);
+		MenuPanels.Press(FriendsPanels.addButton);
 		Host.RunUntil(() => FriendsPanels.Row("bob") != null, 20);
 	}
 }

@@ -71,8 +71,8 @@ public class GunTests : EngineTest
 		Health mech = null, bio = null;
 		Host.Build(() =>
 		{
-			mech = CombatScene.Add<Health>(new GameObject("mech")); mech.bodyType = GroupCtrl.BodyType.Mechanical;
-			bio = CombatScene.Add<Health>(new GameObject("bio")); bio.bodyType = GroupCtrl.BodyType.Biological;
+			mech = new GameObject("mech").AddComponent<Health>(); mech.bodyType = GroupCtrl.BodyType.Mechanical;
+			bio = new GameObject("bio").AddComponent<Health>(); bio.bodyType = GroupCtrl.BodyType.Biological;
 		});
 		var mults = new[]
 		{

@@ -3,6 +3,7 @@ using UnityEngine;
 // The match scene (scene 2) as it holds its core, for the match tests: PhotonNet (the boot scene's object, kept
 // across loads), GameManager with two spawn points per team, the main camera with CameraManager, the HUD's
 // joysticks, TouchCtrl, the team counters, and the player prefabs built of the game's own components.
+// Below, the parts that the other match scene builders (CombatScene, AIScene, EconomyScene, TowerScene, WaveScene) share.
 public static class MatchScene
 {
 	// Spawn points one unit above the ground, where a player's capsule (height 2) stands.
@@ -16,44 +17,26 @@ public static class MatchScene
 	// Builds PhotonNet as the boot scene holds it (it loads scene 1, the menu, left empty here) and registers scene 2.
 	public static void Boot()
 	{
-		// The game's own lists that OnDestroy would have emptied when the last test's objects went.
-		Player.allPlayers.Clear();
-		Player.remotePlayers.Clear();
-		PlayerAINet.defaultNet.Clear();
 		Host.RegisterScene(1, () => { });
 		Host.RegisterScene(2, Build);
 		Host.Build(() =>
 		{
-			var net = new GameObject("PhotonNet");
-			net.AddComponent<PhotonView>();
-			net.AddComponent<PhotonNet>();
-			net.AddComponent<EventsHistory>();
+			Net();
 
 			// The menu's skill table, kept across loads; no skills are levelled here.
-			var leveling = new GameObject("LevelingSystem").AddComponent<LevelingSystem>();
-			leveling.levels = new Level[0];
-			leveling.playerSkills = leveling.towersSkills = new LevelingParameter[0];
+			new GameObject("LevelingSystem").AddComponent<LevelingSystem>();
 
 			// The gun catalogue keeps itself across loads: one gun whose prefab holds a FireCtrl.
-			var guns = new GameObject("GunController").AddComponent<GunController>();
-			guns.defaultGun = guns.tutorialGun = "Rifle";
-			guns.guns = new[] { new GunController.GunSettings { name = "Rifle", unlocked = true, availablePerks = new GunController.StringProbability[0],
-				customPrototypes = new GunController.Prototype[0],
-				defaultPrototype = new GunController.Prototype { type = GunController.Type.middle, prefab = GunPrefab(),
-					clipSizeMin = 10, clipSizeMax = 10, damageMin = 10, damageMax = 10, reloadTimeMin = 1, reloadTimeMax = 1 } } };
+			Guns(Gun("Rifle", new GunController.Prototype { type = GunController.Type.middle, prefab = GunPrefab(),
+				clipSizeMin = 10, clipSizeMax = 10, damageMin = 10, damageMax = 10, reloadTimeMin = 1, reloadTimeMax = 1 })).tutorialGun = "Rifle";
 		});
 		Host.RunFrames(2);
 	}
 
-	// The game's internal classes (HealthPlayer, PlayerBehaviourController), added by type as a prefab holds them.
-	static System.Type Game(string name) { return typeof(Player).Assembly.GetType(name); }
-
 	static GameObject GunPrefab()
 	{
 		var gun = Host.Prefab(new GameObject("Rifle"));
-		var fire = gun.AddComponent<FireCtrl>();
-		fire.muzzleFlashsPrefabs = fire.bulletPrefab = new GameObject[0];
-		fire.muzzleFalshPoints = new Transform[0];
+		gun.AddComponent<FireCtrl>();
 		return gun;
 	}
 
@@ -65,12 +48,12 @@ public static class MatchScene
 		go.AddComponent<Rigidbody>();
 		go.AddComponent<NavMeshObstacle>();
 		go.AddComponent<PhotonView>();
-		((Health)go.AddComponent(Game("HealthPlayer"))).health = new LevelingFloat(100);
-		go.AddComponent<AffectorsReceiver>().visualOptions = new AffectorVisualOptions[0];
-		go.AddComponent<AbilityController>().abilities = new AbilityTemplate[0];
+		go.AddComponent<HealthPlayer>().health = new LevelingFloat(100);
+		go.AddComponent<AffectorsReceiver>();
+		go.AddComponent<AbilityController>();
 		go.AddComponent<TalentsManager>();
 		go.AddComponent<PlayerAnimationBase>();
-		go.AddComponent(Game("PlayerBehaviourController"));
+		go.AddComponent<PlayerBehaviourController>();
 		go.AddComponent<PlayerInputController>();
 		var move = go.AddComponent<PlayerMovementController>();
 		var guns = go.AddComponent<PlayerGunController>();
@@ -81,21 +64,10 @@ public static class MatchScene
 		player.addRespByTime = new Vector2(0, 10);
 		player.addRespByTime_time = new Vector2(0, 100);
 		player.addRespByLastDeath_time = new Vector2(0, 60);
-		player.autoAimingGroups = new Player.AutoAimingGroup[0];
 
-		var bone = new GameObject("Body");
-		bone.transform.SetParent(go.transform, false);
+		var bone = Go("Body", go);
 		move.rotationBone = bone.transform;
-		var gunPos = new GameObject("GunPosition");
-		gunPos.transform.SetParent(bone.transform, false);
-		guns.gunPosition = guns.gunFirePos = gunPos.transform;
-		return go;
-	}
-
-	static GameObject Point(string name, Vector3 at)
-	{
-		var go = new GameObject(name);
-		go.transform.position = at;
+		guns.gunPosition = guns.gunFirePos = Go("GunPosition", bone).transform;
 		return go;
 	}
 
@@ -103,89 +75,46 @@ public static class MatchScene
 	static void Build()
 	{
 		new GameObject("GameState").AddComponent<GameState>();
-		var ground = Point("Ground", new Vector3(0, -0.5f, 0)).AddComponent<BoxCollider>();
-		ground.size = new Vector3(200, 1, 200);
-		var groups = new GameObject("GroupCtrl").AddComponent<GroupCtrl>();
-		groups.canDamageGroups = groups.canTargetGroups = new GroupCtrl.GroupContact[0];
+		Ground();
+		new GameObject("GroupCtrl").AddComponent<GroupCtrl>();
 
-		var cam = new GameObject("Main Camera");
-		cam.tag = "MainCamera";
-		cam.transform.position = new Vector3(0, 20, -10);
-		cam.transform.rotation = Quaternion.Euler(60, 0, 0);
-		cam.AddComponent<Camera>();
-		cam.AddComponent<PhotonView>();
-		cam.AddComponent<MoneyController>();
-		var cameraManager = cam.AddComponent<CameraManager>();
+		var cam = MainCamera();
+		var cameraManager = CameraRig(cam);
 		var deathSounds = cam.AddComponent<DeathSoundsCtrl>();
 		deathSounds.listener = cam.AddComponent<AudioListener>();
-		deathSounds.sounds = new DeathSoundsCtrl.DeathSound[0];
 		deathSounds.maxDistance = 50f;
-		var phantom = Host.Prefab(new GameObject("CameraPhantom"));
-		phantom.AddComponent<Rigidbody>().useGravity = false;
-		cameraManager.phontomePrefab = phantom;
-		cameraManager.playerModeConstrain = new GameObject("PlayerModeConstrain");
 		cameraManager.followSpeed = cameraManager.followSpeedWhenTactic = 1f;
 
-		var local = PlayerPrefab(false);
-		var remote = PlayerPrefab(true);
-		local.GetComponent<Player>().remotePlayerPrefab = remote;
-		local.GetComponent<Player>().playerAIPrefab = remote.GetComponent<Player>().playerAIPrefab = AIPrefab();
+		var local = PlayerPrefab(false).GetComponent<Player>();
+		var remote = PlayerPrefab(true).GetComponent<Player>();
+		local.remotePlayerPrefab = remote.gameObject;
+		local.playerAIPrefab = remote.playerAIPrefab = Host.Prefab(Go("PlayerAI"));
+		local.playerAIPrefab.AddComponent<PlayerAI>();
 
-		var managerGo = new GameObject("GameManager");
-		managerGo.AddComponent<PhotonView>();
-		gameManager = managerGo.AddComponent<GameManager>();
-		gameManager.playerPrefab = local;
-		gameManager.teamSpawn1 = new[] { Point("Spawn0_0", team0Spawns[0]), Point("Spawn0_1", team0Spawns[1]) };
-		gameManager.teamSpawn2 = new[] { Point("Spawn1_0", team1Spawns[0]), Point("Spawn1_1", team1Spawns[1]) };
+		gameManager = Viewed<GameManager>("GameManager");
+		gameManager.playerPrefab = local.gameObject;
+		gameManager.teamSpawn1 = new[] { Go("Spawn0_0", null, team0Spawns[0]), Go("Spawn0_1", null, team0Spawns[1]) };
+		gameManager.teamSpawn2 = new[] { Go("Spawn1_0", null, team1Spawns[0]), Go("Spawn1_1", null, team1Spawns[1]) };
 
-		for (int team = 0; team < 2; team++)
-		{
-			var counter = new GameObject("MonsterKiller" + team);
-			counter.AddComponent<PhotonView>();
-			counter.AddComponent<MonsterKiller>().team = team;
-		}
-		new GameObject("WaveController").AddComponent<PhotonView>().gameObject.AddComponent<WaveController>();
-		var towers = new GameObject("TowersController");
-		towers.AddComponent<PhotonView>();
-		var towersCtrl = towers.AddComponent<TowersController>();
-		towersCtrl.visibilityLayers = new string[0];
-		towersCtrl.SeedPoints = new GameObject[0];
-		var sync = new GameObject("HealthSync");
-		sync.AddComponent<PhotonView>();
-		sync.AddComponent<HealthSync>().sendingPeriodInSeconds = 0.25f;
-		var statistic = new GameObject("InGameStatistic");
-		statistic.AddComponent<PhotonView>();
-		var stats = statistic.AddComponent<InGameStatisticCtrl>();
-		stats.monsterGroups = stats.playerGroups = new System.Collections.Generic.List<GroupCtrl.Group>();
-		stats.towerGroups = stats.reinforcementGroups = new System.Collections.Generic.List<GroupCtrl.Group>();
-		new GameObject("Walls").AddComponent<Walls>().wallsInfo = new System.Collections.Generic.List<Walls.WallInfo>();
-		var sounds = new GameObject("GuiSounds");
-		sounds.AddComponent<AudioSource>();
-		sounds.AddComponent<GuiSoundsController>().channel = sounds.AddComponent<SoundsChannel>();
+		for (int team = 0; team < 2; team++) Viewed<MonsterKiller>("MonsterKiller" + team).team = team;
+		Viewed<WaveController>("WaveController");
+		Viewed<TowersController>("TowersController");
+		Viewed<HealthSync>("HealthSync").sendingPeriodInSeconds = 0.25f;
+		Viewed<InGameStatisticCtrl>("InGameStatistic");
+		new GameObject("Walls").AddComponent<Walls>();
+		GuiSounds();
 		// The bots' waypoint net: one node at each base.
-		Point("AINode0", team0Spawns[0]).AddComponent<PlayerAINet>().team = 0;
-		Point("AINode1", team1Spawns[0]).AddComponent<PlayerAINet>().team = 1;
+		Go("AINode0", null, team0Spawns[0]).AddComponent<PlayerAINet>().team = 0;
+		Go("AINode1", null, team1Spawns[0]).AddComponent<PlayerAINet>().team = 1;
 
 		var hud = new GameObject("HUD");
-		var main = hud.AddComponent<NGUIMainHUD>();
-		main.allowStartWithoutAvatar = true;
-		main.fade = new GameObject("Fade");
-		main.fade.transform.SetParent(hud.transform, false);
-		new GameObject("Label_Coins").AddComponent<UILabel>().transform.SetParent(hud.transform, false);
-		movementJoystick = main.movementJoystick = new GameObject("MoveStick").AddComponent<NGUIJoystick>();
-		firingJoystick = main.firingJoystick = new GameObject("FireStick").AddComponent<NGUIJoystick>();
-		var respawnLabel = new GameObject("RespawnTime");
-		respawnLabel.transform.SetParent(hud.transform, false);
+		var main = MainHud(hud, hud);
+		movementJoystick = main.movementJoystick;
+		firingJoystick = main.firingJoystick;
+		var respawnLabel = Go("RespawnTime", hud);
 		respawnLabel.AddComponent<UILabel>();
 		respawnLabel.AddComponent<RespawnTimeVisualCtrl>();
 		new GameObject("TouchCtrl").AddComponent<TouchCtrl>();
-	}
-
-	static GameObject AIPrefab()
-	{
-		var go = Host.Prefab(new GameObject("PlayerAI"));
-		go.AddComponent<PlayerAI>();
-		return go;
 	}
 
 	// The match from the room to the frame where every player has loaded and inited (PhotonNet.LoadLevel(2)).
@@ -219,5 +148,104 @@ public static class MatchScene
 		PhotonNet.This.teamID = team;
 		GameState.OnStartGame();
 		Host.RunFrames(1);
+	}
+
+	// ---- Parts that every match scene builder uses ----
+
+	public static GameObject Go(string name, GameObject parent = null, Vector3 at = default(Vector3))
+	{
+		var go = new GameObject(name);
+		if (parent != null) go.transform.SetParent(parent.transform, false);
+		go.transform.localPosition = at;
+		return go;
+	}
+
+	// A scene object that RPCs reach: its PhotonView (scene view id; 0: none) and the script.
+	public static T Viewed<T>(string name, int viewID = 0, GameObject parent = null) where T : Component
+	{
+		var go = Go(name, parent);
+		go.AddComponent<PhotonView>().viewID = viewID;
+		return go.AddComponent<T>();
+	}
+
+	// PhotonNet as the boot scene holds it (kept across loads).
+	public static PhotonNet Net()
+	{
+		var net = Go("PhotonNet");
+		net.AddComponent<PhotonView>().viewID = 1;
+		var photonNet = net.AddComponent<PhotonNet>();
+		net.AddComponent<EventsHistory>();
+		return photonNet;
+	}
+
+	// The main camera looking down on the field, with the match's money.
+	public static GameObject MainCamera(int viewID = 2)
+	{
+		var cam = Go("Main Camera");
+		cam.tag = "MainCamera";
+		cam.transform.position = new Vector3(0, 20, -10);
+		cam.transform.rotation = Quaternion.Euler(60, 0, 0);
+		cam.AddComponent<Camera>();
+		cam.AddComponent<PhotonView>().viewID = viewID;
+		cam.AddComponent<MoneyController>();
+		return cam;
+	}
+
+	// The ground: a box of 400 x 400 whose top is at the given height.
+	public static GameObject Ground(float top = 0)
+	{
+		var ground = Go("Ground");
+		ground.transform.position = new Vector3(0, top - 0.5f, 0);
+		ground.AddComponent<BoxCollider>().size = new Vector3(400, 1, 400);
+		return ground;
+	}
+
+	// The main camera's CameraManager: its phantom prefab (a body that follows the player) and the player mode's bounds.
+	public static CameraManager CameraRig(GameObject cam)
+	{
+		var cm = cam.AddComponent<CameraManager>();
+		cm.phontomePrefab = Host.Prefab(Go("CameraPhantom"));
+		cm.phontomePrefab.AddComponent<Rigidbody>().useGravity = false;
+		cm.playerModeConstrain = Go("PlayerModeConstrain");
+		return cm;
+	}
+
+	// The GUI sounds: one channel serves the interface and the speech.
+	public static GuiSoundsController GuiSounds()
+	{
+		var go = Go("GuiSounds");
+		go.AddComponent<AudioSource>();
+		var gui = go.AddComponent<GuiSoundsController>();
+		gui.channel = gui.chanelSpeechComment = gui.chanelSpeechPlayer = gui.chanelSpeechOther = go.AddComponent<SoundsChannel>();
+		return gui;
+	}
+
+	// The fight HUD's NGUIMainHUD: the move and fire sticks and the coin label on ui, the fade on the HUD.
+	public static NGUIMainHUD MainHud(GameObject hud, GameObject ui)
+	{
+		var main = hud.AddComponent<NGUIMainHUD>();
+		main.allowStartWithoutAvatar = true;
+		main.fade = Go("Fade", hud);
+		Go("Label_Coins", ui).AddComponent<UILabel>();
+		main.movementJoystick = Go("MoveStick", ui).AddComponent<NGUIJoystick>();
+		main.firingJoystick = Go("FireStick", ui).AddComponent<NGUIJoystick>();
+		return main;
+	}
+
+	// GunController with its catalogue of guns; the first is the default one.
+	public static GunController Guns(params GunController.GunSettings[] guns)
+	{
+		var gc = Go("GunController").AddComponent<GunController>();
+		gc.guns = guns;
+		gc.defaultGun = guns[0].name;
+		return gc;
+	}
+
+	// A gun of GunController's catalogue as the inspector holds it: its default prototype, no perks.
+	public static GunController.GunSettings Gun(string name, GunController.Prototype prototype, bool unlocked = true)
+	{
+		prototype.customPerks = new string[0];
+		return new GunController.GunSettings { name = name, unlocked = unlocked, defaultPrototype = prototype,
+			availablePerks = new GunController.StringProbability[0], customPrototypes = new GunController.Prototype[0] };
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using static MenuScenes;
 
 // The loadout, armory, shop and skills panels as the menu scene holds them, built on the objects of the start's
 // scene 1 (MenuScenes), with the button prefabs, gun prefabs and skill data the scene gives them.
@@ -22,11 +23,11 @@ public static class MenuPanels
 	// Scene 1 as MenuScenes builds it plus these panels; then scene 0 is loaded as Menu.Start does.
 	public static void Start()
 	{
-		MenuScenes.Register();
+		Register();
 		var menuScene = (Action)Delegate.CreateDelegate(typeof(Action), typeof(MenuScenes).GetMethod("MenuScene", BindingFlags.NonPublic | BindingFlags.Static));
 		Host.RegisterScene(1, () => { menuScene(); Build(); });
 		Application.LoadLevel(0);
-		Host.RunUntil(() => MenuScenes.userPanel != null, 100);
+		Host.RunUntil(() => userPanel != null, 100);
 		Host.Frame();
 	}
 
@@ -34,8 +35,8 @@ public static class MenuPanels
 	public static void Open(string signUpName = null)
 	{
 		Start();
-		if (signUpName != null) Menu.Press(MenuScenes.signUpButton, signUpName, "secret1");
-		if (Menu.Outcome() != "main") throw new Exception("login failed: " + MenuScenes.userPanel.alertLabel.text);
+		if (signUpName != null) Menu.Press(signUpButton, signUpName, "secret1");
+		if (Menu.Outcome() != "main") throw new Exception("login failed: " + userPanel.alertLabel.text);
 		Host.RunUntil(() => loadout.gameObject.activeInHierarchy && loadoutButton.GetComponent<UIButton>().isEnabled, 300);
 	}
 
@@ -52,7 +53,8 @@ public static class MenuPanels
 		Host.Frame();
 	}
 
-	static void Press(GameObject go)
+	// A full NGUI click (press, release, click), no frame run.
+	public static void Press(GameObject go)
 	{
 		UICamera.Notify(go, "OnPress", true);
 		UICamera.Notify(go, "OnPress", false);
@@ -62,13 +64,13 @@ public static class MenuPanels
 	// Presses on a button, moves the pointer up by the given screen pixels and releases it over the target (or nothing).
 	public static void Drag(GameObject go, float up, GameObject target)
 	{
-		Input.mousePosition = new Vector3(640, 200);
-		Input.SetMouseButton(0, true);
+		UnityEngine.Input.mousePosition = new Vector3(640, 200);
+		UnityEngine.Input.SetMouseButton(0, true);
 		UICamera.Notify(go, "OnPress", true);
 		Host.Frame();
-		Input.mousePosition = new Vector3(640, 200 + up);
+		UnityEngine.Input.mousePosition = new Vector3(640, 200 + up);
 		Host.Frame();
-		Input.SetMouseButton(0, false);
+		UnityEngine.Input.SetMouseButton(0, false);
 		UICamera.hoveredObject = target;
 		UICamera.Notify(go, "OnPress", false);
 		Host.Frame();
@@ -82,21 +84,21 @@ public static class MenuPanels
 
 	static void Build()
 	{
-		var main = MenuScenes.mainPanel.GetComponent<MatchGamePanel>();
-		var root = MenuScenes.mainPanel.transform.parent;
-		prefabs = MenuScenes.Make("Prefabs", null).transform;
+		var main = mainPanel.GetComponent<MatchGamePanel>();
+		var root = mainPanel.transform.parent;
+		prefabs = Make("Prefabs", null).transform;
 		Host.Prefab(prefabs.gameObject);
-		MenuScenes.Make("UICamera", root, typeof(Camera), typeof(UICamera));
+		Make("UICamera", root, typeof(Camera), typeof(UICamera));
 		Controllers();
 		ButtonPrefabs();
 		Loadout(main);
 		Armory(main);
 		Shop(main);
 		Skills(main, root);
-		loadoutButton = MenuScenes.Button("LoadoutButton", main.transform, main, "OnEquipmentToCommonSlots");
-		armoryButton = MenuScenes.Button("ArmoryButton", main.transform, main, "OnArmory");
-		shopButton = MenuScenes.Button("ShopButton", main.transform, main, "OnShop");
-		skillsButton = MenuScenes.Button("SkillsButton", main.transform, main, "OnSkills");
+		loadoutButton = Button("LoadoutButton", main.transform, main, "OnEquipmentToCommonSlots");
+		armoryButton = Button("ArmoryButton", main.transform, main, "OnArmory");
+		shopButton = Button("ShopButton", main.transform, main, "OnShop");
+		skillsButton = Button("SkillsButton", main.transform, main, "OnSkills");
 	}
 
 	// The level table, the skills, and the gun classes' prefabs and unlock levels, as the scene's controllers hold them.
@@ -128,30 +130,25 @@ public static class MenuPanels
 
 	static void ButtonPrefabs()
 	{
-		var type = typeof(SelectEquipment).Assembly.GetType("GameButtonPrefabs");
-		var reg = MenuScenes.Make("GameButtonPrefabs", null).AddComponent(type);
-		Action<string, object> set = (f, v) => type.GetField(f).SetValue(reg, v);
-		set("towers", new[] { TowerButton("Turret", global::Tower.Type.Type_Turret, 0), TowerButton("Rocket", global::Tower.Type.Type_Rocket, 0), TowerButton("Bomb", global::Tower.Type.Type_Bomb, 2), TowerButton("Gum", global::Tower.Type.Type_Gum, 0) });
-		set("abilities", new[] { Ability("Heal", 0), Ability("Shield", 0), Ability("Meteor", 2) });
-		set("aditionalAbilities", new GameObject[0]);
-		set("reinforcements", new[] { Reinforcement("Knights", 0), Reinforcement("Archers", 0) });
-		set("weapons", new[] { Weapon("Machinegun"), Weapon("Shotgun"), Weapon("Sword") });
-		set("perks", new GameObject[0]);
-		set("skills", new[] { SkillButton("btn_skill_health"), SkillButton("btn_skill_speed"), SkillButton("btn_skill_tower") });
-		set("smiles", new GameObject[0]);
-		set("selection", Prefab("selection_sprite", typeof(UISprite)));
+		var reg = Make("GameButtonPrefabs", null).AddComponent<GameButtonPrefabs>();
+		reg.towers = new[] { TowerButton("Turret", global::Tower.Type.Type_Turret, 0), TowerButton("Rocket", global::Tower.Type.Type_Rocket, 0), TowerButton("Bomb", global::Tower.Type.Type_Bomb, 2), TowerButton("Gum", global::Tower.Type.Type_Gum, 0) };
+		reg.abilities = new[] { Ability("Heal", 0), Ability("Shield", 0), Ability("Meteor", 2) };
+		reg.reinforcements = new[] { Reinforcement("Knights", 0), Reinforcement("Archers", 0) };
+		reg.weapons = new[] { Weapon("Machinegun"), Weapon("Shotgun"), Weapon("Sword") };
+		reg.skills = new[] { SkillButton("btn_skill_health"), SkillButton("btn_skill_speed"), SkillButton("btn_skill_tower") };
+		reg.selection = Prefab("selection_sprite", typeof(UISprite));
 	}
 
 	static GameObject Prefab(string name, params Type[] components)
 	{
-		return MenuScenes.Make(name, prefabs, components);
+		return Make(name, prefabs, components);
 	}
 
 	static T Handler<T>(string name, int unlockLevel) where T : UIHandler
 	{
 		var go = Prefab(name, typeof(UISprite), typeof(UIButton), typeof(BoxCollider));
-		var lockSprite = MenuScenes.Make("Lock", go.transform, typeof(UISprite));
-		MenuScenes.Label("LockLabel", lockSprite.transform);
+		var lockSprite = Make("Lock", go.transform, typeof(UISprite));
+		Label("LockLabel", lockSprite.transform);
 		var h = go.AddComponent<T>();
 		h.unlockLevel = unlockLevel;
 		return h;
@@ -161,7 +158,6 @@ public static class MenuPanels
 	{
 		var h = Handler<TowerUIHandler>("Tower" + name, level);
 		h.towerType = type;
-		h.spawnedPoints = new GameObject[0];
 		return h.gameObject;
 	}
 
@@ -169,9 +165,9 @@ public static class MenuPanels
 	{
 		var h = Handler<AbilityUIHandler>("Ability" + id, level);
 		h.abilityId = id;
-		h.timerLabel = MenuScenes.Label("Timer", h.transform);
-		h.mainSprite = MenuScenes.Make("Main", h.transform, typeof(UISprite)).GetComponent<UISprite>();
-		h.backSprite = MenuScenes.Make("Back", h.transform, typeof(UISprite)).GetComponent<UISprite>();
+		h.timerLabel = Label("Timer", h.transform);
+		h.mainSprite = Make("Main", h.transform, typeof(UISprite)).GetComponent<UISprite>();
+		h.backSprite = Make("Back", h.transform, typeof(UISprite)).GetComponent<UISprite>();
 		return h.gameObject;
 	}
 
@@ -179,8 +175,7 @@ public static class MenuPanels
 	{
 		var h = Handler<ReinforcementUIHandler>("Reinforcement" + id, level);
 		h.id = id;
-		h.cost = MenuScenes.Label("Cost", h.transform);
-		h.spawnedPoints = new GameObject[0];
+		h.cost = Label("Cost", h.transform);
 		return h.gameObject;
 	}
 
@@ -189,11 +184,11 @@ public static class MenuPanels
 		var h = Handler<WeaponUIHandler>("Weapon" + id, 0);
 		h.gameObject.AddComponent<DescriptionUnit>();
 		h.id = id;
-		h.perkPos1 = MenuScenes.Make("Perk1", h.transform).transform;
-		h.perkPos2 = MenuScenes.Make("Perk2", h.transform).transform;
-		h.starsPos = MenuScenes.Make("Stars", h.transform);
-		h.sourceBack = MenuScenes.Make("SourceBack", h.transform, typeof(UISprite));
-		var action = MenuScenes.Make("Action", h.transform, typeof(UIButton));
+		h.perkPos1 = Make("Perk1", h.transform).transform;
+		h.perkPos2 = Make("Perk2", h.transform).transform;
+		h.starsPos = Make("Stars", h.transform);
+		h.sourceBack = Make("SourceBack", h.transform, typeof(UISprite));
+		var action = Make("Action", h.transform, typeof(UIButton));
 		h.actionButton = action.GetComponent<UIButton>();
 		return h.gameObject;
 	}
@@ -204,8 +199,8 @@ public static class MenuPanels
 		var h = Handler<SkillUIHandler>(id, 0);
 		h.skillID = id;
 		var s = h.gameObject.AddComponent<AdjustSingleSkill>();
-		s.name = MenuScenes.Label("Name", h.transform);
-		s.backGround = MenuScenes.Make("Background", h.transform, typeof(UISprite), typeof(UIButton));
+		s.name = Label("Name", h.transform);
+		s.backGround = Make("Background", h.transform, typeof(UISprite), typeof(UIButton));
 		s.backGround.GetComponent<UIButton>().tweenTarget = s.backGround;
 		s.infoButtonsPrefabs = new[] { Prefab("Info" + id, typeof(UISprite)) };
 		h.GetComponent<UIButton>().onClick.Add(new EventDelegate(s, "OnSelect"));
@@ -214,15 +209,15 @@ public static class MenuPanels
 
 	static GameObject Slot(string name, Transform parent)
 	{
-		var slot = MenuScenes.Make(name, parent);
-		MenuScenes.Make("Empty", slot.transform, typeof(UISprite));
+		var slot = Make(name, parent);
+		Make("Empty", slot.transform, typeof(UISprite));
 		return slot;
 	}
 
 	static SelectEquipment.Selectable Selectable(string name, Transform parent)
 	{
-		var rootElement = MenuScenes.Make(name, parent);
-		var grid = MenuScenes.Make("Grid", rootElement.transform).AddComponent<UIGrid>();
+		var rootElement = Make(name, parent);
+		var grid = Make("Grid", rootElement.transform).AddComponent<UIGrid>();
 		grid.maxPerLine = 2;
 		grid.cellWidth = 100;
 		return new SelectEquipment.Selectable { name = name, grid = grid, rootElement = rootElement.transform };
@@ -230,7 +225,7 @@ public static class MenuPanels
 
 	static GameObject Scroll(string name, Transform parent)
 	{
-		var go = MenuScenes.Make(name, parent, typeof(TweenPosition));
+		var go = Make(name, parent, typeof(TweenPosition));
 		go.GetComponent<TweenPosition>().duration = 0.25f;
 		go.GetComponent<TweenPosition>().enabled = false;
 		go.AddComponent<PanelHider>();
@@ -239,7 +234,7 @@ public static class MenuPanels
 
 	static TemporaryWarning Warning(string name, Transform parent)
 	{
-		return MenuScenes.Make(name, parent, typeof(UILabel)).AddComponent<TemporaryWarning>();
+		return Make(name, parent, typeof(UILabel)).AddComponent<TemporaryWarning>();
 	}
 
 	static void Loadout(MatchGamePanel main)
@@ -248,7 +243,7 @@ public static class MenuPanels
 		var t = go.transform;
 		go.AddComponent<UIPanel>();
 		select = go.AddComponent<SelectEquipment>();
-		var list = MenuScenes.Make("EquipmentList", t, typeof(UIPanel));
+		var list = Make("EquipmentList", t, typeof(UIPanel));
 		select.talents = Selectable("Talents", list.transform);
 		select.abilities = Selectable("Abilities", list.transform);
 		select.towers = Selectable("Towers", list.transform);
@@ -262,31 +257,31 @@ public static class MenuPanels
 		select.scroll_Talents = Scroll("ScrollTalents", list.transform);
 		select.scroll_Abilities = Scroll("ScrollAbilities", list.transform);
 		select.scroll_Common = Scroll("ScrollCommon", list.transform);
-		select.abilityScaleAnchor = MenuScenes.Make("AbilityAnchor", t);
-		select.commonScaleAnchor = MenuScenes.Make("CommonAnchor", t);
-		select.talentScaleAnchor = MenuScenes.Make("TalentAnchor", t);
-		var description = MenuScenes.Make("Description", t).AddComponent<EquipmentDescriptionCtrl>();
-		description.titleLabel = MenuScenes.Label("Title", description.transform);
-		description.textLabel = MenuScenes.Label("Text", description.transform);
+		select.abilityScaleAnchor = Make("AbilityAnchor", t);
+		select.commonScaleAnchor = Make("CommonAnchor", t);
+		select.talentScaleAnchor = Make("TalentAnchor", t);
+		var description = Make("Description", t).AddComponent<EquipmentDescriptionCtrl>();
+		description.titleLabel = Label("Title", description.transform);
+		description.textLabel = Label("Text", description.transform);
 		select.descriptionCtrl = description;
-		select.acceptBtn = MenuScenes.Button("Accept", t, select, "OnClickAccept");
-		select.requiresLevelLabel = MenuScenes.Label("RequiresLevel", t);
-		select.selectedPos = MenuScenes.Make("SelectedPos", t).transform;
+		select.acceptBtn = Button("Accept", t, select, "OnClickAccept");
+		select.requiresLevelLabel = Label("RequiresLevel", t);
+		select.selectedPos = Make("SelectedPos", t).transform;
 		select.fullSlotsWarning = Warning("SlotsFull", t);
 		select.alreadySelectedWarning = Warning("AlreadySelected", t);
-		select.dragPanel = MenuScenes.Make("DragPanel", t, typeof(UIPanel)).GetComponent<UIPanel>();
+		select.dragPanel = Make("DragPanel", t, typeof(UIPanel)).GetComponent<UIPanel>();
 
 		loadout = go.AddComponent<CharacterEquipmentPanel>();
 		loadout.equip = select;
 		loadout.equipmentListPanel = list.GetComponent<UIPanel>();
-		loadout.noWeaponWarning = MenuScenes.Make("NoWeapon", t, typeof(UILabel));
-		loadoutBack = MenuScenes.Button("Back", list.transform, loadout, "ClickBack");
+		loadout.noWeaponWarning = Make("NoWeapon", t, typeof(UILabel));
+		loadoutBack = Button("Back", list.transform, loadout, "ClickBack");
 		list.SetActive(false);
 	}
 
 	static GameObject TweenButton(string name, Transform parent, MonoBehaviour target, string method)
 	{
-		var go = MenuScenes.Button(name, parent, target, method);
+		var go = Button(name, parent, target, method);
 		go.AddComponent<BoxCollider>();
 		go.AddComponent<TweenScale>().enabled = false;
 		return go;
@@ -294,12 +289,12 @@ public static class MenuPanels
 
 	static WeaponSliderCtrl Slider(string name, Transform parent)
 	{
-		var s = MenuScenes.Make(name, parent).AddComponent<WeaponSliderCtrl>();
+		var s = Make(name, parent).AddComponent<WeaponSliderCtrl>();
 		s.slider = s.gameObject.AddComponent<UISlider>();
-		s.thumb = MenuScenes.Make("Thumb", s.transform, typeof(UISprite));
-		s.minLabel = MenuScenes.Label("Min", s.transform);
-		s.maxLabel = MenuScenes.Label("Max", s.transform);
-		s.valueLabel = MenuScenes.Label("Value", s.transform);
+		s.thumb = Make("Thumb", s.transform, typeof(UISprite));
+		s.minLabel = Label("Min", s.transform);
+		s.maxLabel = Label("Max", s.transform);
+		s.valueLabel = Label("Value", s.transform);
 		return s;
 	}
 
@@ -307,54 +302,54 @@ public static class MenuPanels
 	{
 		var t = main.armory.transform;
 		armory = main.armory.AddComponent<ArmoryPanel>();
-		var screens = MenuScenes.Make("CraftMachineScreens", t, typeof(UIPanel)).AddComponent<CraftMachineScrinsPanel>();
-		screens.blueScreen = MenuScenes.Make("BlueScreen", screens.transform, typeof(UISprite));
-		screens.defaultScreen = MenuScenes.Make("DefaultScreen", screens.transform, typeof(UISprite));
-		screens.sliderIcons = new[] { MenuScenes.Make("Icon0", screens.transform, typeof(UISprite)).GetComponent<UISprite>() };
+		var screens = Make("CraftMachineScreens", t, typeof(UIPanel)).AddComponent<CraftMachineScrinsPanel>();
+		screens.blueScreen = Make("BlueScreen", screens.transform, typeof(UISprite));
+		screens.defaultScreen = Make("DefaultScreen", screens.transform, typeof(UISprite));
+		screens.sliderIcons = new[] { Make("Icon0", screens.transform, typeof(UISprite)).GetComponent<UISprite>() };
 		screens.gunIconNames = new[] { "icon_damage" };
 		screens.swordIconNames = new[] { "icon_sword_damage" };
 		armory.craftMachineScrinsPanel = screens;
-		armory.available2Craft = MenuScenes.Make("Available2Craft", t).AddComponent<UIGrid>();
-		var scroll = MenuScenes.Make("YourGunsScroll", t, typeof(UIPanel), typeof(UIScrollView));
+		armory.available2Craft = Make("Available2Craft", t).AddComponent<UIGrid>();
+		var scroll = Make("YourGunsScroll", t, typeof(UIPanel), typeof(UIScrollView));
 		armory.yourGunsScrollCtrl = scroll.AddComponent<ScrollViewCtrl>();
-		armory.yourGuns = MenuScenes.Make("YourGuns", scroll.transform).AddComponent<UIGrid>();
-		var craft = MenuScenes.Make("CraftGunPanel", t).AddComponent<CraftGunPanel>();
-		craft.gunNameLabel = MenuScenes.Label("GunName", craft.transform);
-		craft.priceLabel = MenuScenes.Label("Price", craft.transform);
+		armory.yourGuns = Make("YourGuns", scroll.transform).AddComponent<UIGrid>();
+		var craft = Make("CraftGunPanel", t).AddComponent<CraftGunPanel>();
+		craft.gunNameLabel = Label("GunName", craft.transform);
+		craft.priceLabel = Label("Price", craft.transform);
 		armory.craftPanel = craft;
 		craftButton = TweenButton("Craft", t, armory, "OnCraft");
 		armory.craftButton = craftButton.GetComponent<UIButton>();
 		sellButton = TweenButton("Sell", t, armory, "OnSell");
 		armory.sellButton = sellButton.GetComponent<UIButton>();
-		armory.requiresLevelLabel = MenuScenes.Label("RequiresLevel", t);
-		var money = MenuScenes.Make("Money", t).AddComponent<NGUICurrencyDisplay>();
-		money.moneyLabel = MenuScenes.Label("MO", money.transform);
-		money.detailsLabel = MenuScenes.Label("GD", money.transform);
+		armory.requiresLevelLabel = Label("RequiresLevel", t);
+		var money = Make("Money", t).AddComponent<NGUICurrencyDisplay>();
+		money.moneyLabel = Label("MO", money.transform);
+		money.detailsLabel = Label("GD", money.transform);
 		armory.money = money;
-		armory.gunName = MenuScenes.Label("GunName", t);
-		armory.description = MenuScenes.Label("Description", t);
-		armory.perksLabel = MenuScenes.Label("PerksLabel", t);
-		armory.perks = MenuScenes.Make("Perks", t).AddComponent<UIGrid>();
+		armory.gunName = Label("GunName", t);
+		armory.description = Label("Description", t);
+		armory.perksLabel = Label("PerksLabel", t);
+		armory.perks = Make("Perks", t).AddComponent<UIGrid>();
 		armory.damageSlider = Slider("Damage", t);
 		armory.clipSizeSlider = Slider("ClipSize", t);
 		armory.reloadingSlider = Slider("Reloading", t);
-		armory.weaponSpritePos = MenuScenes.Make("WeaponSpritePos", t);
-		var confirm = MenuScenes.Make("Confirm", t).AddComponent<NGUIConfirmWindow>();
-		confirm.label = MenuScenes.Label("Label", confirm.transform);
-		confirmYes = MenuScenes.Button("Yes", confirm.transform, confirm, "OnClickYes");
+		armory.weaponSpritePos = Make("WeaponSpritePos", t);
+		var confirm = Make("Confirm", t).AddComponent<NGUIConfirmWindow>();
+		confirm.label = Label("Label", confirm.transform);
+		confirmYes = Button("Yes", confirm.transform, confirm, "OnClickYes");
 		confirm.gameObject.SetActive(false);
 		armory.confirmWindow = confirm;
-		var stand = MenuScenes.Make("GunStand", t).AddComponent<ArmoryGunRTCtrl>();
-		stand.heavyGunPos = MenuScenes.Make("Heavy", stand.transform).transform;
-		stand.mediumGunPos = MenuScenes.Make("Medium", stand.transform).transform;
-		stand.shotgunGunPos = MenuScenes.Make("Shotgun", stand.transform).transform;
-		stand.meeleGunPos = MenuScenes.Make("Melee", stand.transform).transform;
+		var stand = Make("GunStand", t).AddComponent<ArmoryGunRTCtrl>();
+		stand.heavyGunPos = Make("Heavy", stand.transform).transform;
+		stand.mediumGunPos = Make("Medium", stand.transform).transform;
+		stand.shotgunGunPos = Make("Shotgun", stand.transform).transform;
+		stand.meeleGunPos = Make("Melee", stand.transform).transform;
 		stand.scaleTweens = new[] { stand.gameObject.AddComponent<TweenScale>() };
 		armory.gunRTCtrl = stand;
-		armory.tweenScaleExample = MenuScenes.Make("TweenExample", t).AddComponent<TweenScale>();
+		armory.tweenScaleExample = Make("TweenExample", t).AddComponent<TweenScale>();
 		armory.tweenScaleExample.enabled = false;
-		armoryToLoadout = MenuScenes.Button("Inventory", t, armory, "ClickInventory");
-		armoryBack = MenuScenes.Button("Back", t, armory, "ClickBack");
+		armoryToLoadout = Button("Inventory", t, armory, "ClickInventory");
+		armoryBack = Button("Back", t, armory, "ClickBack");
 	}
 
 	static GameObject Product(string id, string currency)
@@ -363,8 +358,8 @@ public static class MenuPanels
 		var h = go.AddComponent<ShopProductUIHandler>();
 		h.productId = id;
 		h.productCurrencyName = currency;
-		h.priceObj = MenuScenes.Make("Price", go.transform, typeof(UIWidget));
-		MenuScenes.Label("PriceLabel", h.priceObj.transform);
+		h.priceObj = Make("Price", go.transform, typeof(UIWidget));
+		Label("PriceLabel", h.priceObj.transform);
 		return go;
 	}
 
@@ -372,38 +367,37 @@ public static class MenuPanels
 	{
 		var t = main.shop.transform;
 		shop = main.shop.AddComponent<ShopPanel>();
-		shop.scroll = MenuScenes.Make("Scroll", t, typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
-		shop.btnBuyPriceLabel = MenuScenes.Label("BuyPrice", t);
-		buyButton = shop.btnBuy = MenuScenes.Button("Buy", t, shop, "OnBuy");
-		shop.progressionSprite = MenuScenes.Make("Progress", t, typeof(UISprite));
-		shop.menuBtnPremium = MenuScenes.Make("TabPremium", t, typeof(UIButton));
-		shop.premiumDescription = MenuScenes.Make("PremiumDescription", t, typeof(UILabel));
+		shop.scroll = Make("Scroll", t, typeof(UIPanel), typeof(UIScrollView)).GetComponent<UIScrollView>();
+		shop.btnBuyPriceLabel = Label("BuyPrice", t);
+		buyButton = shop.btnBuy = Button("Buy", t, shop, "OnBuy");
+		shop.progressionSprite = Make("Progress", t, typeof(UISprite));
+		shop.menuBtnPremium = Make("TabPremium", t, typeof(UIButton));
+		shop.premiumDescription = Make("PremiumDescription", t, typeof(UILabel));
 		shop.premiumPrefabs = new[] { Product("Premium7Days", "MO") };
-		shop.menuBtnDetails = MenuScenes.Make("TabDetails", t, typeof(UIButton));
+		shop.menuBtnDetails = Make("TabDetails", t, typeof(UIButton));
 		shop.detailPrefabs = new[] { Product("DetailsPack", "MO") };
-		shop.menuBtnMoney = MenuScenes.Make("TabMoney", t, typeof(UIButton));
-		shop.moneyPrefabs = new GameObject[0];
-		shop.menuBtnWardrobe = MenuScenes.Make("TabWardrobe", t, typeof(UIButton));
+		shop.menuBtnMoney = Make("TabMoney", t, typeof(UIButton));
+		shop.menuBtnWardrobe = Make("TabWardrobe", t, typeof(UIButton));
 	}
 
 	static void Skills(MatchGamePanel main, Transform root)
 	{
-		var go = MenuScenes.Make("Skills", root);
+		var go = Make("Skills", root);
 		var t = go.transform;
 		skills = go.AddComponent<AdjustSkills>();
-		skills.nameLabel = MenuScenes.Label("Name", t);
-		var scroll = MenuScenes.Make("Scroll", t, typeof(UIPanel), typeof(UIScrollView));
+		skills.nameLabel = Label("Name", t);
+		var scroll = Make("Scroll", t, typeof(UIPanel), typeof(UIScrollView));
 		scroll.AddComponent<ScrollViewCtrl>().edges = new[] { 0, -600 };
 		skills.scrollView = scroll.GetComponent<UIScrollView>();
-		skills.gridAbility = MenuScenes.Make("PlayerSkills", scroll.transform).AddComponent<UIGrid>();
-		skills.gridTower = MenuScenes.Make("TowerSkills", scroll.transform).AddComponent<UIGrid>();
-		skills.description = MenuScenes.Label("Description", t);
-		skills.actionPointsNumber = MenuScenes.Label("Points", t);
-		skills.quitPanel = MenuScenes.Make("QuitPanel", t);
-		skillSaveAndQuit = MenuScenes.Button("SaveAndQuit", skills.quitPanel.transform, skills, "SaveAndQuit");
-		skills.infoButtonsGrid = MenuScenes.Make("InfoButtons", t).AddComponent<UIGrid>();
-		skillBuy = MenuScenes.Button("Buy", t, skills, "ClickBuy");
-		skillCancel = MenuScenes.Button("Cancel", t, skills, "ClickCancel");
+		skills.gridAbility = Make("PlayerSkills", scroll.transform).AddComponent<UIGrid>();
+		skills.gridTower = Make("TowerSkills", scroll.transform).AddComponent<UIGrid>();
+		skills.description = Label("Description", t);
+		skills.actionPointsNumber = Label("Points", t);
+		skills.quitPanel = Make("QuitPanel", t);
+		skillSaveAndQuit = Button("SaveAndQuit", skills.quitPanel.transform, skills, "SaveAndQuit");
+		skills.infoButtonsGrid = Make("InfoButtons", t).AddComponent<UIGrid>();
+		skillBuy = Button("Buy", t, skills, "ClickBuy");
+		skillCancel = Button("Cancel", t, skills, "ClickCancel");
 		go.SetActive(false);
 		main.skillsPanel = go;
 	}

@@ -2,12 +2,10 @@ using System.Linq;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using Xunit;
+using static MatchScene;
 
 public class NetworkSyncTests : EngineTest
 {
-	// RPCStream packs with BinaryFormatter: Game.csproj turns it on for the game; the test host needs the same switch.
-	static NetworkSyncTests() { System.AppContext.SetSwitch("System.Runtime.Serialization.EnableUnsafeBinaryFormatterSerialization", true); }
-
 	// This client in a room of the in-process server (master: it made the room).
 	static void EnterRoom()
 	{
@@ -29,12 +27,8 @@ public class NetworkSyncTests : EngineTest
 		PhotonSynchCtrl synch = null;
 		Host.Build(() =>
 		{
-			var history = new GameObject("EventsHistory");
-			history.AddComponent<PhotonView>().viewID = 1;
-			history.AddComponent<EventsHistory>();
-			var go = new GameObject("PhotonSynchCtrl");
-			go.AddComponent<PhotonView>().viewID = 2;
-			synch = go.AddComponent<PhotonSynchCtrl>();
+			Viewed<EventsHistory>("EventsHistory", 1);
+			synch = Viewed<PhotonSynchCtrl>("PhotonSynchCtrl", 2);
 		});
 		PhotonNet.SendMsg("OnFrontedStarted");
 		return synch;
@@ -50,8 +44,6 @@ public class NetworkSyncTests : EngineTest
 			point.uniqueName = name;
 			point.unlockKey = "key";
 			point.state = state;
-			point.teamActions = new GameObject[0];
-			point.captureStandPoints = new Transform[0];
 		});
 		return point;
 	}
@@ -70,25 +62,15 @@ public class NetworkSyncTests : EngineTest
 	// The match scene's state holders: waves, towers, walls (none of these built here), a capture point, a counter.
 	static void BuildMatch(string counterName, out CapturePoint point, out MonsterKiller counter)
 	{
-		CapturePoint.allPoints.Clear();
-		Player.allPlayers.Clear();
 		BuildNet();
 		point = BuildPoint("centre", CapturePoint.State.Lock);
 		MonsterKiller mk = null;
 		Host.Build(() =>
 		{
-			var waves = new GameObject("WaveController");
-			waves.AddComponent<PhotonView>().viewID = 3;
-			waves.AddComponent<WaveController>();
-			var towers = new GameObject("TowersController");
-			towers.AddComponent<PhotonView>().viewID = 4;
-			var tc = towers.AddComponent<TowersController>();
-			tc.SeedPoints = new GameObject[0];
-			tc.visibilityLayers = new string[0];
-			new GameObject("Walls").AddComponent<Walls>().wallsInfo = new System.Collections.Generic.List<Walls.WallInfo>();
-			var killer = new GameObject(counterName);
-			killer.AddComponent<PhotonView>().viewID = 5;
-			mk = killer.AddComponent<MonsterKiller>();
+			Viewed<WaveController>("WaveController", 3);
+			Viewed<TowersController>("TowersController", 4);
+			new GameObject("Walls").AddComponent<Walls>();
+			mk = Viewed<MonsterKiller>(counterName, 5);
 		});
 		counter = mk;
 	}
@@ -138,7 +120,6 @@ public class NetworkSyncTests : EngineTest
 	public void ReliableStreamCarriesCallsUntilAcknowledgedAndRunsThemOnce()
 	{
 		EnterRoom();
-		CapturePoint.allPoints.Clear();
 		BuildNet();
 		var point = BuildPoint("bridge", CapturePoint.State.Lock);
 		var other = PhotonHost.Join("match", "other", Props("pf-2", 1, 0));
@@ -180,9 +161,7 @@ public class NetworkSyncTests : EngineTest
 		GameObject gone = null;
 		Host.Build(() =>
 		{
-			var go = new GameObject("counter-" + System.Guid.NewGuid());
-			go.AddComponent<PhotonView>().viewID = 5;
-			counter = go.AddComponent<MonsterKiller>();
+			counter = Viewed<MonsterKiller>("counter-" + System.Guid.NewGuid(), 5);
 			gone = new GameObject("gone");
 			gone.AddComponent<PhotonView>().viewID = 6;
 		});
@@ -209,12 +188,7 @@ public class NetworkSyncTests : EngineTest
 	static PauseCtrl BuildPause()
 	{
 		PauseCtrl pause = null;
-		Host.Build(() =>
-		{
-			var go = new GameObject("PauseCtrl");
-			go.AddComponent<PhotonView>().viewID = 7;
-			pause = go.AddComponent<PauseCtrl>();
-		});
+		Host.Build(() => pause = Viewed<PauseCtrl>("PauseCtrl", 7));
 		return pause;
 	}
 
@@ -224,16 +198,10 @@ public class NetworkSyncTests : EngineTest
 		DisconnectionPanel panel = null;
 		Host.Build(() =>
 		{
-			var go = new GameObject("DisconnectionPanel");
-			panel = go.AddComponent<DisconnectionPanel>();
-			panel.activateContent = new GameObject("content");
-			panel.activateContent.transform.parent = go.transform;
+			panel = Go("DisconnectionPanel").AddComponent<DisconnectionPanel>();
+			panel.activateContent = Go("content", panel.gameObject);
 			for (int i = 0; i < 4; i++)
-			{
-				var label = new GameObject("name" + i).AddComponent<UILabel>();
-				label.transform.parent = panel.activateContent.transform;
-				panel.playersVisualInfos.Add(new DisconnectionPanel.PlayerVisualInfo { nameLabel = label });
-			}
+				panel.playersVisualInfos.Add(new DisconnectionPanel.PlayerVisualInfo { nameLabel = Go("name" + i, panel.activateContent).AddComponent<UILabel>() });
 		});
 		return panel;
 	}

@@ -29,7 +29,7 @@ public class NewsLibraryTests : EngineTest
 		Assert.Equal(new[] { "alice", "500", "1" }, new[] { panel.userName.text, panel.money.text, panel.levelNumber.text });
 		Assert.True(panel.newTitleNewsIndicator.activeSelf);
 
-		SettingsPanels.Click(SettingsPanels.libraryButton);
+		MenuPanels.Click(SettingsPanels.libraryButton);
 		var library = SettingsPanels.library;
 		Assert.True(library.gameObject.activeInHierarchy && library.tutorialPanel.activeSelf && !library.newsPanel.activeSelf);
 		Assert.True(library.newTitleNewsIndicator.activeSelf);
@@ -40,20 +40,20 @@ public class NewsLibraryTests : EngineTest
 		Assert.Equal(new[] { 0f, -200f }, units.Select(u => u.transform.localPosition.y).ToArray());
 		Assert.True(units[0].showLine && !units[1].showLine);
 
-		SettingsPanels.Click(library.categoryGrid.GetChild(1).gameObject);
+		MenuPanels.Click(library.categoryGrid.GetChild(1).gameObject);
 		Assert.Equal(new[] { "Gunner" }, Names(library.unitGrid));
 		Assert.Equal(Color.yellow, library.categoryGrid.GetChild(1).GetComponent<LibraryCategory>().nameLabel.color);
-		SettingsPanels.Click(library.categoryGrid.GetChild(0).gameObject);
+		MenuPanels.Click(library.categoryGrid.GetChild(0).gameObject);
 		Assert.Equal(new[] { "a", "b" }, Names(library.unitGrid).OrderBy(n => n).ToArray());
 		Assert.Same(units[0], library.unitGrid.GetChildList().First(t => t.name == "a").GetComponent<LibraryUnit>());
 
-		SettingsPanels.Click(library.newsBtn.gameObject);
+		MenuPanels.Click(library.newsBtn.gameObject);
 		var items = SettingsPanels.news.nesContainer.GetComponentsInChildren<TitleNewsUnit>();
 		Assert.Equal(new[] { "Welcome", "Armory open" }, items.Select(n => n.titleLabel.text).ToArray());
 		Assert.Equal(new[] { 0f, -200f }, items.Select(n => n.transform.localPosition.y).ToArray());
 		Assert.False(library.newTitleNewsIndicator.activeSelf);
 
-		SettingsPanels.Click(SettingsPanels.libraryBack);
+		MenuPanels.Click(SettingsPanels.libraryBack);
 		Assert.True(MenuScenes.mainPanel.activeSelf && PhotonNetwork.inRoom);
 		Assert.False(panel.newTitleNewsIndicator.activeSelf);
 	}
@@ -63,18 +63,17 @@ public class NewsLibraryTests : EngineTest
 	{
 		Open("alice");
 		Object.FindObjectOfType<LevelingSystem>().levels = new[] { new Level(), new Level { pointsForLevelUp = 100 }, new Level { pointsForLevelUp = 200 } };
-		var points = typeof(PlayerLevelGold).Assembly.GetType("PlayerLevelPoints");	// internal in the game
-		Host.Build(() => MenuScenes.Make("Rewards", null, typeof(PlayerLevelGold), points));
+		Host.Build(() => MenuScenes.Make("Rewards", null, typeof(PlayerLevelGold), typeof(PlayerLevelPoints)));
 		Host.Frame();
 		PlayerLevelGold.RegisterGold(40);
-		points.GetMethod("RegisterPoints").Invoke(null, new object[] { 250 });
+		PlayerLevelPoints.RegisterPoints(250);
 		PlayFabUserInfoCtrl.OnFinishGame();
 		var panel = MatchGamePanel.This;
 		Assert.True(Host.RunUntil(() => panel.money.text == "540", 20));
 		// 250 EX: 100 reach level 2, the other 150 fall short of the 200 for level 3.
 		Assert.Equal(1, PlayFabUserInfoCtrl.currentLevel);
-		SettingsPanels.Click(SettingsPanels.libraryButton);
-		SettingsPanels.Click(SettingsPanels.libraryBack);
+		MenuPanels.Click(SettingsPanels.libraryButton);
+		MenuPanels.Click(SettingsPanels.libraryBack);
 		Assert.Equal("2", panel.levelNumber.text);
 	}
 

@@ -146,13 +146,4 @@ public static class SettingsPanels
 	{
 		return new LibraryPanel.LibraryUnitSpecification { name = name, sortingName = sorting, description = name + " rules" };
 	}
-
-	// A full NGUI click: press, release, click.
-	public static void Click(GameObject go)
-	{
-		UICamera.Notify(go, "OnPress", true);
-		UICamera.Notify(go, "OnPress", false);
-		UICamera.Notify(go, "OnClick", null);
-		Host.Frame();
-	}
 }

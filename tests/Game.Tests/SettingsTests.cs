@@ -24,7 +24,7 @@ public class SettingsTests : EngineTest
 		Host.RunUntil(() => PhotonMatchCtrl.state == PhotonMatchCtrl.State.InPrivateRoom, 200);
 		Host.Frame();
 
-		SettingsPanels.Click(SettingsPanels.settingsButton);
+		MenuPanels.Click(SettingsPanels.settingsButton);
 		Assert.True(SettingsPanels.settings.gameObject.activeInHierarchy);
 		Assert.False(MenuScenes.mainPanel.activeSelf);
 		Assert.True(PhotonNetwork.inRoom);
@@ -35,9 +35,9 @@ public class SettingsTests : EngineTest
 		SettingsPanels.toggles.fogToggle.value = false;
 		SettingsPanels.toggles.graphicsQuality.value = 0.4f;
 		SettingsPanels.fxVolume.value = 0.5f;
-		SettingsPanels.Click(SettingsPanels.logOutButton);
+		MenuPanels.Click(SettingsPanels.logOutButton);
 		Assert.True(SettingsPanels.confirm.gameObject.activeSelf);
-		SettingsPanels.Click(SettingsPanels.confirmYes);
+		MenuPanels.Click(SettingsPanels.confirmYes);
 
 		Assert.True(MenuScenes.userPanel.gameObject.activeSelf);
 		Assert.False(MenuScenes.mainPanel.activeSelf || SettingsPanels.settings.gameObject.activeSelf);

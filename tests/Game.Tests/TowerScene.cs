@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using static MatchScene;
 
 // The towers' part of the match scene (scene 2) as the scene holds it, for the tower tests: the main camera looking
 // down with MoneyController, the terrain (layer 8), TowersController with one tower layer (10x10, nodes of 2 units)
@@ -20,13 +21,6 @@ public class TowerScene
 
 	public const int TurretPrice = 30, TurretUpgradePrice = 50, BombPrice = 20, StartMoney = 100;
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
 	// A turret prefab: TowerHealth first (its Awake adds the UnitBase that Turel's Awake looks up), the Tower, its
 	// controller and body, one attack point, and the gun (FireCtrl as towers use it) on a child.
 	public static GameObject TurretPrefab(int price, float damage)
@@ -46,11 +40,8 @@ public class TowerScene
 		go.AddComponent<TowerBehaviourCtrl>();
 		var body = go.AddComponent<SphereCollider>();
 		body.center = Vector3.up;
-		var point = Child(go, "attackPoint");
-		point.transform.localPosition = new Vector3(1.5f, 0, 0);
-		tower.attackPoints = new[] { point.transform };
-		var gun = Child(go, "gun");
-		gun.transform.localPosition = Vector3.up;
+		tower.attackPoints = new[] { Go("attackPoint", go, new Vector3(1.5f, 0, 0)).transform };
+		var gun = Go("gun", go, Vector3.up);
 		var fire = gun.AddComponent<FireCtrl>();
 		fire.forTower = true;
 		fire.spawnPoint = gun.transform;
@@ -58,9 +49,6 @@ public class TowerScene
 		fire.frequency = 2;
 		fire.UnlimitedAmmo = true;
 		fire.bulletSoundType = SoundCollideCtrl.BulletSoundType.None;
-		fire.bulletPrefab = new GameObject[0];
-		fire.muzzleFlashsPrefabs = new GameObject[0];
-		fire.muzzleFalshPoints = new Transform[0];
 		return go;
 	}
 
@@ -77,7 +65,6 @@ public class TowerScene
 		tower.price = new LevelingInt(price);
 		tower.buildingTime = new LevelingFloat(0.5f);
 		tower.towerRotationType = Turel.RotationType.RotType_None;
-		tower.attackPoints = new Transform[0];
 		go.AddComponent<TowerBehaviourCtrl>();
 		var bomb = go.AddComponent<TowerBomb>();
 		bomb.maxDamage = new LevelingFloat(50);
@@ -92,18 +79,16 @@ public class TowerScene
 
 	static GameObject Button(string name, GameObject parent = null)
 	{
-		var go = new GameObject(name);
-		if (parent != null) go.transform.SetParent(parent.transform, false);
+		var go = Go(name, parent);
 		go.AddComponent<UIButton>();
-		Child(go, "Label").AddComponent<UILabel>();
-		Child(go, "selection_sprite");
+		Go("Label", go).AddComponent<UILabel>();
+		Go("selection_sprite", go);
 		return go;
 	}
 
 	public static TowerScene Build()
 	{
 		var s = new TowerScene();
-		Player.allPlayers.Clear();
 		PhotonNetwork.offlineMode = true;
 		Host.Build(() =>
 		{
@@ -113,20 +98,16 @@ public class TowerScene
 			managers.AddComponent<PhotonView>().viewID = 900;
 			managers.AddComponent<EventsHistory>();
 			managers.AddComponent<HealthSync>();
-			managers.AddComponent<AIManager>().visibilityLayers = new string[0];
-			managers.AddComponent<WaveController>().whoFlying = new GameObject[0];
-			var groups = managers.AddComponent<GroupCtrl>();
-			groups.canDamageGroups = new GroupCtrl.GroupContact[0];
-			groups.canTargetGroups = new GroupCtrl.GroupContact[0];
+			managers.AddComponent<AIManager>();
+			managers.AddComponent<WaveController>();
+			managers.AddComponent<GroupCtrl>();
 			new GameObject("HealthBars").AddComponent<NGUIHealthBarsController>();
 
-			var cam = new GameObject("Main Camera");
-			cam.tag = "MainCamera";
+			var cam = MainCamera(901);
 			cam.transform.position = new Vector3(0, 20, 0);
 			cam.transform.rotation = Quaternion.Euler(90, 0, 0);
-			s.camera = cam.AddComponent<Camera>();
-			cam.AddComponent<PhotonView>().viewID = 901;
-			s.money = cam.AddComponent<MoneyController>();
+			s.camera = cam.GetComponent<Camera>();
+			s.money = cam.GetComponent<MoneyController>();
 			s.money.startSessionMouneyCount = StartMoney;
 			s.money.moneyTickDelay = 1000;
 
@@ -135,19 +116,13 @@ public class TowerScene
 			layer.AddComponent<BoxCollider>();
 			layer.AddComponent<MeshRenderer>();
 			// The terrain under everything, on layer 8 where a drag off the tower layers looks for the ground.
-			var ground = new GameObject("Ground");
-			ground.layer = 8;
-			ground.transform.position = new Vector3(0, -0.5f, 0);
-			ground.transform.localScale = new Vector3(100, 0.2f, 100);
-			ground.AddComponent<BoxCollider>();
-			s.seed = new GameObject("SeedPoint");
-			s.seed.transform.position = new Vector3(20, 0, 0);
+			Ground().layer = 8;
+			s.seed = Go("SeedPoint", null, new Vector3(20, 0, 0));
 			s.seed.AddComponent<SphereCollider>();
 			s.seed.AddComponent<TowerSeedPoint>();
 
-			var tc = new GameObject("TowersController");
-			tc.AddComponent<PhotonView>().viewID = 902;
-			s.towers = tc.AddComponent<TowersController>();
+			s.towers = Viewed<TowersController>("TowersController", 902);
+			var tc = s.towers.gameObject;
 			s.towers.towerLayers = new List<TowersController.TowerLayer> {
 				new TowersController.TowerLayer { layerMesh = layer, teamId = 0, permission = TowersController.LayerPermission.teammates } };
 			s.towers.cellSize = new Vector2(2f / 0.393701f, 2f / 0.393701f);
@@ -168,8 +143,7 @@ public class TowerScene
 			var root = ui.AddComponent<UIRoot>();
 			s.dragButton = Button("TowerButton", ui).AddComponent<TowerUIHandler>();
 			s.dragButton.towerType = Tower.Type.Type_Turret;
-			s.dragButton.spawnedPoints = new GameObject[0];
-			s.manipulate = Child(ui, "Manipulate").AddComponent<NGUIManipulateTower>();
+			s.manipulate = Go("Manipulate", ui).AddComponent<NGUIManipulateTower>();
 			s.manipulate.root = root;
 			s.manipulate.anchor = s.manipulate.transform;
 			s.manipulate.sellTowerPrefab = Host.Prefab(Button("Sell"));

@@ -12,7 +12,7 @@ public class VictoryTests : EngineTest
 		s.LoadMatch();
 		Host.Build(() =>
 		{
-			var cp = EconomyScene.Go("CapturePoint").AddComponent<VictoryPointsOnCaptured>();
+			var cp = MatchScene.Go("CapturePoint").AddComponent<VictoryPointsOnCaptured>();
 			cp.team = 1;
 			cp.victoryPoints = -10;
 			cp.tickTime = 1;
@@ -75,7 +75,7 @@ public class VictoryTests : EngineTest
 		Assert.Equal(localTeam, s.player.teamID);
 		Host.Build(() =>
 		{
-			var cp = EconomyScene.Go("CapturePoint").AddComponent<VictoryPointsOnCaptured>();
+			var cp = MatchScene.Go("CapturePoint").AddComponent<VictoryPointsOnCaptured>();
 			cp.team = drainedTeam;
 			cp.victoryPoints = -10;
 			cp.tickTime = 1;

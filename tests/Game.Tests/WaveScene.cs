@@ -1,15 +1,12 @@
-using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using static MatchScene;
 
 // Builds the parts of the match scene (scene 2) that waves, monsters and capture points need, as the scene and
-// the monster prefabs hold them. Several state classes are internal to the game assembly: they are added by name.
+// the monster prefabs hold them.
 public static class WaveScene
 {
-	// RPCStream packs with BinaryFormatter: Game.csproj turns it on for the game; the test host needs the same switch.
-	static WaveScene() { AppContext.SetSwitch("System.Runtime.Serialization.EnableUnsafeBinaryFormatterSerialization", true); }
-
 	public static string SourceFile([CallerFilePath] string path = "") { return path; }
 
 	// The wave file shipped beside the code (src/Waves.xml).
@@ -18,60 +15,34 @@ public static class WaveScene
 		get { return File.ReadAllText(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "src", "Waves.xml")); }
 	}
 
-	public static Component Add(GameObject go, string typeName)
+	// The match's managers: network sync, AI, waves (of the given monster prefabs), health sync, groups, health bars.
+	public static GameObject Managers(params GameObject[] enemies)
 	{
-		return go.AddComponent(typeof(AIEnemy).Assembly.GetType(typeName, true));
-	}
-
-	public static void Set(object target, string field, object value)
-	{
-		var t = target.GetType();
-		System.Reflection.FieldInfo f = null;
-		for (; f == null && t != null; t = t.BaseType)
-			f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-		f.SetValue(target, value);
-	}
-
-	// The match's managers: network sync, AI, waves, health sync, groups, health bars.
-	public static GameObject Managers()
-	{
-		// What the last match's OnDestroy would have done: drop its players and points from the game's static lists.
-		Player.allPlayers.RemoveAll(p => p == null);
-		global::CapturePoint.allPoints.RemoveAll(p => p == null);
-		var go = new GameObject("Managers");
+		var go = Go("Managers");
 		go.AddComponent<PhotonView>().viewID = 900;
 		go.AddComponent<EventsHistory>();
 		go.AddComponent<PhotonSynchCtrl>();
 		go.AddComponent<HealthSync>();
-		var ai = go.AddComponent<AIManager>();
-		ai.visibilityLayers = new string[0];
-		var wc = go.AddComponent<WaveController>();
-		wc.whoFlying = new GameObject[0];
-		var groups = go.AddComponent<GroupCtrl>();
-		groups.canDamageGroups = new GroupCtrl.GroupContact[0];
-		groups.canTargetGroups = new GroupCtrl.GroupContact[0];
-		var towers = go.AddComponent<TowersController>();
-		towers.SeedPoints = new GameObject[0];
-		towers.visibilityLayers = new string[0];
+		go.AddComponent<AIManager>();
+		go.AddComponent<WaveController>().enemies = enemies;
+		go.AddComponent<GroupCtrl>();
+		go.AddComponent<TowersController>();
 		var stats = go.AddComponent<InGameStatisticCtrl>();
 		stats.playerGroups = new System.Collections.Generic.List<GroupCtrl.Group> { GroupCtrl.Group.Player };
 		stats.reinforcementGroups = new System.Collections.Generic.List<GroupCtrl.Group> { GroupCtrl.Group.Reinforcement };
 		stats.monsterGroups = new System.Collections.Generic.List<GroupCtrl.Group> { GroupCtrl.Group.Monster };
 		stats.towerGroups = new System.Collections.Generic.List<GroupCtrl.Group> { GroupCtrl.Group.Tower };
-		var camera = new GameObject("Listener");
-		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>();
+		// Named as DeathSoundsCtrl looks its listener up.
+		var camera = MainCamera();
+		camera.name = "Listener";
 		camera.AddComponent<AudioListener>();
-		camera.AddComponent<PhotonView>();
-		var money = camera.AddComponent<MoneyController>();
+		var money = camera.GetComponent<MoneyController>();
 		money.startSessionMouneyCount = 0;
 		money.moneyPerTick = 0;
 		var sounds = go.AddComponent<DeathSoundsCtrl>();
-		sounds.sounds = new DeathSoundsCtrl.DeathSound[0];
 		sounds.maxDistance = 50f;
-		var ground = new GameObject("Ground");
-		ground.transform.position = new Vector3(0, -1.5f, 0);
-		ground.AddComponent<BoxCollider>().size = new Vector3(400, 1, 400);
+		// Units stand with their transforms at y = 0 (capsules of height 2 centred on them).
+		Ground(-1);
 		new GameObject("HealthBars").AddComponent<NGUIHealthBarsController>();
 		return go;
 	}
@@ -84,13 +55,11 @@ public static class WaveScene
 		go.AddComponent<Rigidbody>();
 		go.AddComponent<CapsuleCollider>();
 		go.AddComponent<NavMeshObstacle>();
-		var h = Add(go, "HealthPlayer");
-		Set(h, "drawHealth", false);
-		Set(h, "myGroup", GroupCtrl.Group.Player);
-		var body = new GameObject("body");
-		body.transform.parent = go.transform;
-		go.AddComponent<PlayerMovementController>().rotationBone = body.transform;
-		Add(go, "PlayerBehaviourController");
+		var h = go.AddComponent<HealthPlayer>();
+		h.drawHealth = false;
+		h.myGroup = GroupCtrl.Group.Player;
+		go.AddComponent<PlayerMovementController>().rotationBone = Go("body", go).transform;
+		go.AddComponent<PlayerBehaviourController>();
 		go.AddComponent<Player>();
 		return Host.Prefab(go);
 	}
@@ -98,8 +67,7 @@ public static class WaveScene
 	// GameManager with the team 0 spawn point: it spawns the local player there.
 	public static GameManager Match(Vector3 spawn0)
 	{
-		var point = new GameObject("Spawn0");
-		point.transform.position = spawn0;
+		var point = Go("Spawn0", null, spawn0);
 		var gm = new GameObject("GameManager").AddComponent<GameManager>();
 		gm.teamSpawn1 = new[] { point };
 		gm.teamSpawn2 = new[] { point };
@@ -125,24 +93,19 @@ public static class WaveScene
 
 	public static Walls.WallInfo Wall(int team, Vector3 pos, float health = 100f)
 	{
-		var wall = new GameObject("Wall");
-		wall.transform.position = pos;
+		var wall = Go("Wall", null, pos);
 		wall.AddComponent<BoxCollider>();
 		wall.AddComponent<StaticBehaviourCtrl>();
 		var h = wall.AddComponent<Health>();
 		h.health = new LevelingFloat(health);
 		h.myGroup = GroupCtrl.Group.Wall;
 		h.drawHealth = false;
-		var stand = new GameObject("WallStand");
-		stand.transform.position = pos + new Vector3(-1, 0, 0);
-		return new Walls.WallInfo { team = team, wall = wall, movePoints = new[] { stand } };
+		return new Walls.WallInfo { team = team, wall = wall, movePoints = new[] { Go("WallStand", null, pos + new Vector3(-1, 0, 0)) } };
 	}
 
 	public static Waypoint Point(string name, Vector3 pos, params Waypoint[] next)
 	{
-		var go = new GameObject(name);
-		go.transform.position = pos;
-		var wp = go.AddComponent<Waypoint>();
+		var wp = Go(name, null, pos).AddComponent<Waypoint>();
 		wp.canMoveTo = next;
 		return wp;
 	}
@@ -163,27 +126,23 @@ public static class WaveScene
 		var melee = go.AddComponent<MeleeAttack>();
 		melee.damage = new LevelingFloat(10);
 		melee.attackFrequency = 2f;
-		melee.muzzleFlashsPrefabs = new GameObject[0];
-		melee.muzzleFalshPoints = new Transform[0];
-		var model = new GameObject("model");
-		model.transform.parent = go.transform;
+		var model = Go("model", go);
 		var anim = model.AddComponent<Animation>();
 		var ma = model.AddComponent<MeleeAnimation>();
 		ma.anim = anim;
 		ma.idle = Clip(anim, "idle");
 		ma.run = Clip(anim, "run");
 		ma.attack = Clip(anim, "attack");
-		ma.attackVariants = new MeleeAnimation.AnimVariation[0];
 		var move = go.AddComponent<MoveState>();
 		move.priority = 0;
 		if (!attacks)
 			return Host.Prefab(go);
-		Set(Add(go, "CapturePointState"), "priority", 1);
-		Set(Add(go, "AttackDoorState"), "priority", 2);
-		Set(Add(go, "AttackTowerState"), "priority", 3);
-		var attack = Add(go, "AttackPlayerState");
-		Set(attack, "priority", 4);
-		Set(attack, "vetoIfNotVisible", 0f);
+		go.AddComponent<CapturePointState>().priority = 1;
+		go.AddComponent<AttackDoorState>().priority = 2;
+		go.AddComponent<AttackTowerState>().priority = 3;
+		var attack = go.AddComponent<AttackPlayerState>();
+		attack.priority = 4;
+		attack.vetoIfNotVisible = 0f;
 		return Host.Prefab(go);
 	}
 
@@ -192,7 +151,6 @@ public static class WaveScene
 	{
 		var wb = new GameObject("Waves").AddComponent<WaveBehaviour>();
 		wb.infoAsset = new TextAsset(xml);
-		wb.routes = new Routes();
 		wb.routes.points = new[] {
 			new Routes.TeamPoints { teamPoints = new[] { new Routes.Points { startPoints = new[] { team0Start }, enemies = monsters } } },
 			new Routes.TeamPoints { teamPoints = new[] { new Routes.Points { startPoints = new[] { team1Start }, enemies = monsters } } },
@@ -207,7 +165,6 @@ public static class WaveScene
 		wb.infoAsset = new TextAsset(xml);
 		wb.duplicateForTeams = false;
 		wb.forTeam = team;
-		wb.routes = new Routes();
 		wb.routes.points = new[] { new Routes.TeamPoints { teamPoints = new[] { new Routes.Points { startPoints = new[] { start }, enemies = monsters } } } };
 		return wb;
 	}
@@ -215,9 +172,7 @@ public static class WaveScene
 	// A capture point with one action holder per team (where the *OnCaptured policies go) and one stand point.
 	public static CapturePoint CapturePoint(string name, Vector3 pos)
 	{
-		var go = new GameObject(name);
-		go.transform.position = pos;
-		var cp = go.AddComponent<CapturePoint>();
+		var cp = Go(name, null, pos).AddComponent<CapturePoint>();
 		cp.uniqueName = name;
 		cp.playerCaptureSpeed = 10f;
 		cp.playerDecaptureSpeed = 10f;
@@ -226,10 +181,7 @@ public static class WaveScene
 		cp.selfDecapturingSpeed = 5f;
 		cp.capturingRadius = 4f;
 		cp.defenceRadius = 4f;
-		var stand = new GameObject(name + "-stand");
-		stand.transform.position = pos + new Vector3(1, 0, 0);
-		cp.captureStandPoints = new[] { stand.transform };
-		cp.colorizingRenders = new Renderer[0];
+		cp.captureStandPoints = new[] { Go(name + "-stand", null, pos + new Vector3(1, 0, 0)).transform };
 		cp.teamActions = new[] { new GameObject(name + "-t0"), new GameObject(name + "-t1") };
 		return cp;
 	}

@@ -16,9 +16,8 @@ public class WaveTests : EngineTest
 	{
 		Host.Build(() =>
 		{
-			var managers = WaveScene.Managers();
 			var goblin = WaveScene.Monster("Goblin");
-			managers.GetComponent<WaveController>().enemies = new[] { goblin };
+			WaveScene.Managers(goblin);
 			WaveScene.Match(new Vector3(26, 0, 0));
 			var end0 = WaveScene.Point("t0-end", new Vector3(20, 0, 0));
 			var start0 = WaveScene.Point("t0-start", new Vector3(0, 0, 0), WaveScene.Point("t0-mid", new Vector3(5, 0, 0), end0));
@@ -74,9 +73,8 @@ public class MonsterTargetTests : EngineTest
 		CapturePoint point = null;
 		Host.Build(() =>
 		{
-			var managers = WaveScene.Managers();
 			var goblin = WaveScene.Monster("Goblin");
-			managers.GetComponent<WaveController>().enemies = new[] { goblin };
+			WaveScene.Managers(goblin);
 			WaveScene.Match(new Vector3(0, 0, 60));
 			wall = WaveScene.Wall(0, new Vector3(10, 0, 5), 30f);
 			WaveScene.Walls(wall);
