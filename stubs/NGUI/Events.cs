@@ -153,6 +153,13 @@ public class UICamera : MonoBehaviour
 	public LayerMask eventReceiverMask = -1;
 	public float rangeDistance = -1f;
 
+	// The event camera sees every press, on a widget or on the game layer: lastTouchPosition follows the pointer.
+	void Update()
+	{
+		if (Input.touchCount > 0) lastTouchPosition = Input.GetTouch(0).position;
+		else if (Input.GetMouseButton(0)) lastTouchPosition = Input.mousePosition;
+	}
+
 	public Camera cachedCamera { get { return GetComponent<Camera>(); } }
 	// The camera of the first active UICamera.
 	public static Camera mainCamera { get { var c = FindObjectOfType<UICamera>(); return c == null ? null : c.cachedCamera; } }
