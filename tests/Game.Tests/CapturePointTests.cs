@@ -5,7 +5,7 @@ using Xunit;
 public class CapturePointTests : EngineTest
 {
 	// One guard a wave, on demand (ForceSpawn): the team's backup units.
-	const string GuardXml = @"<ROOT>
+	public const string GuardXml = @"<ROOT>
 	<WAVE_POWER_INTERVALS><interval start=""1"" end=""0"" data=""1""/></WAVE_POWER_INTERVALS>
 	<WAVE_DELAY_INTERVALS><interval start=""1"" end=""10"" data=""1000""/></WAVE_DELAY_INTERVALS>
 	<GROUP_DELAY_INTERVALS><interval start=""1"" end=""0"" data=""0#1""/></GROUP_DELAY_INTERVALS>

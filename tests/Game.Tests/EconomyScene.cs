@@ -212,15 +212,7 @@ public class EconomyScene
 		winnerPanel.spriteT0.width = winnerPanel.spriteT1.width = 200;
 
 		// Missed monsters and capture point marks.
-		var brake = Go("MonsterBrake", runtimeUI).AddComponent<NGUIMonsterBrakeCtrl>();
-		brake.warningsPos_t0 = Go("W0", brake.gameObject).transform;
-		brake.warningsPos_t1 = Go("W1", brake.gameObject).transform;
-		brake.spritePrefab = Host.Prefab(Go("Warning"));
-		brake.spritePrefab.AddComponent<UISprite>();
-		brake.missMonsterPrefab = Host.Prefab(Go("Missed"));
-		brake.missMonsterPrefab.AddComponent<UISprite>();
-		brake.misMonstersGrid_t0 = Go("G0", brake.gameObject).AddComponent<UIGrid>();
-		brake.misMonstersGrid_t1 = Go("G1", brake.gameObject).AddComponent<UIGrid>();
+		MonsterBrake(runtimeUI);
 
 		// Finish board: team statistics, gold and experience, and the level line.
 		finishBoard = Go("FinishBoard", hudGo);
@@ -291,5 +283,19 @@ public class EconomyScene
 		c.btnPos = Go("Buttons", go);
 		c.unlockFx = Host.Prefab(Go("UnlockFx"));
 		return go;
+	}
+
+	// The HUD's missed-monster marks of both teams.
+	public static void MonsterBrake(GameObject parent)
+	{
+		var brake = Go("MonsterBrake", parent).AddComponent<NGUIMonsterBrakeCtrl>();
+		brake.warningsPos_t0 = Go("W0", brake.gameObject).transform;
+		brake.warningsPos_t1 = Go("W1", brake.gameObject).transform;
+		brake.spritePrefab = Host.Prefab(Go("Warning"));
+		brake.spritePrefab.AddComponent<UISprite>();
+		brake.missMonsterPrefab = Host.Prefab(Go("Missed"));
+		brake.missMonsterPrefab.AddComponent<UISprite>();
+		brake.misMonstersGrid_t0 = Go("G0", brake.gameObject).AddComponent<UIGrid>();
+		brake.misMonstersGrid_t1 = Go("G1", brake.gameObject).AddComponent<UIGrid>();
 	}
 }

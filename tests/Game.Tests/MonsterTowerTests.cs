@@ -82,14 +82,6 @@ public class MonsterTowerTests : EngineTest
 		NoExceptions();
 	}
 
-	// One guard a wave, on demand (ForceSpawn): team 1's unit that takes the point.
-	const string GuardXml = @"<ROOT>
-	<WAVE_POWER_INTERVALS><interval start=""1"" end=""0"" data=""1""/></WAVE_POWER_INTERVALS>
-	<WAVE_DELAY_INTERVALS><interval start=""1"" end=""10"" data=""1000""/></WAVE_DELAY_INTERVALS>
-	<GROUP_DELAY_INTERVALS><interval start=""1"" end=""0"" data=""0#1""/></GROUP_DELAY_INTERVALS>
-	<GROUPS><GROUP power=""1""><MONSTERS><monster name=""Guard""/></MONSTERS><INTERVALS><interval start=""1"" end=""0""/></INTERVALS></GROUP></GROUPS>
-</ROOT>";
-
 	// A scene turret of a team (a static unit), closed at the start as the point's turrets stand, with its gun.
 	static Turel SceneTurret(int team, Vector3 at)
 	{
@@ -129,7 +121,7 @@ public class MonsterTowerTests : EngineTest
 		Build(() => WaveScene.Monster("Guard", health: 1000f, attacks: false), Vector3.zero, (guard, towers) =>
 		{
 			point = WaveScene.CapturePoint("Mill", Vector3.zero);
-			guards = WaveScene.TeamWaves("Guards", GuardXml, 1, WaveScene.Point("guard-start", new Vector3(0, 0, 30), WaveScene.Point("guard-end", new Vector3(0, 0, 1))), guard);
+			guards = WaveScene.TeamWaves("Guards", CapturePointTests.GuardXml, 1, WaveScene.Point("guard-start", new Vector3(0, 0, 30), WaveScene.Point("guard-end", new Vector3(0, 0, 1))), guard);
 			guards.spawnOnTimer = false;
 			turret0 = SceneTurret(0, new Vector3(5, 0, 0));
 			turret1 = SceneTurret(1, new Vector3(-5, 0, 0));

@@ -139,15 +139,7 @@ public class ReinforcementScene
 		equip.firstSlot_big = Go("Big", hud);
 		equip.firstSlot_big_back = Go("BigBack", hud);
 
-		var brake = Go("MonsterBrake", hud).AddComponent<NGUIMonsterBrakeCtrl>();
-		brake.warningsPos_t0 = Go("W0", brake.gameObject).transform;
-		brake.warningsPos_t1 = Go("W1", brake.gameObject).transform;
-		brake.spritePrefab = Host.Prefab(Go("Warning"));
-		brake.spritePrefab.AddComponent<UISprite>();
-		brake.missMonsterPrefab = Host.Prefab(Go("Missed"));
-		brake.missMonsterPrefab.AddComponent<UISprite>();
-		brake.misMonstersGrid_t0 = Go("G0", brake.gameObject).AddComponent<UIGrid>();
-		brake.misMonstersGrid_t1 = Go("G1", brake.gameObject).AddComponent<UIGrid>();
+		EconomyScene.MonsterBrake(hud);
 	}
 
 	// A full NGUI click on the object: press, release, click.

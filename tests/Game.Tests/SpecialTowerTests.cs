@@ -13,25 +13,6 @@ public class SpecialTowerTests : EngineTest
 
 	static float Health(GameObject m) { return UnitBase.Find(m).health.CurrHealth(); }
 
-	// A tower prefab as the towers share it: TowerHealth first (its Awake adds the UnitBase), the Tower, its controller.
-	static GameObject TowerPrefab(Tower.Type type)
-	{
-		var go = Host.Prefab(new GameObject(type.ToString()));
-		go.layer = LayerMask.NameToLayer("Tower");
-		var health = go.AddComponent<TowerHealth>();
-		health.drawHealth = false;
-		health.playDeathSound = false;
-		health.health = new LevelingFloat(100);
-		var tower = go.AddComponent<Tower>();
-		tower.towerType = type;
-		tower.price = new LevelingInt(10);
-		tower.buildingTime = new LevelingFloat(0.1f);
-		tower.towerRotationType = Turel.RotationType.RotType_None;
-		tower.radius = 10;
-		go.AddComponent<TowerBehaviourCtrl>();
-		return go;
-	}
-
 	static void Trigger(GameObject go, float radius)
 	{
 		var c = go.AddComponent<SphereCollider>();
@@ -55,7 +36,7 @@ public class SpecialTowerTests : EngineTest
 	// Trap: hits every enemy within 3 units when an enemy stands on it, 30 a hit, twice, a hit a second.
 	static GameObject TrapPrefab()
 	{
-		var go = TowerPrefab(Tower.Type.Type_Trap);
+		var go = TowerScene.TowerPrefab(Tower.Type.Type_Trap, 10, 0.1f);
 		go.AddComponent<MeshRenderer>();
 		var trap = go.AddComponent<TowerTrap>();
 		trap.maxDamage = new LevelingFloat(30);
@@ -69,7 +50,7 @@ public class SpecialTowerTests : EngineTest
 	// Gum: a sticky pad (40 at its centre down to 10 at 4 units, a hit a second) and a gun that fires gum.
 	static GameObject GumPrefab()
 	{
-		var go = TowerPrefab(Tower.Type.Type_Gum);
+		var go = TowerScene.TowerPrefab(Tower.Type.Type_Gum, 10, 0.1f);
 		var gum = go.AddComponent<TowerGum>();
 		gum.maxDamage = 40;
 		gum.minDamage = 10;
@@ -84,7 +65,7 @@ public class SpecialTowerTests : EngineTest
 
 	static GameObject TeleportPrefab()
 	{
-		var go = TowerPrefab(Tower.Type.Type_Teleport);
+		var go = TowerScene.TowerPrefab(Tower.Type.Type_Teleport, 10, 0.1f);
 		go.AddComponent<TowerTeleport>().cooldown = 2;
 		Trigger(go, 1);
 		return go;
@@ -93,7 +74,7 @@ public class SpecialTowerTests : EngineTest
 	// Rocket: fires a rocket every 2 s that flies its spline in 1 s and hits 25 within 2.5 units of where it lands.
 	static GameObject RocketPrefab()
 	{
-		var go = TowerPrefab(Tower.Type.Type_Rocket);
+		var go = TowerScene.TowerPrefab(Tower.Type.Type_Rocket, 10, 0.1f);
 		go.AddComponent<SphereCollider>().center = Vector3.up;
 		var rocket = Host.Prefab(new GameObject("rocket"));
 		var projectile = rocket.AddComponent<TowerRocketProjectile>();

@@ -21,23 +21,31 @@ public class TowerScene
 
 	public const int TurretPrice = 30, TurretUpgradePrice = 50, BombPrice = 20, StartMoney = 100;
 
-	// A turret prefab: TowerHealth first (its Awake adds the UnitBase that Turel's Awake looks up), the Tower, its
-	// controller and body, one attack point, and the gun (FireCtrl as towers use it) on a child.
-	public static GameObject TurretPrefab(int price, float damage)
+	// A tower prefab as the towers share it: TowerHealth first (its Awake adds the UnitBase that Turel's Awake looks
+	// up), the Tower and its controller.
+	public static GameObject TowerPrefab(Tower.Type type, int price, float buildingTime)
 	{
-		var go = Host.Prefab(new GameObject("turret"));
+		var go = Host.Prefab(new GameObject(type.ToString()));
 		go.layer = LayerMask.NameToLayer("Tower");
 		var health = go.AddComponent<TowerHealth>();
 		health.drawHealth = false;
 		health.playDeathSound = false;
 		health.health = new LevelingFloat(100);
 		var tower = go.AddComponent<Tower>();
-		tower.towerType = Tower.Type.Type_Turret;
+		tower.towerType = type;
 		tower.price = new LevelingInt(price);
-		tower.buildingTime = new LevelingFloat(1);
+		tower.buildingTime = new LevelingFloat(buildingTime);
 		tower.towerRotationType = Turel.RotationType.RotType_None;
 		tower.radius = 10;
 		go.AddComponent<TowerBehaviourCtrl>();
+		return go;
+	}
+
+	// A turret prefab: a tower with its body, one attack point, and the gun (FireCtrl as towers use it) on a child.
+	public static GameObject TurretPrefab(int price, float damage)
+	{
+		var go = TowerPrefab(Tower.Type.Type_Turret, price, 1);
+		var tower = go.GetComponent<Tower>();
 		var body = go.AddComponent<SphereCollider>();
 		body.center = Vector3.up;
 		tower.attackPoints = new[] { Go("attackPoint", go, new Vector3(1.5f, 0, 0)).transform };
