@@ -71,10 +71,14 @@ public static class TutorialScene
 		return steps;
 	}
 
-	// A transition to target after delay seconds once every named event has its value ("name" true, "!name" false).
+	// A transition to target after delay seconds once every named event has its value ("name" true, "!name" false);
+	// names of TutorialEventsCtrl.TutorialGlobalEvents go to the transition's global events.
 	public static void Go(TutorialStep from, TutorialStep target, float delay, params string[] events)
 	{
-		var t = new TutorialStep.TutorialStepTransition { targetStep = target, timeDelay = delay, globalEvents = new TutorialStep.TransitionGlobalEvent[0] };
+		var global = Array.FindAll(events, e => e.StartsWith("GlobalEvent_"));
+		var t = new TutorialStep.TutorialStepTransition { targetStep = target, timeDelay = delay };
+		t.globalEvents = Array.ConvertAll(global, e => new TutorialStep.TransitionGlobalEvent { globalEvents = Enum.Parse<TutorialEventsCtrl.TutorialGlobalEvents>(e), requiredValue = true });
+		events = Array.FindAll(events, e => !e.StartsWith("GlobalEvent_"));
 		t.events = Array.ConvertAll(events, e => new TutorialStep.TransitionEvent { eventName = e.TrimStart('!'), requiredValue = !e.StartsWith("!") });
 		Array.Resize(ref from.transitions, from.transitions.Length + 1);
 		from.transitions[from.transitions.Length - 1] = t;
@@ -142,6 +146,42 @@ public static class TutorialScene
 		var show = Make("ShowNext", flag.transform).AddComponent<TutorialAction_GameObjects>();
 		show.objects = new[] { new TutorialAction_GameObjects.GameObjectActions { targetGameObject = next, activate = true } };
 		trigger.actionsOnEnter = new TutorialAction[] { show };
+	}
+
+	// Part 1's fight as the scene holds it: the match's managers, the local player (team 0) off the middle capture
+	// point, a tutorial wave of one team-1 "Guard" that its step spawns (event "Enemies": some wave of it is left),
+	// and the steps "Fight" (spawns the wave) -> once spawned "Clear" -> once killed "Capture" -> once the middle
+	// point is captured by team 0 (a global event) "Done".
+	public static TutorialStep[] Fight()
+	{
+		var guard = WaveScene.Monster("Guard", attacks: false);
+		WaveScene.Managers(guard);
+		WaveScene.Walls();
+		WaveScene.Match(new Vector3(0, 0, -20)).playerPrefab.AddComponent<PlayerInputController>();
+		new GameObject("GameState").AddComponent<GameState>().state = GameState.State.Tutorial;
+		var hud = new GameObject("HUD");
+		MatchScene.MainHud(hud, hud);
+		Make("Abilities", hud.transform).AddComponent<NGUIAbilityController>().defaultAbilities = new GameObject[0];
+		WaveScene.CapturePoint("Capture_Point-Middle", new Vector3(0, 0, 20));
+		var wave = new GameObject("TutorialWave").AddComponent<TutorialWaveBehaviour>();
+		wave.infoAsset = new TextAsset(CapturePointTests.GuardXml);
+		wave.duplicateForTeams = wave.spawnOnTimer = false;
+		wave.forTeam = 1;
+		wave.hasSomeEnemyEvent = "Enemies";
+		var start = WaveScene.Point("wave-start", new Vector3(0, 0, 40), WaveScene.Point("wave-end", new Vector3(0, 0, 30)));
+		wave.routes.points = new[] { new Routes.TeamPoints { teamPoints = new[] { new Routes.Points { startPoints = new[] { start }, enemies = new[] { guard } } } } };
+
+		var steps = Steps(4);
+		var spawn = Action<TutorialAction_WaveCtrl>(steps[0]);
+		spawn.activateBechaviuors = new string[0];
+		spawn.suspendWaves = new TutorialAction_WaveCtrl.SuspendEnemiesAction[0];
+		spawn.killWaves = new TutorialAction_WaveCtrl.KillAllWaveAction[0];
+		spawn.setHealth = new TutorialAction_WaveCtrl.SetEnemiesHealth[0];
+		spawn.spawnWave = new[] { new TutorialAction_WaveCtrl.SpawnWaveAction { waveBechaviourName = "TutorialWave" } };
+		Go(steps[0], steps[1], 0, "Enemies");
+		Go(steps[1], steps[2], 0, "!Enemies");
+		Go(steps[2], steps[3], 0, "GlobalEvent_CPMiddleIsCaptured_T0");
+		return steps;
 	}
 
 	// The schematic slideshow: one part; once its animation has played the arrow shows and leads back to the menu.

@@ -58,6 +58,33 @@ public class TutorialTests : EngineTest
 		Assert.Empty(Faults());
 	}
 
+	// In the match, a step that spawns a tutorial wave moves on once the wave is out (its TutorialWaveBehaviour's
+	// event), the next once its monster is killed, the next once TutorialEventsCtrl finds the middle point captured
+	// by team 0.
+	[Fact]
+	public void TutorialWaveEventsAndACapturedPointMoveTheStepsOn()
+	{
+		TutorialStep[] steps = null;
+		Host.Build(() => steps = TutorialScene.Fight());
+		Assert.True(Host.RunUntil(() => TutorialScene.system.currentStep == steps[1], 20));
+		Assert.True(Host.RunUntil(() => AIManager.GetAllEnemies().Count == 1, 20));
+		var guard = AIManager.GetAllEnemies()[0];
+		Assert.Equal(1, guard.unit.teamId);
+		Host.RunFrames(10);
+		Assert.Equal(steps[1], TutorialScene.system.currentStep);
+
+		guard.unit.Damage(1000f, Player.localPlayer.unit);
+		Assert.True(Host.RunUntil(() => TutorialScene.system.currentStep == steps[2], 10));
+		Assert.False(TutorialEventsCtrl.GetEvent("Enemies"));
+		Host.RunSeconds(2);
+		Assert.Equal(steps[2], TutorialScene.system.currentStep);
+
+		Player.localPlayer.transform.position = new Vector3(0, 0, 20);
+		Assert.True(Host.RunUntil(() => TutorialScene.system.currentStep == steps[3], 300));
+		Assert.True(CapturePoint.allPoints.Find(p => p.uniqueName == "Capture_Point-Middle").IsCapturedByTeam(0));
+		Assert.Empty(Faults());
+	}
+
 	// A step moves on once its delay has passed since it started, its required event ("A": a tutorial button's
 	// click) is set and its forbidden one ("B": on while a panel with UITutorialEvent is shown) is not.
 	[Theory]
