@@ -10,6 +10,7 @@ public class PlayFabUserInfoCtrl
     static Dictionary<string, int> userCurrencyBalances = new Dictionary<string, int>();
     static int actionPoints;
     static int level;
+    static string pointsOwner;
 
     public static int GetCurrency(string currencyName)
     {
@@ -101,7 +102,7 @@ public class PlayFabUserInfoCtrl
     }
     public static int points
     {
-        get { Debug.LogError("WHAT WE DO?"); return actionPoints; }
+        get { return actionPoints; }
         set { actionPoints = value; }
     }
     static int levelPoints
@@ -133,8 +134,13 @@ public class PlayFabUserInfoCtrl
         PlayFabClientAPI.RunCloudScript(request, successCallBack, errorCallback);
     }
 
+    // Each level reached gives its action points once; another account starts from its own levels.
     static void RecalculateLevel()
     {
+        int reached = pointsOwner == PlayFabCtrl.PlayFabId ? level : -1;
+        if (reached < 0)
+            actionPoints = 0;
+        pointsOwner = PlayFabCtrl.PlayFabId;
         level = 0;
         int restPoints = levelPoints;
         while (level + 1 < LevelingSystem.Levels.Length && restPoints >= LevelingSystem.Levels[level + 1].pointsForLevelUp)
@@ -142,6 +148,8 @@ public class PlayFabUserInfoCtrl
             restPoints -= LevelingSystem.Levels[level + 1].pointsForLevelUp;
             level ++;
         }
+        for (int i = reached + 1; i <= level && i < LevelingSystem.Levels.Length; i++)
+            actionPoints += LevelingSystem.Levels[i].actionPoints;
     }
 
     public delegate void LoadPrivateDataCallBack(bool result, Dictionary<string, UserDataRecord> dict);

@@ -105,7 +105,7 @@ public static class MenuPanels
 	static void Controllers()
 	{
 		var leveling = UnityEngine.Object.FindObjectOfType<LevelingSystem>();
-		leveling.levels = new[] { new Level { pointsForLevelUp = 0, actionPoints = 1 }, new Level { pointsForLevelUp = 100, actionPoints = 1 }, new Level { pointsForLevelUp = 200, actionPoints = 1 } };
+		leveling.levels = new[] { new Level { pointsForLevelUp = 0, actionPoints = 1 }, new Level { pointsForLevelUp = 100, actionPoints = 1 }, new Level { pointsForLevelUp = 200, actionPoints = 5 } };
 		leveling.playerSkills = new[] { Skill("Health", "btn_skill_health", "health"), Skill("Speed", "btn_skill_speed", "speed") };
 		leveling.towersSkills = new[] { Skill("TowerDamage", "btn_skill_tower", "towerDamage") };
 
