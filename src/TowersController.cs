@@ -132,6 +132,14 @@ public class TowersController : Photon.MonoBehaviour
 
   private void AddBuiltTower(BuiltTower bt)
   {
+    // a teleport pad and the player's previous pad lead to each other
+    TowerTeleport pad = bt.towerShell.GetComponentInChildren<TowerTeleport>();
+    BuiltTower last = builtTowers.FindLast(t => t.playerId == bt.playerId && t.towerShell.GetComponentInChildren<TowerTeleport>() != null);
+    if (pad != null && last != null)
+    {
+      pad.otherSide = last.towerShell;
+      last.towerShell.GetComponentInChildren<TowerTeleport>().otherSide = bt.towerShell;
+    }
     builtTowers.Add(bt);
     if (bt.playerId != Player.localPlayer.playerId)
       return;

@@ -107,18 +107,18 @@ public class SpecialTowerTests : EngineTest
 		s.money.curMoneyCount = 1000;
 		// The match scene's Walls: a rocket's blast walks the walls too.
 		Host.Build(() => new GameObject("Walls").AddComponent<Walls>());
+		var ghost = s.factory.towerPrefabs[0].ghost;
 		s.factory.towerPrefabs = s.factory.towerPrefabs.Concat(new[] { TrapPrefab(), GumPrefab(), TeleportPrefab(), RocketPrefab() }
-			.Select(p => new TowersFactory.TowerPrefab { upgrades = new System.Collections.Generic.List<GameObject> { p } })).ToArray();
+			.Select(p => new TowersFactory.TowerPrefab { upgrades = new System.Collections.Generic.List<GameObject> { p }, ghost = ghost })).ToArray();
 		Tower Build(Tower.Type type, Vector3 at) { return TowersController.BuildTower(type, at).tower; }
 		var trap = Build(Tower.Type.Type_Trap, new Vector3(-30, 0, -30));
 		Build(Tower.Type.Type_Gum, new Vector3(30, 0, -30));
 		Build(Tower.Type.Type_Rocket, new Vector3(30, 0, 30));
-		var padA = Build(Tower.Type.Type_Teleport, new Vector3(-30, 0, 30));
-		var padB = Build(Tower.Type.Type_Teleport, new Vector3(-10, 0, 30));
+		// The two pads are dragged from the tower button onto two nodes; the game joins them.
+		s.dragButton.towerType = Tower.Type.Type_Teleport;
+		s.Drag(new Vector3(-4, 0, 4));
+		s.Drag(new Vector3(4, 0, 4));
 		Assert.Equal(1000 - 5 * 10, s.money.GetCurMoneyCount());
-		// Nothing in the game hands a pad its other side: the two pads are joined here, as a scene would.
-		padA.GetComponent<TowerTeleport>().otherSide = padB.gameObject;
-		padB.GetComponent<TowerTeleport>().otherSide = padA.gameObject;
 
 		var wave = new Wave();
 		WaveController.AddWave(wave);
@@ -161,18 +161,18 @@ public class SpecialTowerTests : EngineTest
 
 		// The local player steps on pad A and comes out on B; B sends him back only after the shared cooldown. A
 		// monster on a pad stays.
-		Hero(s, new Vector3(-30, 1, 30));
+		Hero(s, new Vector3(-4, 1, 4));
 		Host.RunFrames(3);
-		Assert.Equal(-10, s.player.transform.position.x, 2);
+		Assert.Equal(4, s.player.transform.position.x, 2);
 		Host.RunSeconds(1);
-		Assert.Equal(-10, s.player.transform.position.x, 2);
-		var monster = s.Monster(new Vector3(-10, 0, 30.8f), wave);
+		Assert.Equal(4, s.player.transform.position.x, 2);
+		var monster = s.Monster(new Vector3(4, 0, 4.8f), wave);
 		s.player.transform.position = new Vector3(0, 1, 50);
 		Host.RunSeconds(1.1f);
-		s.player.transform.position = new Vector3(-10, 1, 29.3f);
+		s.player.transform.position = new Vector3(4, 1, 3.3f);
 		Host.RunFrames(3);
-		Assert.Equal(-30, s.player.transform.position.x, 2);
-		Assert.Equal(-10, monster.transform.position.x, 2);
+		Assert.Equal(-4, s.player.transform.position.x, 2);
+		Assert.Equal(4, monster.transform.position.x, 2);
 		NoErrors();
 	}
 
