@@ -269,7 +269,8 @@ public class MonsterKiller : Photon.MonoBehaviour
 			bool victory = (Player.localPlayer.teamID == team);
 
 			Player.localPlayer.win = !victory;
-			VictoryPointsLeft = count;
+			// the last drop may overshoot: no fewer than none are left
+			VictoryPointsLeft = count = 0;
 			FinishGameCtrl.FinishThisGame(victory);
 			gameFinished = true;
 		}

@@ -1,3 +1,4 @@
+using AbilityType = System.String;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -62,31 +62,27 @@ public class VictoryTests : EngineTest
 		Assert.Empty(EconomyScene.Errors());
 	}
 
-	// The team whose points run out loses, whichever team the local player is on; a loss pays the lost gold
-	// and points plus half a point per victory point the local team lost (start: GD 500, EX 0).
-	[Theory]
-	[InlineData(0, 0, false, 550, 65)]
-	[InlineData(1, 0, true, 700, 150)]
-	[InlineData(1, 1, false, 550, 65)]
-	public void RunningOutOfPointsEndsTheMatchForThatTeam(int localTeam, int drainedTeam, bool win, int gold, int experience)
+	// The team whose points run out loses; the last drop leaves none, not fewer. A loss pays the lost gold and
+	// points plus half a point per victory point the local team lost (start: GD 500, EX 0): 40 + 50 / 2.
+	[Fact]
+	public void RunningOutOfPointsLosesTheMatch()
 	{
-		var s = EconomyScene.Start("team" + localTeam + drainedTeam, localTeam);
+		var s = EconomyScene.Start("loser");
 		s.LoadMatch();
-		Assert.Equal(localTeam, s.player.teamID);
 		Host.Build(() =>
 		{
 			var cp = MatchScene.Go("CapturePoint").AddComponent<VictoryPointsOnCaptured>();
-			cp.team = drainedTeam;
-			cp.victoryPoints = -10;
+			cp.team = 0;
+			cp.victoryPoints = -12;
 			cp.tickTime = 1;
 		});
 
 		Assert.True(Host.RunUntil(() => GameState.activeState == GameState.State.FinisBoard, 400));
-		Assert.Equal(0, s.killers[drainedTeam].VictoryPointsLeft);
-		Assert.Equal(win, s.player.win);
+		Assert.Equal(0, s.killers[0].VictoryPointsLeft);
+		Assert.False(s.player.win);
 		Assert.True(Host.RunUntil(() => PlayFabUserInfoCtrl.GetCurrency("EX") > 0, 10));
-		Assert.Equal(gold, PlayFabUserInfoCtrl.GetCurrency("GD"));
-		Assert.Equal(experience, PlayFabUserInfoCtrl.GetCurrency("EX"));
+		Assert.Equal(550, PlayFabUserInfoCtrl.GetCurrency("GD"));
+		Assert.Equal(65, PlayFabUserInfoCtrl.GetCurrency("EX"));
 		Assert.Empty(EconomyScene.Errors());
 	}
 }

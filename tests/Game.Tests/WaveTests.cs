@@ -58,6 +58,11 @@ public class WaveTests : EngineTest
 		Assert.Null(waves[0].FindEnemy(go));
 		Assert.DoesNotContain(first, AIManager.GetAllEnemies());
 		Assert.True(go == null);
+
+		// The shipped delays reach past any match: two hours in, the waves still come.
+		int count = AIManager.GetAllEnemies().Count;
+		Time.timeSinceLevelLoad = 7200f;
+		Assert.True(Host.RunUntil(() => AIManager.GetAllEnemies().Count > count, 60));
 		NoExceptions();
 	}
 }
