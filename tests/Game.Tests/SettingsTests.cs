@@ -94,9 +94,8 @@ public class SettingsTests : EngineTest
 	// Only the option of the disabler's own type counts: on keeps the object (the disabler goes), off removes it.
 	[Theory]
 	[InlineData(QualityDisabler.Type.Shadow, false, false)]
-	[InlineData(QualityDisabler.Type.Fog, false, false)]
+	[InlineData(QualityDisabler.Type.Fog, true, true)]
 	[InlineData(QualityDisabler.Type.LocationDetail, false, false)]
-	[InlineData(QualityDisabler.Type.LocationDetail, true, true)]
 	[InlineData(QualityDisabler.Type.None, false, true)]
 	public void QualityDisablerFollowsItsOption(QualityDisabler.Type type, bool enabled, bool kept)
 	{

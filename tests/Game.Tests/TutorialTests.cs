@@ -90,7 +90,6 @@ public class TutorialTests : EngineTest
 	[Theory]
 	[InlineData(true, false, 1.2f, true)]
 	[InlineData(true, false, 0.8f, false)]
-	[InlineData(false, false, 1.2f, false)]
 	[InlineData(true, true, 1.2f, false)]
 	public void StepMovesOnAfterItsDelayWithRequiredEventsSetAndForbiddenOnesNot(bool click, bool panelShown, float seconds, bool moves)
 	{

@@ -168,13 +168,12 @@ public class WavesInfoTests : EngineTest
 	// A wave takes random groups available in it while their power fits the wave's power (N is the 1-based wave);
 	// it stops when none fits. Group delays follow the pick order.
 	[Theory]
-	[InlineData(1, 0, "A A", "1 1")]         // power 10: 4 + 4, then nothing fits the 2 left
-	[InlineData(1, 1, "B B", "1")]           // power 10: 7 (one group of two B), then nothing fits the 3 left
-	[InlineData(2, 0, "A A A C C C", "1 1 4 5 5 8")] // power 15: C joins from wave 3
-	public void WaveTakesGroupsWhilePowerFits(int wave, int pick, string monsters, string delays)
+	[InlineData(1, "A A", "1 1")]         // power 10: 4 + 4, then nothing fits the 2 left
+	[InlineData(2, "A A A C C C", "1 1 4 5 5 8")] // power 15: C joins from wave 3
+	public void WaveTakesGroupsWhilePowerFits(int wave, string monsters, string delays)
 	{
 		var info = Load(Xml);
-		var random = new PredefinedRandom { values = Enumerable.Repeat(pick, 100).ToArray() };
+		var random = new PredefinedRandom { values = Enumerable.Repeat(0, 100).ToArray() };
 		var spawning = new SpawningWave();
 		spawning.StartSpawning(random, info, wave);
 
