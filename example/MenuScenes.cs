@@ -30,7 +30,7 @@ public static class MenuScenes
 		ctrl.GetComponent<GameState>().state = GameState.State.InMenu;
 		var guns = ctrl.AddComponent<GunController>();
 		guns.guns = new[] { Gun("Machinegun", GunController.Type.middle, 8, 12, 30, 40), Gun("Shotgun", GunController.Type.heavy, 25, 35, 6, 8), Gun("Sword", GunController.Type.sword, 30, 45, 1, 1) };
-		guns.defaultGun = "Machinegun";
+		guns.defaultGun = guns.tutorialGun = "Machinegun";
 		guns.gunPrice = 100; guns.randomGunPrice = 60; guns.sellReturn = 40;
 
 		var root = Make("UI Root", null, typeof(UIRoot));
@@ -142,14 +142,23 @@ public static class MenuScenes
 		}
 	}
 
-	// A gun class as the scene's GunController lists it (the same stat ranges as the title's craft rules).
+	// A gun class as the scene's GunController lists it (the same stat ranges as the title's craft rules), with its prefab.
 	public static GunController.GunSettings Gun(string name, GunController.Type type, float damageMin, float damageMax, int clipMin, int clipMax)
 	{
+		var prefab = GunPrefab(name, type == GunController.Type.sword ? typeof(FireCtrlMelee) : typeof(FireCtrl));
 		return new GunController.GunSettings
 		{
 			name = name, unlocked = true, availablePerks = new GunController.StringProbability[0], customPrototypes = new GunController.Prototype[0],
-			defaultPrototype = new GunController.Prototype { type = type, customPerks = new string[0], damageMin = damageMin, damageMax = damageMax, clipSizeMin = clipMin, clipSizeMax = clipMax, reloadTimeMin = 1, reloadTimeMax = 2 },
+			defaultPrototype = new GunController.Prototype { type = type, prefab = prefab, customPerks = new string[0], damageMin = damageMin, damageMax = damageMax, clipSizeMin = clipMin, clipSizeMax = clipMax, reloadTimeMin = 1, reloadTimeMax = 2 },
 		};
+	}
+
+	// A gun's prefab: its fire control, whose shots leave from spawnPoint.
+	public static GameObject GunPrefab(string name, Type fire)
+	{
+		var gun = Host.Prefab(Make(name, null, fire));
+		gun.GetComponent<FireCtrlBase>().spawnPoint = Make("SpawnPoint", gun.transform).transform;
+		return gun;
 	}
 
 	public static GameObject Make(string name, Transform parent, params Type[] components)

@@ -87,7 +87,8 @@ public class AIScene
 		s.minimap.container = Go("Container", s.minimap.gameObject).AddComponent<UIWidget>();
 		s.minimap.container.width = 200; s.minimap.container.height = 200;
 		s.minimap.basicMapSprite = Go("Map", s.minimap.gameObject).AddComponent<UISprite>();
-		s.minimap.leftButtomWorldPoint = new Vector2(-50, -50); s.minimap.RightTopWorldPoint = new Vector2(50, 50);
+		// The map is turned: its bottom edge is at world x = 50, its left edge at world z = -50.
+		s.minimap.leftButtomWorldPoint = new Vector2(50, -50); s.minimap.RightTopWorldPoint = new Vector2(-50, 50);
 	}
 
 	// The match begins as PhotonNet begins it once everyone has loaded: GameManager fills the empty slots
@@ -144,11 +145,9 @@ public class AIScene
 			GuiSounds();
 			BuildHud(s);
 
-			var gun = Go("Rifle");
 			var bullet = Go("Bullet"); bullet.AddComponent<Bullet>().speed = 20; bullet.AddComponent<MeshRenderer>();
-			var fire = gun.AddComponent<FireCtrl>(); fire.bulletPrefab = new[] { Host.Prefab(bullet) }; fire.shootingDistance = 12; fire.frequency = 5;
-			fire.spawnPoint = Go("spawn", gun, new Vector3(0, 1, 0.5f)).transform;
-			s.gunPrefab = Host.Prefab(gun);
+			s.gunPrefab = GunPrefab(5);
+			var fire = s.gunPrefab.GetComponent<FireCtrl>(); fire.bulletPrefab = new[] { Host.Prefab(bullet) }; fire.shootingDistance = 12;
 			Guns(Gun("Rifle", new GunController.Prototype { type = GunController.Type.middle, prefab = s.gunPrefab,
 				damageMin = 10, damageMax = 20, clipSizeMin = 10, clipSizeMax = 30, reloadTimeMin = 1, reloadTimeMax = 2 }, false));
 

@@ -11,32 +11,15 @@ public class CombatScene
 	public Health monsterHealth;
 	public const string GunId = "rifle-0001";
 
-	// The gun's prefab: a FireCtrl whose shots leave from spawnPoint.
-	public static GameObject GunPrefab(float frequency = 10f)
-	{
-		var gun = Host.Prefab(new GameObject("Rifle"));
-		var fire = gun.AddComponent<FireCtrl>();
-		fire.spawnPoint = Go("spawn", gun, new Vector3(0, 0, 0.5f)).transform;
-		fire.frequency = frequency;
-		fire.shootingDistance = 30f;
-		fire.horizontalSpreading = 0f;
-		fire.verticalSpreading = 0f;
-		fire.bulletMaxOffset = 0f;
-		fire.bodyTypeMultipliers = new[] { new FireCtrlBase.DamageMultiplierForBodyType { bodyType = GroupCtrl.BodyType.Mechanical, multiplier = 1.5f } };
-		return gun;
-	}
-
 	// A melee weapon's prefab: each swing hits every unit in a sector ahead.
 	public static GameObject SwordPrefab()
 	{
-		var sword = Host.Prefab(new GameObject("Sword"));
-		var melee = sword.AddComponent<FireCtrlMelee>();
-		melee.spawnPoint = Go("spawn", sword).transform;
+		var melee = MenuScenes.GunPrefab("Sword", typeof(FireCtrlMelee)).GetComponent<FireCtrlMelee>();
 		melee.frequency = 2f;
 		melee.sectorRadius = new LevelingFloat(2f);
 		melee.sectorAngle = new LevelingFloat(90f);
 		melee.UnlimitedAmmo = true;
-		return sword;
+		return melee.gameObject;
 	}
 
 	// A crit perk: its affector prefab gives the gun a critical strike (chance 1, x2).

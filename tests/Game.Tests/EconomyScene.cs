@@ -21,12 +21,12 @@ public class EconomyScene
 	static UILabel Label(string name, GameObject parent) { return Go(name, parent).AddComponent<UILabel>(); }
 	static UISprite Sprite(string name, GameObject parent) { return Go(name, parent).AddComponent<UISprite>(); }
 
-	// Errors and exceptions in the game's log, but for the player's missing gun (the gun is job 13's part).
+	// Errors and exceptions in the game's log.
 	public static List<string> Errors()
 	{
 		var list = new List<string>();
 		foreach (var line in Host.log)
-			if ((line.StartsWith("Error: ") || line.StartsWith("Exception: ")) && !line.Contains("Player.PlayerFireSynch")) list.Add(line);
+			if (line.StartsWith("Error: ") || line.StartsWith("Exception: ")) list.Add(line);
 		return list;
 	}
 
@@ -48,7 +48,7 @@ public class EconomyScene
 			pf.debugLogToMonitor = false;
 			var lv = Go("Leveling").AddComponent<LevelingSystem>();
 			lv.levels = new[] { new Level(), new Level { pointsForLevelUp = 100 }, new Level { pointsForLevelUp = 200 }, new Level { pointsForLevelUp = 300 } };
-			Go("Guns").AddComponent<GunController>();
+			RifleGuns();
 			s.menuObjects.Add(pf.gameObject);
 		});
 		Host.RegisterScene(2, () => s.Make(team));
@@ -105,6 +105,8 @@ public class EconomyScene
 		buttons.reinforcements = new[] { reinf };
 
 		GuiSounds();
+		Go("GroupCtrl").AddComponent<GroupCtrl>();
+		Go("Walls").AddComponent<Walls>();
 		Ground();
 
 		// Main camera: money and the camera manager.
@@ -126,6 +128,9 @@ public class EconomyScene
 		var p = prefab.AddComponent<Player>();
 		p.remotePlayerPrefab = Host.Prefab(Go("RemotePlayer"));
 		prefab.AddComponent<PlayerMovementController>().rotationBone = prefab.transform;
+		prefab.AddComponent<PlayerInputController>();
+		var guns = prefab.AddComponent<PlayerGunController>();
+		guns.gunPosition = guns.gunFirePos = Go("GunPosition", prefab).transform;
 		prefab.AddComponent<PlayerBehaviourController>();
 		// Talents: a picked T_AbilityCooldown bonus makes ability cooldowns shorter per level, for 20 s.
 		var talentPrefab = Host.Prefab(Go("Talent_Cooldown"));

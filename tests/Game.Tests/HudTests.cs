@@ -30,8 +30,9 @@ public class HudTests : EngineTest
 		var enemy = ais.First(a => a.teamID == 1);
 		var enemyMarker = enemy.GetComponent<MinimapObjectShower>().sprite;
 		Assert.Equal(Color.red, enemyMarker.color);
-		// World z runs along the map's x (200 px for 100 m from z = -50).
+		// World z runs along the map's x (200 px for 100 m from z = -50), world x down its y (from x = 50).
 		Assert.Equal((local.transform.position.z + 50) * 2, marker.transform.localPosition.x, 1);
+		Assert.Equal((50 - local.transform.position.x) * 2, marker.transform.localPosition.y, 1);
 
 		Assert.True(Host.RunUntil(() => s.warnings.GetComponentsInChildren<UILabel>().Any(l => l.text == "Monsters come"), 40));
 		Assert.True(Host.RunUntil(() => s.warnings.GetComponentsInChildren<UILabel>().Length == 0, 100));

@@ -26,18 +26,9 @@ public static class MatchScene
 			// The menu's skill table, kept across loads; no skills are levelled here.
 			new GameObject("LevelingSystem").AddComponent<LevelingSystem>();
 
-			// The gun catalogue keeps itself across loads: one gun whose prefab holds a FireCtrl.
-			Guns(Gun("Rifle", new GunController.Prototype { type = GunController.Type.middle, prefab = GunPrefab(),
-				clipSizeMin = 10, clipSizeMax = 10, damageMin = 10, damageMax = 10, reloadTimeMin = 1, reloadTimeMax = 1 })).tutorialGun = "Rifle";
+			RifleGuns().tutorialGun = "Rifle";
 		});
 		Host.RunFrames(2);
-	}
-
-	static GameObject GunPrefab()
-	{
-		var gun = Host.Prefab(new GameObject("Rifle"));
-		gun.AddComponent<FireCtrl>();
-		return gun;
 	}
 
 	static GameObject PlayerPrefab(bool remote)
@@ -230,6 +221,27 @@ public static class MatchScene
 		main.movementJoystick = Go("MoveStick", ui).AddComponent<NGUIJoystick>();
 		main.firingJoystick = Go("FireStick", ui).AddComponent<NGUIJoystick>();
 		return main;
+	}
+
+	// The gun's prefab (the start's, MenuScenes.GunPrefab): a FireCtrl firing straight up to 30 m.
+	public static GameObject GunPrefab(float frequency = 10f)
+	{
+		var gun = MenuScenes.GunPrefab("Rifle", typeof(FireCtrl));
+		var fire = gun.GetComponent<FireCtrl>();
+		fire.frequency = frequency;
+		fire.shootingDistance = 30f;
+		fire.horizontalSpreading = 0f;
+		fire.verticalSpreading = 0f;
+		fire.bulletMaxOffset = 0f;
+		fire.bodyTypeMultipliers = new[] { new FireCtrlBase.DamageMultiplierForBodyType { bodyType = GroupCtrl.BodyType.Mechanical, multiplier = 1.5f } };
+		return gun;
+	}
+
+	// The gun catalogue kept across loads: one rifle of GunPrefab.
+	public static GunController RifleGuns()
+	{
+		return Guns(Gun("Rifle", new GunController.Prototype { type = GunController.Type.middle, prefab = GunPrefab(),
+			clipSizeMin = 10, clipSizeMax = 10, damageMin = 10, damageMax = 10, reloadTimeMin = 1, reloadTimeMax = 1 }));
 	}
 
 	// GunController with its catalogue of guns; the first is the default one.

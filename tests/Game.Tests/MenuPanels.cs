@@ -5,7 +5,7 @@ using UnityEngine;
 using static MenuScenes;
 
 // The loadout, armory, shop and skills panels as the menu scene holds them, built on the objects of the start's
-// scene 1 (MenuScenes), with the button prefabs, gun prefabs and skill data the scene gives them.
+// scene 1 (MenuScenes), with the button prefabs and skill data the scene gives them.
 public static class MenuPanels
 {
 	public static SelectEquipment select;
@@ -101,7 +101,7 @@ public static class MenuPanels
 		skillsButton = Button("SkillsButton", main.transform, main, "OnSkills");
 	}
 
-	// The level table, the skills, and the gun classes' prefabs and unlock levels, as the scene's controllers hold them.
+	// The level table, the skills, and the gun classes' unlock levels, as the scene's controllers hold them.
 	static void Controllers()
 	{
 		var leveling = UnityEngine.Object.FindObjectOfType<LevelingSystem>();
@@ -109,10 +109,7 @@ public static class MenuPanels
 		leveling.playerSkills = new[] { Skill("Health", "btn_skill_health", "health"), Skill("Speed", "btn_skill_speed", "speed") };
 		leveling.towersSkills = new[] { Skill("TowerDamage", "btn_skill_tower", "towerDamage") };
 
-		var guns = UnityEngine.Object.FindObjectOfType<GunController>();
-		var gunPrefab = Prefab("GunModel", typeof(FireCtrlBase));
-		foreach (var g in guns.guns) g.defaultPrototype.prefab = gunPrefab;
-		var sword = Array.Find(guns.guns, g => g.name == "Sword");
+		var sword = Array.Find(UnityEngine.Object.FindObjectOfType<GunController>().guns, g => g.name == "Sword");
 		sword.level = 1;
 		sword.unlocked = false;
 	}

@@ -33,6 +33,13 @@ public class PlayerControlTests : EngineTest
 		UICamera.Notify(MatchScene.movementJoystick.gameObject, "OnPress", false);
 		Assert.True(player.position.z - p1.z > 1.5f, "moved " + (player.position - p1));
 
+		// The fire stick pushed: the player's rifle shoots (a clip of 10).
+		UICamera.Notify(MatchScene.firingJoystick.gameObject, "OnPress", true);
+		UICamera.Notify(MatchScene.firingJoystick.gameObject, "OnDrag", new Vector2(0, 200));
+		Host.RunSeconds(0.5f);
+		UICamera.Notify(MatchScene.firingJoystick.gameObject, "OnPress", false);
+		Assert.True(Player.localPlayer.fireController.magazineBulletCount < 10);
+
 		// The tactic camera stops following; moving ends it.
 		Host.RunSeconds(1);
 		TouchCtrl.StartTacticCamera();

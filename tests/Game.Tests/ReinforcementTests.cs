@@ -55,8 +55,7 @@ public class ReinforcementScene
 			gm.teamSpawn1 = gm.teamSpawn2 = new[] { Go("Spawn0", null, new Vector3(-30, 0, 0)) };
 			gm.playerPrefab = playerPrefab;
 			gm.spawnAI = false;
-			Guns(Gun("Rifle", new GunController.Prototype { type = GunController.Type.middle, prefab = CombatScene.GunPrefab(),
-				clipSizeMin = 10, clipSizeMax = 10, damageMin = 10, damageMax = 10, reloadTimeMin = 1, reloadTimeMax = 1 }));
+			RifleGuns();
 			Equipment.This = Go("Equipment").AddComponent<Equipment>();
 			Equipment.Reinforcement = new[] { Id };
 			Equipment.Towers = new Tower.Type[0];

@@ -88,14 +88,8 @@ public static class TutorialScene
 	static void Part1()
 	{
 		GameObject.Find("GameState").GetComponent<GameState>().state = GameState.State.Tutorial;
-		// Fields the start leaves unset: the kept gun catalogue's tutorial gun and its prefab, the player prefab's
-		// tag (triggers look for it), the commentator channel (muted in the tutorial).
-		var guns = UnityEngine.Object.FindObjectOfType<GunController>();
-		guns.tutorialGun = guns.guns[0].name;
-		var fire = Host.Prefab(new GameObject("Gun")).AddComponent<FireCtrl>();
-		fire.muzzleFlashsPrefabs = fire.bulletPrefab = new GameObject[0];
-		fire.muzzleFalshPoints = new Transform[0];
-		guns.guns[0].defaultPrototype.prefab = fire.gameObject;
+		// Fields the match scene's core leaves unset: the player prefab's tag (triggers look for it), the
+		// commentator channel (muted in the tutorial).
 		GameObject.Find("GameManager").GetComponent<GameManager>().playerPrefab.tag = "Player";
 		GameObject.Find("GuiSounds").GetComponent<GuiSoundsController>().chanelSpeechComment = Make("Comment", null, typeof(AudioSource)).AddComponent<SoundsChannel>();
 		var ui = Make("TutorialUI", null, typeof(UIRoot));
