@@ -125,9 +125,11 @@ public class PhotonMatchCtrl : Photon.MonoBehaviour {
 
 		SetState(State.CreatingPrivateRoom);
 
-		if (PhotonNet.LeaveRoom() && PhotonNetwork.insideLobby) {
+		bool noRoom = PhotonNet.LeaveRoom();
+		if (noRoom && PhotonNetwork.insideLobby) {
 			This.CreateRoom (false);
-		} else {
+		} else if (noRoom) {
+			// a room being left calls OnLeftRoom, which starts it
 			This.StartCoroutine(This.CreatePrivateRoomCoroutine());
 		}
 
