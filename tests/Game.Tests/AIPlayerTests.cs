@@ -4,8 +4,6 @@ using Xunit;
 
 public class AIPlayerTests : EngineTest
 {
-	static bool Logged(string what) { return Host.log.Any(l => l.StartsWith(what)); }
-
 	// Job 20: GameManager gives the empty slots AI players; each gets a random gun with its stats, walks its
 	// net, fights, builds towers at its team's nodes, casts its ability and goes for bonuses.
 	[Fact]
@@ -40,7 +38,6 @@ public class AIPlayerTests : EngineTest
 		var built = TowersController.towers.Select(t => t.towerShell.transform.position.x).OrderBy(x => x).ToArray();
 		Assert.InRange(built.First(), -22f, -18f);
 		Assert.InRange(built.Last(), 18f, 22f);
-		Assert.False(Logged("Exception"), string.Join("\n", Host.log.Where(l => l.StartsWith("Exception")).Take(2)));
 	}
 
 	// A node of the other team is never a target: the AI neither starts at one nor walks a link to one.

@@ -38,7 +38,6 @@ public class AbilityTests : EngineTest
 
 		Assert.True(Host.RunUntil(() => !enemy.disabled, 30));
 		Assert.True(Host.RunUntil(() => enemy.walkingSpeed == speed, 30));
-		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
 	}
 
 	// The gates of a cast: too little rage casts nothing; a fresh move during the wind-up cancels it with no cost;
@@ -77,7 +76,6 @@ public class AbilityTests : EngineTest
 		Assert.False(ctrl.CanAffordCast("stomp"));
 		Assert.True(Host.RunUntil(() => ctrl.CanAffordCast("stomp"), 200));
 		Assert.True(ability.curCoolDownTime <= 0);
-		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
 	}
 
 	// AffectorsReceiver: damage over time hurts by rate x elapsed time until the affector runs out; an affector for
@@ -105,6 +103,5 @@ public class AbilityTests : EngineTest
 		Assert.False(receiver.AddAffector((GameObject)Object.Instantiate(dot.gameObject), s.player));
 		Host.RunFrames(1);
 		Assert.Equal(0f, s.monsterHealth.CurrHealth());
-		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
 	}
 }

@@ -45,7 +45,6 @@ public class ArmoryTests : EngineTest
 		Assert.Equal("440", armory.money.detailsLabel.text);
 		Assert.Empty(Guns(armory.yourGuns));
 		Assert.Empty(GunController.ownedGuns);
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
 	}
 
 	// A class above the player's level cannot be crafted until the level is reached; a craft without the GD fails.
@@ -82,6 +81,5 @@ public class ArmoryTests : EngineTest
 		Craft();
 		Assert.Equal(1, GunController.ownedGuns.Count(g => g.prototype == "Sword"));
 		Assert.Equal(0, PlayFabUserInfoCtrl.GetCurrency("GD"));
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
 	}
 }

@@ -68,7 +68,6 @@ public class CapturePointTests : EngineTest
 		Assert.Equal(1, point.CapturedByTeam());
 		Assert.True(seed.enabled);
 		Assert.Equal(1, seed.teamId);
-		Assert.Empty(Host.log.Where(l => l.StartsWith("Exception")));
 	}
 
 	// Progress: capture speed while one team stands in the radius; a point held by both teams freezes; an empty point
@@ -98,7 +97,6 @@ public class CapturePointTests : EngineTest
 		Assert.True(Host.RunUntil(() => point.capturedPercent == 0f, 200));
 		Assert.Equal(-1, point.CapturedByTeam());
 		Assert.Equal(CapturePoint.State.Free, point.state);
-		Assert.Empty(Host.log.Where(l => l.StartsWith("Exception")));
 	}
 
 	// The policies on the team's action holder follow the point: captured by team 0 the teleport carries team 0,
@@ -170,6 +168,5 @@ public class CapturePointTests : EngineTest
 		player.transform.position = teleport.transform.position;
 		Host.RunFrames(2);
 		Assert.True(Vector3.Distance(teleport.transform.position, player.transform.position) < 0.1f);
-		Assert.Empty(Host.log.Where(l => l.StartsWith("Exception")));
 	}
 }

@@ -193,11 +193,4 @@ public class CombatScene
 	{
 		return Player.CreateRemotePlayer(pos, Quaternion.identity, 1, 77, 1, "Enemy").GetComponent<Player>();
 	}
-
-	public static string Errors()
-	{
-		var list = new List<string>();
-		foreach (var l in Host.log) if (l.StartsWith("Error: ") || l.StartsWith("Exception: ")) list.Add(l);
-		return string.Join("\n", list);
-	}
 }

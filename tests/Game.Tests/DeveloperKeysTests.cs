@@ -27,6 +27,5 @@ public class DeveloperKeysTests : EngineTest
 		Assert.True(at >= 0, string.Join("\n", Host.log));
 		Assert.StartsWith("craftItem", Host.log[at + 1]);
 		Assert.Contains("\"status\":\"OK\"", Host.log[at + 1]);
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
 	}
 }

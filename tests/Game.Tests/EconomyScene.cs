@@ -21,15 +21,6 @@ public class EconomyScene
 	static UILabel Label(string name, GameObject parent) { return Go(name, parent).AddComponent<UILabel>(); }
 	static UISprite Sprite(string name, GameObject parent) { return Go(name, parent).AddComponent<UISprite>(); }
 
-	// Errors and exceptions in the game's log.
-	public static List<string> Errors()
-	{
-		var list = new List<string>();
-		foreach (var line in Host.log)
-			if (line.StartsWith("Error: ") || line.StartsWith("Exception: ")) list.Add(line);
-		return list;
-	}
-
 	// Scene 0 (PhotonNet, kept for the whole run), scene 1 (the menu's keepers: PlayFabCtrl, levels, guns) and
 	// scene 2 (this match, built by Make); then starts at scene 0, which loads the menu, and signs a new user up
 	// through PlayFabCtrl, reading the account's currencies and level as the menu does.

@@ -90,7 +90,6 @@ public class EconomyTests : EngineTest
 		Assert.True(Host.RunUntil(() => talents.GetTalentLevel(Talent.TalentType.T_AbilityCooldown) == 2, 100));
 		Assert.Equal(0.6f, ability.cooldownFactor);
 
-		Assert.Empty(EconomyScene.Errors());
 	}
 
 	// Only the local player's kill pays, and a unit pays once however often it is killed.
@@ -113,6 +112,5 @@ public class EconomyTests : EngineTest
 		Assert.Equal(m + 15, s.money.curMoneyCount);
 		Assert.Equal(10, PlayerLevelPoints.accumulatedPoints);
 		Assert.Equal(3, PlayerLevelGold.accumulatedGold);
-		Assert.Empty(EconomyScene.Errors());
 	}
 }

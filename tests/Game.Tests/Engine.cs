@@ -19,6 +19,24 @@ public abstract class EngineTest : IDisposable
 		Host.Reset();
 		Host.echoLog = false;
 		Host.dataPath = dataFolder;
+		Host.resetting += CheckLog;
+	}
+
+	// The game's log holds no error and no exception, but for the lines a test makes on purpose and asserts.
+	readonly List<string> expected = new List<string>();
+
+	protected void AssertLoggedError(string text)
+	{
+		var lines = Host.log.Where(l => l.StartsWith("Error: ") && l.Contains(text)).ToList();
+		Assert.True(lines.Count > 0, "no error logged with: " + text);
+		expected.AddRange(lines);
+	}
+
+	void CheckLog()
+	{
+		var faults = Host.log.Where(l => (l.StartsWith("Error: ") || l.StartsWith("Exception: ")) && !expected.Contains(l)).ToList();
+		expected.Clear();
+		Assert.True(faults.Count == 0, string.Join("\n", faults.Distinct().Take(3)));
 	}
 
 	// The game's own statics (singletons, static lists, events) go back to what they held before the first test,
@@ -69,7 +87,12 @@ public abstract class EngineTest : IDisposable
 		// GAME_TEST_LOG=file keeps each test's game log, to read when a test fails.
 		var keep = Environment.GetEnvironmentVariable("GAME_TEST_LOG");
 		if (keep != null) File.AppendAllLines(keep, new[] { "==== " + GetType().Name }.Concat(Host.log));
-		Host.Reset();
-		try { Directory.Delete(dataFolder, true); } catch (IOException) { }
+		Host.resetting -= CheckLog;
+		try { CheckLog(); }
+		finally
+		{
+			Host.Reset();
+			try { Directory.Delete(dataFolder, true); } catch (IOException) { }
+		}
 	}
 }

@@ -51,7 +51,6 @@ public class FogOfWarTests : EngineTest
 		Assert.True(Shown(enemy));
 		Assert.True(Shown(bridge));
 		Assert.True(Hidden(tower));
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
 	}
 
 	// Vision is the union of the local team's circles (2D distance below the circle's radius plus the unit's)

@@ -64,6 +64,7 @@ public class FriendsTests : EngineTest
 		MenuPanels.Press(FriendsPanels.addButton);
 
 		Assert.True(Host.RunUntil(() => FriendsPanels.monitor.text.Contains("User not found: carol"), 10));
+		AssertLoggedError("User not found: carol");
 		Host.RunFrames(3);
 		Assert.Empty(PlayFabFriendsCtrl.friendList);
 		Assert.Equal(0, FriendsPanels.friends.frendsListGrid.transform.childCount);

@@ -26,7 +26,6 @@ public class GunTests : EngineTest
 		Assert.Equal(60 - 6, fire.bulletCount);   // two reloads of 3 from the reserve
 		Host.RunFrames(2);
 		Assert.True(s.monster == null);            // Walls removes the dead unit
-		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
 	}
 
 	// Switching to the second equipped gun (a sword) holds fire for switchFireDelay; then each swing hits the unit
@@ -48,7 +47,6 @@ public class GunTests : EngineTest
 		s.localPlayer.gunController.ChooseNextGun();
 		Assert.IsType<FireCtrl>(s.localPlayer.fireController);
 		Assert.False(melee.gameObject.activeSelf);
-		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
 	}
 
 	// A gun's crit perk gives its fire controller a critical strike when the gun is spawned.
@@ -60,7 +58,6 @@ public class GunTests : EngineTest
 		Fire(true);
 		Assert.True(Host.RunUntil(() => s.monsterHealth.CurrHealth() < 100, 20));
 		Assert.Equal(100 - 10 * 1.5f * 2, s.monsterHealth.CurrHealth());
-		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
 	}
 
 	// FireCtrlBase.CalculateDamage: every matching body-type entry multiplies; the best rolled critical applies
@@ -132,6 +129,5 @@ public class GunTests : EngineTest
 		Host.RunFrames(2);
 		Assert.False(fire.IsReloading());
 		Assert.True(fire.magazineBulletCount < 2);
-		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
 	}
 }

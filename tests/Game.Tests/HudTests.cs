@@ -64,6 +64,5 @@ public class HudTests : EngineTest
 		Assert.True(respawn.enabled);
 		Assert.StartsWith("0 : 0", respawn.text);
 		Assert.False(localBar.gameObject.activeSelf);
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
 	}
 }

@@ -53,7 +53,6 @@ public class LoadoutTests : EngineTest
 		Assert.Equal(new[] { "Shield" }, select.GetSelectedAbilities());
 		Assert.Equal(new[] { "btn_skill_health" }, select.GetSelectedTalents());
 		Assert.Equal(1, LevelingSystem.players[0].currentLevel);
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
 	}
 
 	// Slot limits, repeated picks and level locks refuse a pick; a drag onto a slot swaps it, a click on it frees it.
@@ -88,6 +87,5 @@ public class LoadoutTests : EngineTest
 		Assert.Equal(new[] { Tower.Type.Type_Gum }, select.GetSelectedTowers());
 		Assert.Equal("Knights", MenuPanels.commonSlots[2].GetComponentInChildren<ReinforcementUIHandler>().id);
 		Assert.True(MenuPanels.commonSlots[3].transform.Find("Empty").gameObject.activeSelf);
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
 	}
 }

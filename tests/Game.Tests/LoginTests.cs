@@ -32,6 +32,7 @@ public class LoginTests : EngineTest
 		MenuScenes.userPanel.OnAlertClosed();
 		Menu.Press(MenuScenes.signInButton, "alice", "secret1");
 		Assert.Contains("User not found", Menu.Outcome());
+		AssertLoggedError("User not found");
 
 		Host.Reset();
 		Host.dataPath = dataFolder;

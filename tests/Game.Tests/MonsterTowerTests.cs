@@ -6,11 +6,6 @@ using static MatchScene;
 
 public class MonsterTowerTests : EngineTest
 {
-	static void NoExceptions()
-	{
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
-	}
-
 	static string StateName(AIEnemy ai) { var s = ai.GetCurentState(); return s == null ? null : s.GetType().Name; }
 
 	// The wave scene with the towers' shop beside TowersController: TowersFactory with a turret (tagged as the
@@ -79,7 +74,6 @@ public class MonsterTowerTests : EngineTest
 		Assert.True(shell == null);
 
 		Assert.True(Host.RunUntil(() => StateName(goblin) == "MoveState" && goblin.transform.position.x > 30f, 200));
-		NoExceptions();
 	}
 
 	// A scene turret of a team (a static unit), closed at the start as the point's turrets stand, with its gun.
@@ -173,6 +167,5 @@ public class MonsterTowerTests : EngineTest
 		Assert.False(turret1.isStoped);
 		Assert.True(turret0.isStoped);
 		Assert.Equal(left, guardHealth.CurrHealth());
-		NoExceptions();
 	}
 }

@@ -113,7 +113,6 @@ public class NetworkSyncTests : EngineTest
 		late.SetCustomProperties(new Hashtable { { "needSynchStep1", false } });
 		Host.RunSeconds(4f);
 		Assert.Equal(2, PhotonHost.sent.Count(s => s.method == "ReciveSynchData"));
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
 	}
 
 	[Fact]
@@ -149,7 +148,6 @@ public class NetworkSyncTests : EngineTest
 		PhotonHost.sent.Clear();
 		Host.RunSeconds(2f);
 		Assert.DoesNotContain(PhotonHost.sent, s => s.method == "CallReliableRPC");
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
 	}
 
 	[Fact]
@@ -236,7 +234,6 @@ public class NetworkSyncTests : EngineTest
 		Assert.True(panel.activateContent.activeSelf);
 		Assert.Equal("host", panel.playersVisualInfos[0].nameLabel.text);
 		Assert.Equal("other", panel.playersVisualInfos[2].nameLabel.text);
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
 
 		PauseCtrl.SetPause(false);
 		Object.Destroy(panel.gameObject);

@@ -6,7 +6,6 @@ using Xunit;
 // and at zero health the player dies and respawns at its team spawn after the respawn time.
 public class PlayerControlTests : EngineTest
 {
-	static string[] Faults() { return Host.log.Where(l => l.StartsWith("Exception: ") || l.StartsWith("Error: ")).ToArray(); }
 
 	[Fact]
 	public void KeysAndStickMoveThePlayerAndTheCameraFollows()
@@ -50,7 +49,6 @@ public class PlayerControlTests : EngineTest
 		Host.RunFrames(1);
 		Input.SetAxis("Vertical", 0);
 		Assert.False(CameraManager.This.tacticsMode);
-		Assert.Empty(Faults());
 	}
 
 	[Fact]
@@ -78,6 +76,5 @@ public class PlayerControlTests : EngineTest
 		Assert.Equal(player.health.currentMaxHealth, player.health.CurrHealth());
 		Assert.False(player.health.IsDead());
 		Assert.False(CameraManager.This.tacticsMode);
-		Assert.Empty(Faults());
 	}
 }

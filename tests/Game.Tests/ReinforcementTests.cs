@@ -148,11 +148,6 @@ public class ReinforcementScene
 		UICamera.Notify(go, "OnPress", false);
 		UICamera.Notify(go, "OnClick", null);
 	}
-
-	public static string[] Errors()
-	{
-		return Host.log.Where(l => l.StartsWith("Error: ") || l.StartsWith("Exception: ")).ToArray();
-	}
 }
 
 public class ReinforcementTests : EngineTest
@@ -181,7 +176,6 @@ public class ReinforcementTests : EngineTest
 		Assert.True(Host.RunUntil(() => Vector3.Distance(knights[0].transform.position, s.knightsEnd.transform.position) < 2f, 600));
 		Assert.Equal(Color.green, button.spawnedPoints[0].GetComponent<UISprite>().color);
 		Assert.Equal(Color.white, button.spawnedPoints[1].GetComponent<UISprite>().color);
-		Assert.Empty(ReinforcementScene.Errors());
 	}
 
 	// At most maxGroups groups live at once: at the limit the button turns off and a press buys nothing; once a
@@ -219,7 +213,6 @@ public class ReinforcementTests : EngineTest
 		Assert.Equal(1, s.reinf.spawned);
 		Assert.Equal(40, s.money.curMoneyCount);
 		Assert.Equal(2, AIManager.GetAllEnemies().Count);
-		Assert.Empty(ReinforcementScene.Errors());
 	}
 
 	// Job 19: wave monsters that reach the end of their route walk into the team's base: each takes its victory
@@ -244,6 +237,5 @@ public class ReinforcementTests : EngineTest
 		Assert.True(Host.RunUntil(() => points.VictoryPointsLeft != 30, 1000));
 		Assert.Equal(28, points.VictoryPointsLeft);
 		Assert.Equal(50, s.killers[1].VictoryPointsLeft);
-		Assert.Empty(ReinforcementScene.Errors());
 	}
 }

@@ -17,7 +17,6 @@ public class RemainingJobTests : EngineTest
 
 	static void Errorless()
 	{
-		Assert.True(CombatScene.Errors() == "", CombatScene.Errors());
 	}
 
 	// A rocket launcher's prefab: FireCtrlProjectilePlayer whose projectile prefab (a Projectile with its

@@ -24,7 +24,6 @@ public class ShopTests : EngineTest
 		Buy();
 		Assert.Equal(0, PlayFabUserInfoCtrl.GetCurrency("MO"));
 		Assert.Equal(1500, PlayFabUserInfoCtrl.GetCurrency("GD"));
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
 	}
 
 	// Short of the currency the purchase is refused: nothing is spent and the buy button comes back.
@@ -40,7 +39,7 @@ public class ShopTests : EngineTest
 		Buy();
 		Assert.Equal(10, PlayFabUserInfoCtrl.GetCurrency("MO"));
 		Assert.Equal(500, PlayFabUserInfoCtrl.GetCurrency("GD"));
-		Assert.Contains(Host.log, l => l.StartsWith("Error") && l.Contains("Insufficient funds"));
+		AssertLoggedError("Insufficient funds");
 		Assert.False(shop.progressionSprite.activeSelf);
 	}
 }

@@ -48,7 +48,6 @@ public class SkillsTests : EngineTest
 		MenuPanels.Click(MenuPanels.skillSaveAndQuit);
 		Assert.True(MenuScenes.mainPanel.activeSelf);
 		Assert.False(skills.gameObject.activeSelf);
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Exception"));
 	}
 
 	// A recalculation at the same level and a sign-in again give nothing twice; another account starts from its own levels.

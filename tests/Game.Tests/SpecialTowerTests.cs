@@ -6,11 +6,6 @@ using static MatchScene;
 // The trap, gum, teleport and rocket towers at work, and a tower built by a tap on the game layer.
 public class SpecialTowerTests : EngineTest
 {
-	static void NoErrors()
-	{
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Error: ") || l.StartsWith("Exception: "));
-	}
-
 	static float Health(GameObject m) { return UnitBase.Find(m).health.CurrHealth(); }
 
 	static void Trigger(GameObject go, float radius)
@@ -173,7 +168,6 @@ public class SpecialTowerTests : EngineTest
 		Host.RunFrames(3);
 		Assert.Equal(-4, s.player.transform.position.x, 2);
 		Assert.Equal(4, monster.transform.position.x, 2);
-		NoErrors();
 	}
 
 	// A tower button of the HUD's GameButtonPrefabs: TowerUIHandler on a UIButton with its price label.
@@ -250,6 +244,5 @@ public class SpecialTowerTests : EngineTest
 		Input.SetMouseButton(0, false);
 		Host.RunFrames(2);
 		Assert.False(NGUIBuildTowers.IsShown());
-		NoErrors();
 	}
 }

@@ -4,11 +4,6 @@ using Xunit;
 
 public class TowerTests : EngineTest
 {
-	static void NoErrors()
-	{
-		Assert.DoesNotContain(Host.log, l => l.StartsWith("Error: ") || l.StartsWith("Exception: "));
-	}
-
 	// The job: a turret dragged from its button onto a free node is bought and builds; tapped, it is upgraded to
 	// the next rank for that rank's price, and once the cancel window is over it is sold for its payback.
 	[Fact]
@@ -45,7 +40,6 @@ public class TowerTests : EngineTest
 		Assert.Empty(TowersController.towers);
 		Assert.Null(built.towerNode.taken);
 		Assert.True(built.towerShell == null);
-		NoErrors();
 	}
 
 	// A cancel inside cancelTime gives the full price back; buying stops when the money is short or the player
@@ -71,7 +65,6 @@ public class TowerTests : EngineTest
 			s.Drag(new Vector3(x, 0, 0));
 		Assert.Equal(3, TowersController.GetCountByType(Tower.Type.Type_Turret));
 		Assert.Equal(1000 - 3 * TowerScene.TurretPrice, s.money.GetCurMoneyCount());
-		NoErrors();
 	}
 
 	// A node or seed point holds one tower: a drop on a taken node builds nothing, a drop near the seed point
@@ -103,7 +96,6 @@ public class TowerTests : EngineTest
 		Assert.DoesNotContain(first, TowersController.towers);
 		s.Drag(Vector3.zero);
 		Assert.NotNull(first.towerNode.taken);
-		NoErrors();
 	}
 
 	// The turret on the master takes the nearest enemies in range that it can see, as many as concurrentTargetsNumber,
@@ -138,7 +130,6 @@ public class TowerTests : EngineTest
 		Assert.Equal(100, Health(hidden));
 		Assert.Equal(100, Health(outOfRange));
 		Assert.Equal(100, Health(friend));
-		NoErrors();
 	}
 
 	// The hero's ability sets bombs ahead of him, buying each; past maxTowersCount it blows up the oldest. A bomb
@@ -174,6 +165,5 @@ public class TowerTests : EngineTest
 		Assert.Equal(50 - 40 * 2.8f / 3f, 100 - Health(aside), 2);
 		Assert.Equal(100, Health(away));
 		Assert.Equal(-20, TowersController.towers.Single().towerShell.transform.position.x);
-		NoErrors();
 	}
 }

@@ -59,7 +59,6 @@ public class VictoryTests : EngineTest
 		Host.RunFrames(2);
 		Assert.Null(PhotonNetwork.room);
 		Assert.Equal(GameState.State.InMenu, GameState.activeState);
-		Assert.Empty(EconomyScene.Errors());
 	}
 
 	// The team whose points run out loses; the last drop leaves none, not fewer. A loss pays the lost gold and
@@ -83,6 +82,5 @@ public class VictoryTests : EngineTest
 		Assert.True(Host.RunUntil(() => PlayFabUserInfoCtrl.GetCurrency("EX") > 0, 10));
 		Assert.Equal(550, PlayFabUserInfoCtrl.GetCurrency("GD"));
 		Assert.Equal(65, PlayFabUserInfoCtrl.GetCurrency("EX"));
-		Assert.Empty(EconomyScene.Errors());
 	}
 }

@@ -4,11 +4,6 @@ using Xunit;
 
 public class WaveTests : EngineTest
 {
-	static void NoExceptions()
-	{
-		Assert.Empty(Host.log.Where(l => l.StartsWith("Exception")));
-	}
-
 	// Job 16: the shipped wave file spawns on time along the routes; a monster walks its route, goes for the
 	// player near it and hits him; a monster the player kills leaves its wave.
 	[Fact]
@@ -63,7 +58,6 @@ public class WaveTests : EngineTest
 		int count = AIManager.GetAllEnemies().Count;
 		Time.timeSinceLevelLoad = 7200f;
 		Assert.True(Host.RunUntil(() => AIManager.GetAllEnemies().Count > count, 60));
-		NoExceptions();
 	}
 }
 
@@ -102,7 +96,6 @@ public class MonsterTargetTests : EngineTest
 
 		Assert.True(Host.RunUntil(() => goblinAI.GetCurentState() != null && goblinAI.GetCurentState().GetType().Name == "CapturePointState", 200));
 		Assert.True(Host.RunUntil(() => Vector3.Distance(goblinAI.transform.position, point.captureStandPoints[0].position) < 3.1f, 100));
-		Assert.Empty(Host.log.Where(l => l.StartsWith("Exception")));
 	}
 }
 
