@@ -940,7 +940,11 @@ public class TowersController : Photon.MonoBehaviour
   {
     int uid = tower.tower.uniqueId;
     int teamId = tower.tower.teamId;
+    TowerTeleport pad = tower.towerShell.GetComponentInChildren<TowerTeleport>();
     GameObject newShell = TowersStore.BuyUpgrade(tower.towerShell, playerId != Player.localPlayer.playerId);
+    // the upgraded pad leads where the old one did
+    if (pad != null)
+      newShell.GetComponent<TowerTeleport>().otherSide = pad.otherSide;
     tower.tower = newShell.GetComponent<Tower>();
     tower.towerHealth = newShell.GetComponent<TowerHealth>();
     tower.unit = UnitBase.Find(newShell);

@@ -103,8 +103,10 @@ public class SpecialTowerTests : EngineTest
 		// The match scene's Walls: a rocket's blast walks the walls too.
 		Host.Build(() => new GameObject("Walls").AddComponent<Walls>());
 		var ghost = s.factory.towerPrefabs[0].ghost;
-		s.factory.towerPrefabs = s.factory.towerPrefabs.Concat(new[] { TrapPrefab(), GumPrefab(), TeleportPrefab(), RocketPrefab() }
-			.Select(p => new TowersFactory.TowerPrefab { upgrades = new System.Collections.Generic.List<GameObject> { p }, ghost = ghost })).ToArray();
+		// The teleport pad has a second rank.
+		s.factory.towerPrefabs = s.factory.towerPrefabs.Concat(new[] { new[] { TrapPrefab() }, new[] { GumPrefab() },
+			new[] { TeleportPrefab(), TeleportPrefab() }, new[] { RocketPrefab() } }
+			.Select(p => new TowersFactory.TowerPrefab { upgrades = p.ToList(), ghost = ghost })).ToArray();
 		Tower Build(Tower.Type type, Vector3 at) { return TowersController.BuildTower(type, at).tower; }
 		var trap = Build(Tower.Type.Type_Trap, new Vector3(-30, 0, -30));
 		Build(Tower.Type.Type_Gum, new Vector3(30, 0, -30));
@@ -154,8 +156,12 @@ public class SpecialTowerTests : EngineTest
 		Assert.Equal(75, Health(nearTarget));
 		Assert.Equal(100, Health(pastTarget));
 
-		// The local player steps on pad A and comes out on B; B sends him back only after the shared cooldown. A
-		// monster on a pad stays.
+		// Pad A is upgraded to its second rank; the local player steps on it and comes out on B; B sends him back
+		// only after the shared cooldown. A monster on a pad stays.
+		var padA = TowersController.towers.Single(t => t.tower.towerType == Tower.Type.Type_Teleport && t.towerShell.transform.position.x < 0);
+		TowersController.UpgradeTower(padA);
+		Host.RunSeconds(0.5f);
+		Assert.Equal(1, padA.tower.upgradeRank);
 		Hero(s, new Vector3(-4, 1, 4));
 		Host.RunFrames(3);
 		Assert.Equal(4, s.player.transform.position.x, 2);
