@@ -1,3 +1,4 @@
+using FriendOnlineStatus = FriendStatus.State;
 using System;
 using System.Collections;
 using System.Collections.Generic;
