@@ -125,11 +125,11 @@ public class PhotonMatchCtrl : Photon.MonoBehaviour {
 
 		SetState(State.CreatingPrivateRoom);
 
+		// while a room is being left, OnLeftRoom starts the creation
 		bool noRoom = PhotonNet.LeaveRoom();
 		if (noRoom && PhotonNetwork.insideLobby) {
 			This.CreateRoom (false);
 		} else if (noRoom) {
-			// a room being left calls OnLeftRoom, which starts it
 			This.StartCoroutine(This.CreatePrivateRoomCoroutine());
 		}
 
