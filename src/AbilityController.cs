@@ -285,7 +285,7 @@ public class AbilityController : Photon.MonoBehaviour {
             }
             else
             {
-                CastImplementation(ab, false);
+                CastImplementation(ab, localOnly);
             }
         }else{
             Debug.LogError("Failed to find ability " + abilityId);
