@@ -19,7 +19,7 @@ public class AffectorDamageOverTime : Affector {
 		base.StartAf();
 		ownerUnit = UnitBase.Find(owner);
 		creatorUnit = UnitBase.Find(creator);
-		creatorData = ownerUnit.data;
+		creatorData = creatorUnit.data;
 
 		lastTimeDamage = Time.time;
 		// A frequency of zero or less means a tick every frame.
