@@ -64,10 +64,11 @@ public class AffectorInvisible : Affector {
 	}
 	
 	public override void EndAf() {
-		if(_player != null) {
-			// The decrement runs even if the fade never happened.
+		if(_player != null && _faded) {
+			// The decrement runs only if the fade happened.
 			_player.invisibleAffector--;
 			_player.MakeInvisible(false, false);
+			_faded = false;
 		}
 	}
 
