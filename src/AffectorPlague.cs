@@ -27,7 +27,7 @@ public class AffectorPlague : Affector {
 		base.StartAf();
 		ownerUnit = UnitBase.Find(owner);
 		creatorUnit = UnitBase.Find(creator);
-		creatorData = ownerUnit.data;
+		creatorData = creatorUnit.data;
 		
 		_nextDamageTime = Time.time + tickTime;
 		if(gunAffectorsPerTick != null && gunAffectorsPerTick.Length > 0) {
