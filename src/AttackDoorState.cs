@@ -138,7 +138,9 @@ class AttackDoorState : AIState
 					continue;
 				// After choosing the wall, a random stand point is used to spread attackers around
 				// it.
-				standTarget = wi.movePoints[ Random.Range( 0, wi.movePoints.Length ) ];
+				GameObject randomPoint = wi.movePoints[ Random.Range( 0, wi.movePoints.Length ) ];
+				if ( randomPoint != null )
+					standTarget = randomPoint;
 				break;
 			}
 		}
