@@ -214,8 +214,9 @@ class AttackPlayerState : AIState
 	{
 		int viewId = (int)parameters[0];
 		double time = (double)parameters[1];
-		// Older or repeated reports are ignored; the time is narrowed to float for storage.
-		if ( time > gotDamageTime )
+		// The network time is mapped onto the local frame clock; older or repeated reports are ignored.
+		float localTime = Time.time - (float)( PhotonNetwork.time - time );
+		if ( localTime > gotDamageTime )
 		{
 			foreach( GameObject go in Player.allPlayers )
 			{
@@ -225,7 +226,7 @@ class AttackPlayerState : AIState
 					break;
 				}
 			}
-			gotDamageTime = (float)time;
+			gotDamageTime = localTime;
 		}
 	}
 
