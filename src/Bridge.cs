@@ -115,9 +115,10 @@ public class Bridge : OnPolicyCapturedPolicy, IInvisible
 	{
 		// Once opened with openOnce, the bridge is never re-evaluated.
 		if (this.opened) return;
-		// isActive is only OR-ed, never cleared in this loop, so once true it stays true; tmp
+		// isActive is recomputed each frame from the dependent points; tmp
 		// holds the previous state to detect the edge.
 		bool tmp = isActive;
+		isActive = false;
 		foreach (DependentPoint dp in dependsOn)
 		{
 			// A negative team means any team; otherwise the condition is capture by that team, or
