@@ -63,8 +63,9 @@ public class CameraManager : MonoBehaviour
 			return pos;
 		}
 		// The horizontal half-extent is scaled by how far the view is turned from the x axis; if
-		// forward is perpendicular to x, the dot is 0 and this divides by zero.
-		float offsetH = Camera.main.orthographicSize / Mathf.Abs(Vector3.Dot(This.transform.forward, Vector3.right));
+		// forward is perpendicular to x, the dot is 0 and the unscaled size is used.
+		float dotH = Mathf.Abs(Vector3.Dot(This.transform.forward, Vector3.right));
+		float offsetH = dotH > 0f ? Camera.main.orthographicSize / dotH : Camera.main.orthographicSize;
 		float offsetV = Camera.main.orthographicSize * Camera.main.aspect;
 		
 		Vector3 retPos = pos;
