@@ -434,6 +434,10 @@ public class CapturePoint : MonoBehaviour {
 					capturedPercent -= selfDecapturingSpeed * Time.deltaTime * (_isDefenced ? defenceAspect : 1f);
 					if (capturedPercent <= 0) {
 						capturedPercent = 0f;
+						if (state == State.Captured) {
+							OnLost(whosCurrentProgress);
+							PhotonSynchCtrl.RPC("RPCPointLost", uniqueName, whosCurrentProgress, whoShouldCapture);
+						}
 						whosCurrentProgress = -1;
 					}
 				}
@@ -725,7 +729,7 @@ public class CapturePoint : MonoBehaviour {
 					RPCLock(new object[] { (bool)false });
 				}
 				if (_state == State.Captured) {
-					RPCPointCaptured(new object[] { (int)whosCurrentProgress });
+					RPCPointCaptured(new object[] { _whosCurrentProgress });
 				}
 				if (_state == State.Free) {
 					OnLost(whosCurrentProgress);
