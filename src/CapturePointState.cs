@@ -109,8 +109,8 @@ internal class CapturePointState : AIState
 
 	public override void Leave()
 	{
-		// Only a positive index is released, so stand point 0 keeps its owner count after leaving.
-		if(indexOfCurentStandPoint > 0)
+		// Only a valid index is released; -1 means no stand point is held.
+		if(indexOfCurentStandPoint >= 0)
 		{
 			CapturePoint.StandPointUsage su = point2Capture.FindStandPointByIndex(indexOfCurentStandPoint);
 			if(su != null)
@@ -190,7 +190,7 @@ internal class CapturePointState : AIState
 			}
 			if(point2Capture == null ||
 			   point2Capture.state == CapturePoint.State.Lock ||
-				point2Capture.IsFullyCaptured())
+				(point2Capture.IsFullyCaptured() && point2Capture.CapturedByTeam() == thisEnemy.teamId))
 			{
 				controller.OnLeave(this);
 				Leave();
