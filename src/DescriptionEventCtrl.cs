@@ -50,9 +50,9 @@ public class DescriptionEventCtrl : MonoBehaviour
 		RaycastHit[] hits = Physics.RaycastAll(ray, rangeDistance, mask);
 
         thisFrameOver.Clear();
-        // Units are registered only when at least two colliders are hit, so a lone hit clears all
+        // Units are registered whenever at least one collider is hit; no hit clears all
         // hovers.
-        if (hits.Length>1)
+        if (hits.Length>0)
 		{
 			for (int i = 0; i < hits.Length; ++i)
 			{
