@@ -99,7 +99,7 @@ public class Explosion : MonoBehaviour
                 {
                     foreach(UnitBase target in units)
                     {
-                        DoDmg(target, sourceUnit, enemy.go.transform.position, explPos);
+                        DoDmg(target, sourceUnit, explPos, enemy.go.transform.position);
                     }
                 }
             }
@@ -107,13 +107,13 @@ public class Explosion : MonoBehaviour
         //towers
         foreach(TowersController.BuiltTower tower in TowersController.towers)
         {
-            DoDmg(tower.unit, sourceUnit, tower.towerShell.transform.position, explPos);
+            DoDmg(tower.unit, sourceUnit, explPos, tower.towerShell.transform.position);
         }
         //player
         foreach (GameObject player in Player.allPlayers)
         {
             UnitBase target = UnitBase.Find(player);
-            DoDmg(target, sourceUnit, player.transform.position, explPos);
+            DoDmg(target, sourceUnit, explPos, player.transform.position);
         }
         // destructable walls
         foreach (GameObject wall in Walls.walls)
@@ -124,7 +124,7 @@ public class Explosion : MonoBehaviour
             if (target == null || sourceUnit == null)
                 continue;
 
-            DoDmg(target, sourceUnit, wall.transform.position, explPos);
+            DoDmg(target, sourceUnit, explPos, wall.transform.position);
         }
 
         if (explosionParticle)
