@@ -148,7 +148,8 @@ public class FlyingRangeAttack : AttackAgent
 
     protected bool HasReached()
     {
-        return agent.remainingDistance <= agent.stoppingDistance;
+        // remainingDistance reads 0 while a new path is pending, so the flat distance to the destination must agree.
+        return agent.remainingDistance <= agent.stoppingDistance && MathFS.Distance2D(agent.destination, transform.position) <= agent.stoppingDistance * 1.25f;
     }
 
     protected static float AngleAroundAxis(Vector3 dirA, Vector3 dirB, Vector3 axis)
