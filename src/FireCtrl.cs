@@ -331,17 +331,19 @@ public class FireCtrl : FireCtrlBase
                                 {
                                     rotation.SetLookRotation(shotDirs[i], Vector3.up);
                                 }
+                                int shotMask = layerMask;
                                 if(ignoreTower && shootThroughTower)
                                     {
-                                        // This clears layer 11 in the layerMask field itself, so
-                                        // it stays excluded for every later shot from this
-                                        // controller.
-                                        layerMask = layerMask & ~(1 << 11);
+                                        // This clears layer 11 in a per-shot copy of the mask,
+                                        // so only this shot excludes it.
+                                        shotMask = layerMask & ~(1 << 11);
                                     }
                                     rotation = rotation * spreadRot;
+                                    distToTarget = shootingDistance;
+                                    dir = rotation * Vector3.forward;
                             // Damage comes from this final ray after spread is applied, so a
                             // spread shot can miss the aimed unit.
-                            if (Physics.Raycast(p.position, rotation * Vector3.forward , out hit, shootingDistance * 2f, layerMask))
+                            if (Physics.Raycast(p.position, rotation * Vector3.forward , out hit, shootingDistance * 2f, shotMask))
                                  if (FireCtrlBase.DistanceXZ(p.position, hit.point) < shootingDistance)
                                  {
                                     punit = UnitBase.Find(hit.collider.gameObject);
