@@ -26,9 +26,9 @@ public class FireCtrlProjectile : FireCtrlBase
             // uses spawners 3 to 5.
             int tgtIdx = shotTargets.IndexOf(curShotTarget);
  
-            int rocketsPerTarget = multiRocketsSpawners.Length / shotTargets.Count;
-            int startIdx = rocketsPerTarget * tgtIdx;
-            int endIdx = rocketsPerTarget * (tgtIdx + 1);
+            int rocketsPerTarget = tgtIdx < 0 ? multiRocketsSpawners.Length : multiRocketsSpawners.Length / shotTargets.Count;
+            int startIdx = rocketsPerTarget * Mathf.Max(tgtIdx, 0);
+            int endIdx = startIdx + rocketsPerTarget;
 
             // The first rocket of each group is the real one; the rest are marked itsFacke.
             SpawnProjectile(multiRocketsSpawners [startIdx].position, shotRotation, distToTarget, dir);
