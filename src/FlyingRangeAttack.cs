@@ -112,8 +112,9 @@ public class FlyingRangeAttack : AttackAgent
                 Vector3 fireRay = newTarget.position - firePoint.position;
                 fireRay.Normalize();
                 float dist = Vector3.Distance(firePoint.position, newTarget.position);
-                int layerMask = 0;
+                int layerMask = Physics.DefaultRaycastLayers;
                 layerMask &= ~(1 << 16); // Exclude projectile layer.
+                layerMask &= ~((1 << 17) | (1 << 18) | (1 << 19) | (1 << 21)); // Skip the layers FireCtrl's shots skip.
                 RaycastHit hit = new RaycastHit();
                 if (Physics.Raycast(firePoint.position, fireRay, out hit, dist, layerMask))
                 {
