@@ -180,6 +180,21 @@ public class FogOfWarFader : MonoBehaviour
 
     private List<MaterialCache> cache = new List<MaterialCache>();
 
+    void OnDestroy()
+    {
+        foreach (var mCache in cache)
+        {
+            foreach (Material m in mCache.materials)
+            {
+                if (m != null) Destroy(m);
+            }
+            foreach (Material m in mCache.transparentMats)
+            {
+                if (m != null) Destroy(m);
+            }
+        }
+    }
+
     private void SaveCache()
     {
         cache.Clear();
@@ -199,8 +214,8 @@ public class FogOfWarFader : MonoBehaviour
 
     public void UpdateCache()
     {
-        // An empty cache means Start has not run yet, and SaveCache will collect everything then.
-        if(cache.Count == 0)
+        // Before Start has run, SaveCache will collect everything then.
+        if(!_inited)
         {
             return;
         }
