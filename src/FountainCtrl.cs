@@ -148,9 +148,13 @@ public class FountainCtrl : BehaviourCtrl, ITarget
 			return;
 		}
 		// The next cast time advances from the previous one, not from Time.time. If the time is
-		// behind by several periods, each frame casts until it catches up. With frequency 0 it
+		// behind by several periods, the schedule restarts from Time.time. With frequency 0 it
 		// casts every frame.
 		nextCastTime += frequency;
+		if (nextCastTime < Time.time)
+		{
+			nextCastTime = Time.time + frequency;
+		}
 		
 		Vector3 mypos = transform.position;
 		
