@@ -49,7 +49,7 @@ public class FriendsPanel : MonoBehaviour
 
     void OnEnable()
     {
-        ShowFriends();
+        OnFriendsChange();
     }
 
     void OnDisable()
@@ -90,7 +90,7 @@ public class FriendsPanel : MonoBehaviour
             return;
 
         Debug.Log("friends updated!");
-        ShowFriends();
+        OnFriendsChange();
     }
 
     void ShowFriends()
