@@ -71,10 +71,10 @@ public class GUIButton
 			{
 				if (!isPressed)
 				{
-					wasPressed = true;
 					touchId = FindTouch(currRect);
+					wasPressed = touchId != -1;
 				}
-				isPressed = true;
+				isPressed = touchId != -1;
 			}
 		}
 	}
@@ -114,8 +114,8 @@ public class GUIButton
 					{
 						wasReleased = true;
 						// Touch position is bottom-origin while the rect is GUI top-origin, so
-						// this test uses different Y axes.
-						wasReleasedOutside = !currRect.Contains(touch.position);
+						// Y is flipped before the test.
+						wasReleasedOutside = !currRect.Contains(new Vector2(touch.position.x, Screen.height - touch.position.y));
 						isPressed = false;
 					}
 				}
@@ -125,7 +125,7 @@ public class GUIButton
 			if (touchId != -1 && Input.GetMouseButtonUp(0))
 			{
 				wasReleased = true;
-				wasReleasedOutside = !currRect.Contains(Input.mousePosition);
+				wasReleasedOutside = !currRect.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
 				isPressed = false;
 			}
 		}
@@ -141,7 +141,7 @@ public class GUIButton
 		for (int i = 0; i < Input.touchCount; ++ i)
 		{
 			Touch touch = Input.GetTouch(i);
-			if (touch.phase == TouchPhase.Began && rect.Contains(touch.position))
+			if (touch.phase == TouchPhase.Began && rect.Contains(new Vector2(touch.position.x, Screen.height - touch.position.y)))
 			{
 				return touch.fingerId;
 			}
@@ -152,7 +152,7 @@ public class GUIButton
 			return 0;
 
 		Debug.Log("Found nothing");
-		// -1 leaves the button pressed but untracked, so CheckInput never releases it.
+		// -1 leaves the button unpressed and untracked.
 		return -1;
 	}
 }
