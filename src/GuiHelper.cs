@@ -19,6 +19,9 @@ public static class GuiHelper
         {
             _coloredLineColor = color;
 
+            if (_coloredLineTexture != null)
+                UnityEngine.Object.Destroy(_coloredLineTexture);
+
             _coloredLineTexture = new Texture2D(1,1);
             _coloredLineTexture.SetPixel( 0, 0, _coloredLineColor );
             _coloredLineTexture.wrapMode = TextureWrapMode.Repeat;
@@ -36,6 +39,8 @@ public static class GuiHelper
         // Atan only covers -90 to 90 degrees; adding 180 for negative x gives the full direction.
         // A vertical line divides by zero, and Atan of infinity still yields ±90.
         float   rotation = (180.0f / Mathf.PI) * (Mathf.Atan(nudge.y/nudge.x));
+        if (float.IsNaN(rotation))
+            rotation = 0;
         if (nudge.x < 0)
             rotation += 180;
 
@@ -62,6 +67,8 @@ public static class GuiHelper
     {
         Vector2 nudge    = lineEnd - lineStart;
         float   rotation = (180.0f / Mathf.PI) * (Mathf.Atan(nudge.y/nudge.x));
+        if (float.IsNaN(rotation))
+            rotation = 0;
         if (nudge.x < 0)
             rotation += 180;
 
