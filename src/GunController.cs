@@ -306,7 +306,7 @@ public class GunController : MonoBehaviour
         System.DateTime current = System.DateTime.UtcNow;
         double diff = (endTime - current).TotalSeconds;
         
-        string uniqueId = Application.systemLanguage + "-" + Application.platform.ToString() + "-" + string.Format("{0:X}", System.Convert.ToInt32(diff)) + "-" + string.Format("{0:X}", System.Convert.ToInt32(Time.time * 1000000)) + "-" + string.Format("{0:X}", rnd.Next(1000000000));
+        string uniqueId = Application.systemLanguage + "-" + Application.platform.ToString() + "-" + string.Format("{0:X}", System.Convert.ToInt32(diff)) + "-" + string.Format("{0:X}", System.Convert.ToInt64(Time.time * 1000000)) + "-" + string.Format("{0:X}", rnd.Next(1000000000));
         return uniqueId;
     }
 
@@ -390,6 +390,8 @@ public class GunController : MonoBehaviour
         List<string> perks = new List<string>();
         for (int i = 0; i < perksCount; ++i)
         {
+            if (perkIndexProbabilities.Count == 0)
+                break;
             int perkIndex = perkIndexProbabilities[Random.Range(0, perkIndexProbabilities.Count)];
             // Removing every copy of the chosen index keeps a perk from being drawn twice.
             perkIndexProbabilities.RemoveAll(innerIndex => innerIndex == perkIndex);
@@ -640,11 +642,10 @@ public class GunController : MonoBehaviour
                     spGun.damage = System.Convert.ToSingle(gunsave["damage"]);
                     spGun.clipSize = System.Convert.ToInt32(gunsave["clipSize"]);
                     spGun.reloadTime = System.Convert.ToSingle(gunsave["reloadTime"]);
-                    // A null perks entry makes the as-cast null and ToArray throw, and no try
-                    // block catches it here.
-                    var perkslist = (gunsave["perks"] as List<object>).ToArray();
-                    spGun.perks = new string[perkslist.Length];
-                    for (int j = 0; j < perkslist.Length; ++j)
+                    // A null perks entry leaves perks null, as for a default gun.
+                    var perkslist = gunsave["perks"] as List<object>;
+                    spGun.perks = perkslist == null ? null : new string[perkslist.Count];
+                    for (int j = 0; perkslist != null && j < perkslist.Count; ++j)
                     {
                         spGun.perks[j] = perkslist[j] as string;
                     }
