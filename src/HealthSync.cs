@@ -310,7 +310,7 @@ public class HealthSync : Photon.MonoBehaviour
 		for (int i = 0; i < data.Count; i++)
 			parametrs[i] = data[i];
 
-		instance.photonView.RPC("RPCSynchAllHealth", PhotonTargets.Others, parametrs);
+		instance.photonView.RPC("RPCSynchAllHealth", PhotonTargets.Others, (object)parametrs);
 	}
 
 	[PunRPC]
