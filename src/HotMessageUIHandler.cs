@@ -32,7 +32,7 @@ public class HotMessageUIHandler : MonoBehaviour {
 	/// then fades out; otherwise the object is hidden.
 	/// </summary>
 	public void OnFinishedTween() {
-		if(tween.value >= 0) {
+		if(tween.value > 0) {
 			StopAllCoroutines();
 			StartCoroutine(FadeWithDelay(2));
 		} else {
