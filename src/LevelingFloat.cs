@@ -27,9 +27,9 @@ public class LevelingFloat
 				return baseValue;
             }
 			
-			// Ids of 0 and below, including the default -1, give the unscaled base. Otherwise a
+			// Negative ids, including the default -1, give the unscaled base. Otherwise a
 			// base of 10 at progress 150 gives 15.
-			if( playerId <= 0 )
+			if( playerId < 0 )
 			{
 				return baseValue;
 			}
