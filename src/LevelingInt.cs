@@ -28,8 +28,8 @@ public class LevelingInt
 				return baseValue;
 			}
 
-			// Ids of 0 and below, including the default -1, give the unscaled base value.
-			if( playerId <= 0 )
+			// Negative ids, including the default -1, give the unscaled base value.
+			if( playerId < 0 )
 			{
 				return baseValue;
 			}
