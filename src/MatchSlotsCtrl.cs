@@ -183,7 +183,7 @@ public class MatchSlotsCtrl : Photon.MonoBehaviour
 		else
 		{			
 			// Teams are rebuilt from scratch: the owner reinserts itself into team 0, then every
-			// other player goes through the join logic again.
+			// other player goes through the join logic again, and last a joiner itself.
 			team1Players.Clear();
 			team2Players.Clear();
 			
@@ -195,6 +195,11 @@ public class MatchSlotsCtrl : Photon.MonoBehaviour
 			foreach(PhotonPlayer p in PhotonNetwork.otherPlayers)
 			{
 				OnPhotonPlayerConnected(p);
+			}
+			
+			if(!PhotonMatchCtrl.isMyRoom)
+			{
+				OnPhotonPlayerConnected(PhotonNetwork.player);
 			}
 
 			UpdatePlayersGraphic();
