@@ -66,7 +66,7 @@ public class MeleeAnimation : MonoBehaviour
 	public void Attack()
 	{
 		//  Redirection of same attack 
-		if( loopAttackAnim && anim.IsPlaying(attack.name) )
+		if( loopAttackAnim && attack != null && anim.IsPlaying(attack.name) )
 		{
 			// Stopping and then blending restarts the looping attack from its start instead of
 			// letting the running clip continue.
@@ -114,7 +114,7 @@ public class MeleeAnimation : MonoBehaviour
 	/// </summary>
 	public bool SameAttackIsPlaying()
 	{
-		if( anim.IsPlaying(attack.name) )
+		if( attack != null && anim.IsPlaying(attack.name) )
 			return true;
 		
 		foreach( AnimVariation av in attackVariants )
@@ -130,7 +130,7 @@ public class MeleeAnimation : MonoBehaviour
 	{
 		if( SameAttackIsPlaying() )
 		{
-			if( anim.IsPlaying( attack.name ) )
+			if( attack != null && anim.IsPlaying( attack.name ) )
 				AnimStop(attack.name);
 			else if( attackVariants.Length > 0 )
 			{
