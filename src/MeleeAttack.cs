@@ -223,7 +223,7 @@ public class MeleeAttack : AttackAgent
     {
         base.UpdateImpl();
 
-        if (targetUnit == null) return;
+        if (targetUnit == null && delayedDamages.Count == 0) return;
 
         if (interruptDamageDelays && delayedDamages.Count > 0)
         {
@@ -245,7 +245,7 @@ public class MeleeAttack : AttackAgent
                     if (delayedDamages[i].targetUnit != null)
                     {
                         delayedDamages[i].targetUnit.Damage(delayedDamages[i].healthDamage, delayedDamages[i].who);
-                        PlayHitSound(targetUnit);
+                        PlayHitSound(delayedDamages[i].targetUnit);
                     }
                     delayedDamages.RemoveAt(i--);
                 }
