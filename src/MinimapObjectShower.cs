@@ -208,7 +208,7 @@ public class MinimapObjectShower : MonoBehaviour
             case minimapObjetType.tower:
                 // Returns before touching sprite.enabled, so a hidden tower keeps whatever enabled
                 // state it had.
-                if (builtTower.tower.showOnMinimap == false)
+                if (builtTower != null && builtTower.tower.showOnMinimap == false)
                 {
                     return false;
                 }
