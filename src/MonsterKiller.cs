@@ -188,7 +188,7 @@ public class MonsterKiller : Photon.MonoBehaviour
 	// Update is called once per frame
 	void Update ()
     {
-		if(Input.GetKeyDown(KeyCode.F12))
+		if(PhotonNetwork.isMasterClient && Input.GetKeyDown(KeyCode.F12))
 		{
 			photonView.RPC("SetMonsterCounter", PhotonTargets.Others, 9999);
 			SetMonsterCounter(9999);
