@@ -213,8 +213,8 @@ public class MoveState : AIState
 				float d = MathFS.Distance2D(transform.position, w.transform.position + offset);
 				//если (мы не можем добраться до нужной точки маршрута) или (мы еще не достигли цели, но не двигаемся - скорость нуль) и 
 				//при этом до точки осталось менее двойной остановочной дистанции
-				if(d < agent.stoppingDistance || 
-					((agent.velocity.magnitude == 0.0f) &&  (d < agent.stoppingDistance * 2)))
+				if(d < stoppingDistance || 
+					((agent.velocity.magnitude == 0.0f) &&  (d < stoppingDistance * 2)))
 				{
 					//если дошли до точки, то обновляем наибольшую из достигнутых дистанций
 					lastReachedWayPoint = currentWp;
