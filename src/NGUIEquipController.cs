@@ -127,6 +127,8 @@ public class NGUIEquipController : MonoBehaviour {
                 int gunIndex = (index + selectedGun) % guns.Count;
                 GunController.SpecificGun specificGun = guns[gunIndex].gunSpecification;
                 GameObject gunButton = GetGunButton(specificGun);
+                if (gunButton == null)
+                    continue;
                 gunButton.transform.parent = equpmentSlots[currentTransformSlot].transform;
                 gunButton.transform.localPosition = Vector3.zero;
                 gunButton.transform.localScale = Vector3.one;
