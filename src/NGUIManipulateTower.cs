@@ -84,9 +84,13 @@ public class NGUIManipulateTower : MonoBehaviour {
 			if (selectedTower.towerShell.GetComponentInChildren<Tower>().cancelTime <= 0) {
 				NGUITools.Destroy(cancelTower);
 				cancelTower = null;
+				if (upgradeTower != null) {
+					NGUITools.Destroy(upgradeTower);
+					upgradeTower = null;
+				}
 				
-				// Activate makes no new upgrade check; an upgrade button that is still there is
-				// overwritten without being destroyed.
+				// Activate makes a new upgrade check; any old upgrade button is removed first so
+				// it is rebuilt rather than left behind.
 				Activate();
 			}
 		}
