@@ -165,7 +165,7 @@ public class NGUISelectAbilities : MonoBehaviour {
 	public void AddAbilityButton(GameObject button) {
 		AbilityInfo newState = new AbilityInfo();
 		
-		newState.button = NGUITools.AddChild(abilitiesAnchor.gameObject, button);
+		newState.button = NGUITools.AddChild(gameObject, button);
 		newState.button.layer = gameObject.layer;
 		
 		newState.button.GetComponent<AbilityUIHandler>().onClick += OnClick;
