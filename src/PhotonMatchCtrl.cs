@@ -211,7 +211,7 @@ public class PhotonMatchCtrl : Photon.MonoBehaviour {
 			if (Time.time > waitingForPlayerStartedAt + WAIT_FOR_PLAYER_TIMEOUT && PhotonNetwork.otherPlayers.Length == 0) {
 				MatchGame();
 			}
-			else if (!MatchSlotsCtrl.HasEmptySlots()) {
+			else if (!launchGame && !MatchSlotsCtrl.HasEmptySlots()) {
 				MatchGamePanel.SetConnectingStatus ("Starting Game");
 				
 				LoadingScreenCtrl.StartLoading();
