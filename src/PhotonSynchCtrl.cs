@@ -311,7 +311,7 @@ public class PhotonSynchCtrl : Photon.MonoBehaviour
         yield return StartCoroutine(CoroutineUtilities.WaitForRealTime(0.1f));
         while(_playersToSynch.Count > 0)
         {
-            foreach(int playerId in _playersToSynch)
+            foreach(int playerId in _playersToSynch.ToArray())
             {
                 SendSynchDataToPlayer(playerId);
             }
@@ -328,6 +328,7 @@ public class PhotonSynchCtrl : Photon.MonoBehaviour
         if(player == null)
         {
             Debug.Log("Can't find Player: " + toPlayer);
+            _playersToSynch.Remove(toPlayer);
             return;
         }
         
