@@ -98,14 +98,14 @@ public class DamageZone : MonoBehaviour, IInvisible {
 		if (teamId == 0) {
 			colorShift = 0.0f; //normal
 			// Allies of the local player get a different hue from the local player's own objects.
-			if (teamId == Player.localPlayer.teamID && playerId != Player.localPlayer.playerId) {
+			if (Player.localPlayer != null && teamId == Player.localPlayer.teamID && playerId != Player.localPlayer.playerId) {
 				colorShift = 0.93f; //ally
 			}
 		}
 		//red
 		else if (teamId == 1) {
 			colorShift = 0.57f; //normal
-			if (teamId == Player.localPlayer.teamID && playerId != Player.localPlayer.playerId) {
+			if (Player.localPlayer != null && teamId == Player.localPlayer.teamID && playerId != Player.localPlayer.playerId) {
 				colorShift = 0.61f; //ally
 			}
 		}

@@ -73,7 +73,7 @@ public class MoneyController : Photon.MonoBehaviour
 			nextMoneyTickTime += moneyTickDelay;
 		}
 
-		if (Input.GetKeyDown(KeyCode.F11))
+		if (Debug.isDebugBuild && Input.GetKeyDown(KeyCode.F11))
 		{
 			AddMoney(10000);
 		}

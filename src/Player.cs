@@ -630,7 +630,7 @@ public class Player : Photon.MonoBehaviour, IInvisible
         {
             hueValue = 0;
 
-            if (teamId == localPlayer.teamID && playerId != localPlayer.playerId)
+            if (localPlayer != null && teamId == localPlayer.teamID && playerId != localPlayer.playerId)
             {
                 hueValue = 0.93f;
             }
@@ -640,7 +640,7 @@ public class Player : Photon.MonoBehaviour, IInvisible
         {
             hueValue = 0.48f;
 
-            if (teamId == localPlayer.teamID && playerId != localPlayer.playerId)
+            if (localPlayer != null && teamId == localPlayer.teamID && playerId != localPlayer.playerId)
             {
                 hueValue = 0.55f;
             }
@@ -1096,11 +1096,11 @@ public class Player : Photon.MonoBehaviour, IInvisible
     void Update()
     {
         #region Test ifs
-        if (Input.GetKeyDown(KeyCode.H))
+        if (Debug.isDebugBuild && !remotePlayer && Input.GetKeyDown(KeyCode.H))
         { // full heal test
             unit.Heal(10000, unit, null);
         }
-        if (Input.GetKeyDown(KeyCode.F11))
+        if (Debug.isDebugBuild && !remotePlayer && Input.GetKeyDown(KeyCode.F11))
         { // full rage test
             currentRage = maxRage.value;
         }
