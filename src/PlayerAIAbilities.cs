@@ -36,11 +36,14 @@ public class PlayerAIAbilities
 			return;
 		}
 		
-		// Draws with replacement until 3 or all possible names are picked, so duplicate draws just
-		// repeat the loop. An unknown name stops filling early.
-		while (_abilities.Count < 3 && _abilities.Count < possibleAbilities.Length)
+		// Draws without replacement until 3 abilities are picked or the names run out, so duplicate
+		// names are skipped. An unknown name stops filling early.
+		List<string> remaining = new List<string>(possibleAbilities);
+		while (_abilities.Count < 3 && _abilities.Count < possibleAbilities.Length && remaining.Count > 0)
 		{
-			string abilityName = possibleAbilities[Random.Range(0, possibleAbilities.Length)];
+			int index = Random.Range(0, remaining.Count);
+			string abilityName = remaining[index];
+			remaining.RemoveAt(index);
 			Ability ability = abilityCtrl.Find(abilityName);
 			
 			if (ability == null)
