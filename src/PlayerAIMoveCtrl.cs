@@ -69,7 +69,7 @@ public class PlayerAIMoveCtrl : MonoBehaviour
 		
 		// After a teleport, an active point target is re-pathed from the new position. Transform
 		// targets re-path on their own in LateUpdate.
-		if (_target == null)
+		if (_target == null && path != null)
 		{
 			MoveToPoint(_targetPoint, true);
 		}
