@@ -224,7 +224,7 @@ public class PlayerDefenceState : AIState
 			agent.avoidancePriority = onEnterAvoidancePriority;
 
 
-		if (target == null || targetIInvisible.isInvisible)
+		if (target == null || (targetIInvisible != null && targetIInvisible.isInvisible))
 		{
 			if (PhotonNetwork.isMasterClient)
 			{
