@@ -30,12 +30,12 @@ public class PlayerInputController : Photon.MonoBehaviour {
 		get {
 			// Uses raw axes, so this is false only when both the keys and the joystick are at
 			// rest.
-			return Input.GetAxisRaw("Horizontal") != 0 || Input.GetAxisRaw("Vertical") != 0 || movementJoystick.joyStickPosX != 0 || movementJoystick.joyStickPosY != 0;
+			return Input.GetAxisRaw("Horizontal") != 0 || Input.GetAxisRaw("Vertical") != 0 || (movementJoystick != null && (movementJoystick.joyStickPosX != 0 || movementJoystick.joyStickPosY != 0));
 		}
 	}
     public bool hasFireInput {
         get {
-            // The firing joystick may be null. The movement joystick in hasMoveInput is not
+            // The firing joystick may be null. The movement joystick in hasMoveInput is also
             // checked for null.
             return (firingJoystick != null && firingJoystick.pressed) || (considerMouse && Input.GetMouseButton(0));
         }
@@ -185,7 +185,7 @@ public class PlayerInputController : Photon.MonoBehaviour {
             playerMovementPlane.normal = transform.up;
             // Plane distance is the negative of its height along up, so this puts the plane at the
             // player's y plus cursorPlaneHeight.
-            playerMovementPlane.distance = -transform.position.y + cursorPlaneHeight;
+            playerMovementPlane.distance = -(transform.position.y + cursorPlaneHeight);
             Vector3 cursorLocation = ScreenPointToWorldPointOnPlane(Input.mousePosition, playerMovementPlane, Camera.main);
             Vector3 dir = (cursorLocation - transform.position);
             finalFire = dir;
