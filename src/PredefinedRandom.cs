@@ -30,8 +30,10 @@ public class PredefinedRandom
     {
         get
         {
-            Vector2 vec = new Vector2(Range(0, 1), Range(0, 1));
+            float angle = Range(0, Mathf.PI * 2);
+            Vector2 vec = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
             vec.Normalize();
+            vec *= Mathf.Sqrt(Range(0, 1));
             return vec;
         }
     }
