@@ -67,7 +67,7 @@ public class Projectile : ProjectileBasic
 
         destDist.Normalize();
 
-        GetComponent<Rigidbody>().MovePosition(GetComponent<Rigidbody>().position + destDist * speed * Time.deltaTime);
+        GetComponent<Rigidbody>().MovePosition(GetComponent<Rigidbody>().position + destDist * Mathf.Min(speed * Time.deltaTime, dist));
         if(dist < 0.1f)
             Spawner.Destroy(gameObject);
     }
