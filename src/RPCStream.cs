@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
     public class RPCStream
@@ -27,9 +28,25 @@ using UnityEngine;
             }
         }
 
+    private sealed class RpcTypeBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            Type check = type;
+            while (check != null && check.IsArray)
+                check = check.GetElementType();
+            if (check == null || !(check.IsPrimitive || check == typeof(string) || check == typeof(decimal) || check == typeof(DateTime)
+                || (check.Assembly == typeof(RPCStream).Assembly && !check.IsGenericType)))
+                throw new SerializationException("Type not allowed: " + typeName);
+            return type;
+        }
+    }
+
     public static object DeserializeFromBytes(byte[] bytes)
     {
         BinaryFormatter bf = new BinaryFormatter();
+        bf.Binder = new RpcTypeBinder();
         using (MemoryStream ms = new MemoryStream(bytes))
         {
             return bf.Deserialize(ms);
