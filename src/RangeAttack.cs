@@ -252,6 +252,7 @@ public class RangeAttack : AttackAgent
 
         if (enemyColl == null) {
             Debug.LogError("MAMA FAKA NETU COLLIDER-A!");
+            return false;
         }
 
         Vector3 enemyVect = enemyColl.bounds.center;
