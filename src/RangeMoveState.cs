@@ -134,7 +134,7 @@ class RangeMoveState : AIState
 
 		bool leave = false;
 
-		if (nest == null)
+		if (nest == null && syncNestWp == -1)
 		{
 			bool checkAndMove = true;
 			if (checkAndMove && HasReached())
@@ -152,7 +152,7 @@ class RangeMoveState : AIState
 				}
 			}
 		}
-		else if(syncNestWp != -1)
+		else if(nest == null)
 		{
 			var from = GetComponent<AIEnemy>().teamId;
 			nest = RoutesNet.This.RangeStandPoints(from)[syncNestWp];
