@@ -182,7 +182,7 @@ public class MeleeAttack : AttackAgent
             }
         }
 
-        if (animCtr.SameAttackIsPlaying())
+        if (animCtr != null && animCtr.SameAttackIsPlaying())
         {
             RotateToTarget();
         }
@@ -230,7 +230,7 @@ public class MeleeAttack : AttackAgent
             if (behCtrl.CtrlIsStoped || behCtrl.AttackIsStoped)
             {
                 delayedDamages.Clear();
-                animCtr.StopAllAtack();
+                if (animCtr != null) animCtr.StopAllAtack();
                 StopFx();
                 StopSounds();
             }

@@ -56,7 +56,7 @@ public class MeleeSplashAttack : MeleeAttack
             
         // A swing already playing counts as in range, so a target that steps away mid-animation
         // still gets hit and faced.
-        if (HasReached() && Distance2D(standPoint, transform.position) <= agent.stoppingDistance || animCtr.SameAttackIsPlaying())
+        if (HasReached() && Distance2D(standPoint, transform.position) <= agent.stoppingDistance || (animCtr != null && animCtr.SameAttackIsPlaying()))
         {
             RotateToTarget();
             // The attack interval is 1 / attackFrequency. At 2 attacks per second a strike is

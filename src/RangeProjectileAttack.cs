@@ -31,7 +31,7 @@ public class RangeProjectileAttack : MeleeAttack
 
         // The unit turns only while the attack animation plays, so it faces the target during the
         // throw.
-        if (animCtr.SameAttackIsPlaying())
+        if (animCtr != null && animCtr.SameAttackIsPlaying())
             RotateToTarget();
 
 
