@@ -11,7 +11,7 @@ public class Reinforcement : MonoBehaviour
     private WaveBehaviour wb2Spawn;
     public int maxGroups = 3;
 
-    public int spawned => wb2Spawn.WavesCountForPlayer(Player.localPlayer.playerId);
+    public int spawned => wb2Spawn != null ? wb2Spawn.WavesCountForPlayer(Player.localPlayer.playerId) : 0;
 
     private void Start() 
     {
