@@ -121,7 +121,7 @@ public class SettingsCtrl : MonoBehaviour
         }
         set
         {
-            if (QualitySettings.GetQualityLevel() == value)
+            if (QualitySettings.GetQualityLevel() == value && _graphicQuality == value)
                 return;
 
             _graphicQuality = value;
