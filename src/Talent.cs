@@ -72,6 +72,10 @@ public abstract class Talent : MonoBehaviour
                 }
             }
         }
+        else
+        {
+            DestroyTalent();
+        }
     }
 
     public enum TalentType
