@@ -20,6 +20,8 @@ public class TalentUIHandler : UIHandler
                 levelLabel.gameObject.SetActive(false);
             return;
         }
+        if (levelLabel != null)
+            levelLabel.gameObject.SetActive(true);
     }
 
 	public void SetCoolDownPercent(float value)
