@@ -92,6 +92,7 @@ public class TitleNewsCtrl : MonoBehaviour {
         }
 
         // Opening the news list counts as reading every item shown.
+        UpdateReadedNews();
         SetNewsAsReaded();
     }
 
