@@ -589,8 +589,13 @@ public class TowersController : Photon.MonoBehaviour
       pendingTower = null;
       return;
     }
-    // build
-    TowersStore.ReplaceGhostWithTower(pendingTower);
+    // build; the ghost is dropped when the tower can no longer be bought
+    if (!TowersStore.ReplaceGhostWithTower(pendingTower))
+    {
+      Destroy(pendingTower);
+      pendingTower = null;
+      return;
+    }
     if (FogOfWarUnit.IsVisible(pendingTower.transform.position, 1))
     {
       GuiSoundsController.PlayClip(towerPlasedSound, GuiSoundsController.Chanel.Main);
@@ -919,6 +924,8 @@ public class TowersController : Photon.MonoBehaviour
 
   public static void UpgradeTower(BuiltTower tower)
   {
+    if (!TowersStore.CanBuyUpgrade(tower.towerShell))
+      return;
     This.UpgradeTowerImpl(tower, Player.localPlayer.playerId);
     
     // update it at another side

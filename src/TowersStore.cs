@@ -111,13 +111,17 @@ public class TowersStore: MonoBehaviour
 	/// and is parented with world position kept; moving the shell back afterwards carries the new
 	/// child with it.
 	/// </summary>
-	static public void ReplaceGhostWithTower(GameObject ghost)
+	static public bool ReplaceGhostWithTower(GameObject ghost)
 	{
 		Vector3 pos = ghost.transform.position;
 		ghost.transform.position = Vector3.zero;
 
 		Tower.Type type = ghost.GetComponent<TowerGhostComp>().type;
 		GameObject towerObj = TowersStore.BuyTower(type, false);
+		if ( towerObj == null ) {
+			ghost.transform.position = pos;
+			return false;
+		}
 		
 		// Удаляем призрак
 		GameObject child = ghost.transform.GetChild(0).gameObject;
@@ -127,6 +131,7 @@ public class TowersStore: MonoBehaviour
 		Destroy(ghost.GetComponent<TowerGhostComp>());
 		
 		ghost.transform.position = pos;
+		return true;
 	}
 	
 	/// <summary>
@@ -142,6 +147,7 @@ public class TowersStore: MonoBehaviour
 
 		int upgradeRank = towerComp.upgradeRank + 1;
 		if ( !free && !CanBuyTower(towerComp.towerType, upgradeRank) )  {
+			towerObj.transform.position = pos;
 			return null;
 		}
 		
