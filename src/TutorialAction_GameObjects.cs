@@ -55,7 +55,7 @@ public class TutorialAction_GameObjects : TutorialAction {
 
 	private GameObject FindInSaved(string goName){
 		foreach (var item in savedObjects) {
-			if(item.name == goName) return item;
+			if(item != null && item.name == goName) return item;
 		}
 
 		return null;
