@@ -75,10 +75,10 @@ public class TutorialAction_PlayerAICtrl : TutorialAction
 	public List<ControllAction> controlls = new List<ControllAction>();
 	
 	/// <summary>
-	/// Each created AI takes the next id from here, starting at 900. The counter is per instance,
-	/// so two actions on different objects both start at 900.
+	/// Each created AI takes the next id from here, starting at 900. The counter is shared by all
+	/// actions, so AIs created by different objects get distinct ids.
 	/// </summary>
-	protected int idCounter = 900;
+	protected static int idCounter = 900;
 	
 	/// <summary>
 	/// Static so that tokens created by one action can be looked up by later actions. A repeated
