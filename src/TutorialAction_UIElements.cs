@@ -193,6 +193,7 @@ public class TutorialAction_UIElements : TutorialAction
 	
 	private GameObject FindUIElemrnt(string elementName)
 	{
+		uiElements.RemoveAll(cached => cached == null);
 		foreach(GameObject go in uiElements)
 		{
 			// The cache is checked first and the first name match wins, so duplicate names resolve
