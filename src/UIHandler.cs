@@ -241,7 +241,7 @@ public class WeaponUIHandler : UIHandler
     private DescriptionUnit description;
 
     public RankOption[] ranksOptions;
-    private int currentDisplayRank;
+    private int currentDisplayRank = -1;
 
     private GameObject mainBack;
     private GameObject mainBackPart;
@@ -343,6 +343,7 @@ public class WeaponUIHandler : UIHandler
             mainBackPart.SetActive(false);
         }
 
+        currentDisplayRank = rank;
         // Out-of-range ranks use the nearest option: with 3 options, rank 7 shows option 2.
         rank = Mathf.Clamp(rank, 0, ranksOptions.Length - 1);
         RankOption backRank = ranksOptions[rank];
