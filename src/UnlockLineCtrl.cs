@@ -84,6 +84,12 @@ public class UnlockLineCtrl : MonoBehaviour {
 		//colculate offcet
 		offcet = firstLevelStep;
 		
+		foreach(var oldCircle in levelsObjects)
+			if(oldCircle != null) Destroy(oldCircle.gameObject);
+		levelsObjects.Clear();
+		iconsForAnimation.Clear();
+		levelShowed = false;
+		
 		for(int i = 0; i <= PlayFabUserInfoCtrl.maxLevel; i++)//max level is the grades count - 1
 		{
 			
