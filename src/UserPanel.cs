@@ -223,6 +223,7 @@ public class UserPanel : MonoBehaviour {
 
 	void Update () 
 	{
+#if UNITY_EDITOR
 		if (!signUp && !signIn) {
 			 
 			if (Input.GetKeyDown(KeyCode.F1)) {
@@ -258,6 +259,7 @@ public class UserPanel : MonoBehaviour {
 			}
 		}
 		
+#endif
 		if(signUp)
 		{
 			signUp = false;
