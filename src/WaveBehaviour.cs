@@ -200,7 +200,7 @@ public class WaveBehaviour : MonoBehaviour
         while (true)
         {
             var delay = info.GetDelayTo(w);
-            if (spawningStartedAt - this.spawningStartedAt < delay)
+            if (WaveController.GetUsingTime() - this.spawningStartedAt < delay)
             {
                 break;
             }
