@@ -105,15 +105,15 @@ public class WavesInfo
             group.power = System.Convert.ToInt32(node.Attributes["power"].Value);
 
             if (node.Attributes["healthMultiply"] != null)
-                group.healthMultiply = System.Convert.ToSingle(node.Attributes["healthMultiply"].Value);
+                group.healthMultiply = System.Convert.ToSingle(node.Attributes["healthMultiply"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
             if (node.Attributes["damageMultiply"] != null)
-                group.damageMultiply = System.Convert.ToSingle(node.Attributes["damageMultiply"].Value);
+                group.damageMultiply = System.Convert.ToSingle(node.Attributes["damageMultiply"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
             // Zero means the whole group spawns at once rather than one monster at a time.
             group.delay = 0;
             if (node.Attributes["monsterSpawnDelay"] != null)
-                group.delay = System.Convert.ToSingle(node.Attributes["monsterSpawnDelay"].Value);
+                group.delay = System.Convert.ToSingle(node.Attributes["monsterSpawnDelay"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
             XmlNodeList nodes2 = node.SelectNodes("MONSTERS/monster");
             for (int j = 0; j < nodes2.Count; j++)
@@ -220,6 +220,7 @@ public class WavesInfo
         float lastValue = 0;
         while (true)
         {
+            Interval pi = PickInverval(delayIntervals, i);
             float value = GetWaveDelay(i++);
             // MaxValue marks the first wave with no delay interval, which ends the list.
             if (value == float.MaxValue)
@@ -227,6 +228,10 @@ public class WavesInfo
 
             lastValue += value;
             delays.Add(lastValue);
+
+            // An open-ended interval covers every later wave; those are added on demand in GetDelayTo.
+            if (pi.end == -1)
+                break;
         }
     }
 
@@ -236,6 +241,13 @@ public class WavesInfo
     public float GetDelayTo(int wave)
     {
         // Throws for any wave at or past the first gap in delayIntervals.
+        while (delays.Count <= wave)
+        {
+            float value = GetWaveDelay(delays.Count);
+            if (value == float.MaxValue)
+                break;
+            delays.Add((delays.Count > 0 ? delays[delays.Count - 1] : 0f) + value);
+        }
         return delays[wave];
     }
 
