@@ -256,10 +256,8 @@ public class RangeAttack : AttackAgent
         }
 
         Vector3 enemyVect = enemyColl.bounds.center;
-        Vector3 tUpOls = transform.position;
-        Vector3 originPoint;
-        tUpOls.y += eyeOffsert;
-        originPoint = tUpOls;
+        Vector3 originPoint = transform.position;
+        originPoint.y += eyeOffsert;
 
         Vector3 direction = enemyVect - originPoint;
         // The ray reaches twice the distance to the target centre, so the target's own collider is
