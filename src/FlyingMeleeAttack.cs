@@ -87,11 +87,11 @@ public class FlyingMeleeAttack : AttackAgent
             {
                 // обстрел таргета
                 GameObject projectileObj = Spawner.Spawn(projectile, firePoint.position, Quaternion.identity);
-                Projectile projectileBully = projectileObj.GetComponent<Projectile>();
-                projectileBully.who = gameObject;
-                projectileBully.damage = damage * damageModifier;
-                projectileBully.destination = pos;
-                projectileBully.speed = projectileVelocity;
+                Projectile projectileScript = projectileObj.GetComponent<Projectile>();
+                projectileScript.who = gameObject;
+                projectileScript.damage = damage * damageModifier;
+                projectileScript.destination = pos;
+                projectileScript.speed = projectileVelocity;
 
                 lastAttackTime = Time.time;
             }
