@@ -19,7 +19,7 @@ public class FriendsPanel : MonoBehaviour
     /// Keyed by PlayFab id, holding the sender's user name; cleared on log-out and pruned when a
     /// sender becomes a friend.
     /// </summary>
-    protected Hashtable notwFriendsWithMessages = new Hashtable();
+    protected Hashtable nonFriendsWithMessages = new Hashtable();
 
     void Awake()
     {
@@ -33,7 +33,7 @@ public class FriendsPanel : MonoBehaviour
         {
             if(!PlayFabFriendsCtrl.ContainsFriend(entry.Key as string))
             {
-                notwFriendsWithMessages[entry.Key as string] = entry.Value as string;
+                nonFriendsWithMessages[entry.Key as string] = entry.Value as string;
             }
         }
 
@@ -59,7 +59,7 @@ public class FriendsPanel : MonoBehaviour
 
     void OnLogOut()
     {
-        notwFriendsWithMessages = new Hashtable();
+        nonFriendsWithMessages = new Hashtable();
     }
 
     public void OnCancel()
@@ -115,7 +115,7 @@ public class FriendsPanel : MonoBehaviour
             anyAddedFriend = true;
         }
 
-        foreach (DictionaryEntry entry in notwFriendsWithMessages)
+        foreach (DictionaryEntry entry in nonFriendsWithMessages)
         {
             GameObject go = NGUITools.AddChild(frendsListGrid.gameObject, friendElementPrefab);
             go.GetComponent<FriendUnit>().SetFriendInfo(entry.Key as string, entry.Value as string, true);
@@ -152,9 +152,9 @@ public class FriendsPanel : MonoBehaviour
 
         foreach (var fr in PlayFabFriendsCtrl.friendList)
         {
-            if(notwFriendsWithMessages.ContainsKey(fr.FriendPlayFabId))
+            if(nonFriendsWithMessages.ContainsKey(fr.FriendPlayFabId))
             {
-                notwFriendsWithMessages.Remove(fr.FriendPlayFabId);
+                nonFriendsWithMessages.Remove(fr.FriendPlayFabId);
             }
         }
         ShowFriends();
@@ -188,7 +188,7 @@ public class FriendsPanel : MonoBehaviour
     {
         if(!PlayFabFriendsCtrl.ContainsFriend(fromPlayFabId))
         {
-            notwFriendsWithMessages[fromPlayFabId] = fromUserName;
+            nonFriendsWithMessages[fromPlayFabId] = fromUserName;
         }
         // Goes through OnFriendsChange so the list redraws only while the panel is visible.
         OnFriendsChange();
