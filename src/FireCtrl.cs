@@ -122,7 +122,7 @@ public class FireCtrl : FireCtrlBase
                 Hashtable custom = null;
                 if (targetUnit.Damage(CalculateDamage(targetUnit.health, ref custom), owner, custom))
                 {
-                    ApplyAffectorsTo(targetUnit.gameObject, 0);
+                    ApplyAffectorsTo(targetUnit.gameObject);
                 }
                 PlayHitSound(targetUnit, 0f);
                 // This is a default rotation.
@@ -155,7 +155,7 @@ public class FireCtrl : FireCtrlBase
             Hashtable custom = null;
             if (targetUnit.Damage(CalculateDamage(targetUnit.health, ref custom), owner, custom))
             {
-                ApplyAffectorsTo(targetUnit.gameObject, 0);
+                ApplyAffectorsTo(targetUnit.gameObject);
             }
 
             Quaternion rotation = new Quaternion();
@@ -354,7 +354,7 @@ public class FireCtrl : FireCtrlBase
                                             float damageValue = CalculateDamage(punit.health, ref custom);
                                             if (punit.Damage(damageValue, owner, custom))
                                             {
-                                                ApplyAffectorsTo(punit.gameObject, 0);
+                                                ApplyAffectorsTo(punit.gameObject);
                                             }
                                         }
                                         // The hit sound plays for any unit hit in range, whether

@@ -471,7 +471,7 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
                             delayedDamages[i].healthDamage,
                             delayedDamages[i].who,
                             delayedDamages[i].custom))
-                            ApplyAffectorsTo(delayedDamages[i].targetUnit.gameObject, 0);
+                            ApplyAffectorsTo(delayedDamages[i].targetUnit.gameObject);
                         // Checked again because Damage may have destroyed the target.
                         if (delayedDamages[i].targetUnit != null)
                             PlayHitSound(delayedDamages[i].targetUnit);
@@ -574,9 +574,9 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
 
     /// <summary>
     /// Both on-hit and permanent affectors are applied on every successful hit, scaled by the perk
-    /// chance multiplier. The int argument is not read.
+    /// chance multiplier.
     /// </summary>
-    public void ApplyAffectorsTo(GameObject target, int olol = 0)
+    public void ApplyAffectorsTo(GameObject target)
     {
         if (gunAffectorsOnHit != null && gunAffectorsOnHit.Length > 0)
         {
