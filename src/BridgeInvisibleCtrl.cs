@@ -154,9 +154,9 @@ public class BridgeInvisibleCtrl : MonoBehaviour, IInvisible
 
             foreach (Renderer r in renders)
             {
-                // Particle renderers are left to IInvisibleChild, and layer 17 objects are never
+                // Particle renderers are left to IInvisibleChild, and fog-of-war layer objects are never
                 // toggled here.
-                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == 17  )
+                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == (int)GameLayers.FOG_OF_WAR  )
                 {
                     continue;
                 }
@@ -169,7 +169,7 @@ public class BridgeInvisibleCtrl : MonoBehaviour, IInvisible
 
             foreach (Renderer r in renders)
             {
-                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == 17 )
+                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == (int)GameLayers.FOG_OF_WAR )
                 {
                     continue;
                 }

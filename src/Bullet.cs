@@ -90,9 +90,9 @@ public class Bullet : MonoBehaviour, IInvisible
 			Renderer[] renders = GetComponentsInChildren<Renderer>();
 			foreach (Renderer rend in renders)
 			{
-				// Particle renderers and layer 17 are left untouched in both branches.
+				// Particle renderers and fog-of-war layer objects are left untouched in both branches.
 				if (rend.GetComponent<ParticleSystem>() != null) continue;
-				if (rend.gameObject.layer == 17) continue;
+				if (rend.gameObject.layer == (int)GameLayers.FOG_OF_WAR) continue;
 				rend.enabled = false;
 			}
 		}
@@ -102,7 +102,7 @@ public class Bullet : MonoBehaviour, IInvisible
 			foreach (Renderer rend in renders)
 			{
 				if (rend.GetComponent<ParticleSystem>() != null) continue;
-				if (rend.gameObject.layer == 17) continue;
+				if (rend.gameObject.layer == (int)GameLayers.FOG_OF_WAR) continue;
 				
 				rend.enabled = true;
 			}

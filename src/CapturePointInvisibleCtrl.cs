@@ -140,9 +140,9 @@ public class CapturePointInvisibleCtrl : MonoBehaviour, IInvisible
 
             foreach (Renderer r in renders)
             {
-                // Particle renderers are handled through IInvisibleChild instead; layer 17 objects
+                // Particle renderers are handled through IInvisibleChild instead; fog-of-war layer objects
                 // are always left untouched.
-                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == 17 )
+                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == (int)GameLayers.FOG_OF_WAR )
                 {
                     continue;
                 }
@@ -155,7 +155,7 @@ public class CapturePointInvisibleCtrl : MonoBehaviour, IInvisible
 
             foreach (Renderer r in renders)
             {
-                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == 17 ) 
+                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == (int)GameLayers.FOG_OF_WAR ) 
                 {
                     continue;
                 }

@@ -369,8 +369,8 @@ public class DamageZone : MonoBehaviour, IInvisible {
 		if (isInvisible || isFogOfWarInvisible) {
 			Renderer[] renderers = GetComponentsInChildren<Renderer>();
 			foreach (Renderer renderer in renderers) {
-				// Particle renderers and layer 17 are never toggled here.
-				if (renderer.GetComponent<ParticleSystem>() != null || renderer.gameObject.layer == 17) {
+				// Particle renderers and fog-of-war layer objects are never toggled here.
+				if (renderer.GetComponent<ParticleSystem>() != null || renderer.gameObject.layer == (int)GameLayers.FOG_OF_WAR) {
 					continue;
 				}
 				renderer.enabled = false;
@@ -385,7 +385,7 @@ public class DamageZone : MonoBehaviour, IInvisible {
 		} else {
 			Renderer[] renderers = GetComponentsInChildren<Renderer>();
 			foreach (Renderer renderer in renderers) {
-				if (renderer.GetComponent<ParticleSystem>() != null || renderer.gameObject.layer == 17) {
+				if (renderer.GetComponent<ParticleSystem>() != null || renderer.gameObject.layer == (int)GameLayers.FOG_OF_WAR) {
 					continue;
 				}
 				renderer.enabled = true;

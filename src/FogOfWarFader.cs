@@ -204,7 +204,7 @@ public class FogOfWarFader : MonoBehaviour
         {
             // This filter must match UpdateCache so that both passes cache the same set of
             // renderers.
-            if (renderer.GetComponent<ParticleSystem>() != null || renderer.gameObject.layer == 17)
+            if (renderer.GetComponent<ParticleSystem>() != null || renderer.gameObject.layer == (int)GameLayers.FOG_OF_WAR)
             {
                 continue;
             }
@@ -224,7 +224,7 @@ public class FogOfWarFader : MonoBehaviour
         Renderer[] renderers = GetComponentsInChildren<Renderer>();
         foreach (var renderer in renderers)
         {
-            if (renderer.GetComponent<ParticleSystem>() != null || renderer.gameObject.layer == 17 )
+            if (renderer.GetComponent<ParticleSystem>() != null || renderer.gameObject.layer == (int)GameLayers.FOG_OF_WAR )
             {
                 continue;
             }

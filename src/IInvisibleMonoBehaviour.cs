@@ -44,7 +44,7 @@ public class IInvisibleMonoBehaviour : MonoBehaviour, IInvisible
 
     protected virtual void UpdateVisibility()
     {
-        // Particle renderers and layer 17 objects are skipped, as in the other controllers.
+        // Particle renderers and fog-of-war layer objects are skipped, as in the other controllers.
         // Projectors are toggled too so that projected decals hide with the model.
         if (isFogOfWarInvisible)
         {
@@ -52,7 +52,7 @@ public class IInvisibleMonoBehaviour : MonoBehaviour, IInvisible
 
             foreach (Renderer r in renders)
             {
-                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == 17 )
+                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == (int)GameLayers.FOG_OF_WAR )
                 {
                     continue;
                 }
@@ -72,7 +72,7 @@ public class IInvisibleMonoBehaviour : MonoBehaviour, IInvisible
 
             foreach (Renderer r in renders)
             {
-                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == 17 )
+                if (r.GetComponent<ParticleSystem>() != null || r.gameObject.layer == (int)GameLayers.FOG_OF_WAR )
                 {
                     continue;
                 }
