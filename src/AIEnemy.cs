@@ -87,7 +87,7 @@ public class AIEnemy : BehaviourCtrl
 
     public static int Type
     {
-        get { return 1; }
+        get { return ( int )BehaviourManager.BehaviourType.AIEnemy; }
     }
 
     public static bool IsOwnedByPlayer(GameObject go, Player player)

@@ -81,7 +81,7 @@ public class FountainCtrl : BehaviourCtrl, ITarget
 	}
 	public static int Type
 	{
-		get { return 4; }
+		get { return ( int )BehaviourManager.BehaviourType.Fountain; }
 	}
 
 	/// <summary>

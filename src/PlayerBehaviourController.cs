@@ -21,7 +21,7 @@ class PlayerBehaviourController : BehaviourCtrl {
 
     public static int Type {
         get {
-            return 0;
+            return ( int )BehaviourManager.BehaviourType.Player;
         }
     }
 

@@ -326,7 +326,7 @@ public class TowerBehaviourCtrl : BehaviourCtrl
         {
             // Fixed type code for tower controllers, shared by every instance through the static
             // property.
-            return 3;
+            return ( int )BehaviourManager.BehaviourType.Tower;
         }
     }
 
