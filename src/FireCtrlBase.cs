@@ -211,7 +211,7 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
         {
             // A "critical" key already in custom means the critical was rolled earlier, so it is
             // not rolled or multiplied again.
-            if (custom == null || !custom.Contains("critical"))
+            if (custom == null || !custom.Contains(AffectorCriticalStrikes.CRITICAL))
             {
                 AffectorCriticalStrikes.CriticalStricke cstr = null;
                 // Each critical rolls on its own chance, and only the highest multiplier among
@@ -233,7 +233,7 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
                     {
                         custom = new Hashtable();
                     }
-                    custom["critical"] = true;
+                    custom[AffectorCriticalStrikes.CRITICAL] = true;
                 }
             }
         }
@@ -247,15 +247,15 @@ public class FireCtrlBase : MonoBehaviour, TouchCtrlSub
                 custom = new Hashtable();
             }
             float add = 0;
-            if (custom.Contains("healstrike"))
+            if (custom.Contains(AffectorHealStrikes.HEAL_STRIKE))
             {
-                add = (float)custom["healstrike"];
+                add = (float)custom[AffectorHealStrikes.HEAL_STRIKE];
             }
             foreach (float healStrike in healStricesfactors)
             {
                 add += healStrike;
             }
-            custom["healstrike"] = add;
+            custom[AffectorHealStrikes.HEAL_STRIKE] = add;
         }
 
         return damage;

@@ -524,10 +524,10 @@ public class Health : Photon.MonoBehaviour, ITarget
 		AffectorCriticalStrikes.ProcessCriticalDamage(healthDmg,this,who,custom);
 		AffectorHealStrikes.ProcessHeal(healthDmg,this,who,custom);
 		
-		if(rageAward>0 && who != null && Player.IsPlayer(who.gameObject) && custom != null && custom.ContainsKey("rageMult"))
+		if(rageAward>0 && who != null && Player.IsPlayer(who.gameObject) && custom != null && custom.ContainsKey(FireCtrlBase.RAGE_AWARD_MULT))
 		{
 			// The value under "rageMult" must be a boxed float, or this cast throws.
-			float rageMult = (float)custom["rageMult"];
+			float rageMult = (float)custom[FireCtrlBase.RAGE_AWARD_MULT];
 			who.GetComponent<Player>().rage += rageAward*healthDmg*rageMult;
 		}
 		

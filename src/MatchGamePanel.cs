@@ -392,7 +392,7 @@ public class MatchGamePanel : MonoBehaviour
   {
     // This marker string comes from the friend chooser and toggles AI players instead of inviting
     // someone.
-    if (friendId != "<< AI Player >>")
+    if (friendId != ChooseFriendPanel.AI_SLOT_NAME)
     {
       // Team index 0 is team 1 and 1 is team 2.
       MatchSlotsCtrl.InvatePlayer(0, friendId);
@@ -406,7 +406,7 @@ public class MatchGamePanel : MonoBehaviour
 
   private void OnChooseFriendT2Callback(string friendId)
   {
-    if (friendId!="<< AI Player >>")
+    if (friendId!=ChooseFriendPanel.AI_SLOT_NAME)
     {
       MatchSlotsCtrl.InvatePlayer(1, friendId);
     }

@@ -132,7 +132,7 @@ public class MatchSlotsCtrl : Photon.MonoBehaviour
 			{
 				This._enableAIPlayers = value;
 				Hashtable props = new Hashtable();
-				props["AIisEnabled"]  = value;
+				props[GameManager.AI_ROOM_PROPERTY]  = value;
 
 				PhotonNetwork.room.SetCustomProperties(props);
 
@@ -549,7 +549,7 @@ public class MatchSlotsCtrl : Photon.MonoBehaviour
 		{
 			if(_enableAIPlayers)
 			{
-				l.text = "<< AI Player >>";
+				l.text = ChooseFriendPanel.AI_SLOT_NAME;
 			}
 			else
 			{
@@ -563,7 +563,7 @@ public class MatchSlotsCtrl : Photon.MonoBehaviour
 		{
 			if(_enableAIPlayers)
 			{
-				l.text = "<< AI Player >>";
+				l.text = ChooseFriendPanel.AI_SLOT_NAME;
 			}
 			else
 			{
