@@ -153,7 +153,7 @@ public class AffectorsReceiver : MonoBehaviour
 
     public bool AddAffector(GameObject afObj, GameObject affectorCreator)
     {
-		Affector af = (Affector)afObj.GetComponent<Affector>();
+		Affector af = afObj.GetComponent<Affector>();
 
         if (af == null)
 		{

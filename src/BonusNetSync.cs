@@ -113,7 +113,7 @@ public class BonusNetSync : Photon.MonoBehaviour
 			return;
 		RemoveAt(point);
 		Transform at = spawnPoints[point];
-		GameObject go = Instantiate(bonusPrefabs[prefab], at.position, at.rotation) as GameObject;
+		GameObject go = Instantiate(bonusPrefabs[prefab], at.position, at.rotation);
 		Bonus bonus = go.GetComponentInChildren<Bonus>();
 		bonus.point = point;
 		bonus.prefabIndex = prefab;

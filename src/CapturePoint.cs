@@ -723,10 +723,10 @@ public class CapturePoint : MonoBehaviour {
 			if (state != _state)
 			{
 				if (_state == State.Lock) {
-					RPCLock(new object[] { (bool)true });
+					RPCLock(new object[] { true });
 				}
 				else if (state == State.Lock) {
-					RPCLock(new object[] { (bool)false });
+					RPCLock(new object[] { false });
 				}
 				if (_state == State.Captured) {
 					RPCPointCaptured(new object[] { _whosCurrentProgress });

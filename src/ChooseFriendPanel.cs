@@ -24,7 +24,7 @@ public class ChooseFriendPanel : MonoBehaviour
     /// </summary>
     public void Show(Action<string> func)
     {
-        List<Transform> list = (List<Transform>)grid.GetChildList();
+        List<Transform> list = grid.GetChildList();
         foreach (Transform item in list)
         {
             GameObject.Destroy(item.gameObject);
@@ -82,7 +82,7 @@ public class ChooseFriendPanel : MonoBehaviour
         // NGUI calls this with no arguments, so the clicked row is found through the collider the
         // UI camera last hit.
         GameObject enterBtn = UICamera.lastHit.collider.gameObject;
-        List<Transform> list = (List<Transform>)grid.GetChildList();
+        List<Transform> list = grid.GetChildList();
         foreach (Transform item in list)
         {
             if (item.gameObject == enterBtn)

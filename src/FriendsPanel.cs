@@ -163,7 +163,7 @@ public class FriendsPanel : MonoBehaviour
     void OnChoose()
     {
         GameObject enterBtn = UICamera.lastHit.collider.gameObject;
-        List<Transform> list = (List<Transform>)frendsListGrid.GetChildList();
+        List<Transform> list = frendsListGrid.GetChildList();
         foreach (Transform item in list)
         {
             if (item.gameObject == enterBtn)

@@ -62,7 +62,7 @@ public class GunController : MonoBehaviour
 
             if (perks == null)
             {
-                writer.Write((int)0);
+                writer.Write(0);
             }
             else
             {

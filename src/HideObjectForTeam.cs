@@ -15,6 +15,6 @@ public class HideObjectForTeam : MonoBehaviour
         {
             gameObject.SetActive(false);
         }
-        Destroy(this as Object);
+        Destroy(this);
     }
 }

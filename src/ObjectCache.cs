@@ -18,7 +18,7 @@ public class ObjectCache
 		objects = new GameObject[cacheSize];
 		for (int i = 0; i < cacheSize; i++)
 		{
-			objects[i] = Object.Instantiate(prefab) as GameObject;
+			objects[i] = Object.Instantiate(prefab);
 			objects[i].SetActive(false);
 			objects[i].name = objects[i].name + i;
 		}

@@ -64,7 +64,7 @@ public class PhotonNet : Photon.MonoBehaviour {
 	// before most start//
 	void Awake() {
 		if (This == this) return;
-		if (This != null) Destroy ((GameObject)this.gameObject);
+		if (This != null) Destroy (this.gameObject);
 		else This = this; 
 	}
 

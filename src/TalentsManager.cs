@@ -92,7 +92,7 @@ public class TalentsManager : MonoBehaviour
 
 		int slot = FreeSlot();
 
-		GameObject go = Instantiate(prefab, transform.position, transform.rotation) as GameObject;
+		GameObject go = Instantiate(prefab, transform.position, transform.rotation);
 		go.transform.parent = transform;
 		talent = go.GetComponent<Talent>();
 		talent.type = type;

@@ -174,7 +174,7 @@ public class TowersController : Photon.MonoBehaviour
 
   public static int GetCountByType(Tower.Type towerType)
   {
-    if ((UnityEngine.Object)This == null)
+    if (This == null)
       return 0;
     foreach (CountByType c in This.countByType)
     {
@@ -277,7 +277,7 @@ public class TowersController : Photon.MonoBehaviour
   {
     get
     {
-      return (UnityEngine.Object)This != null ? This.builtTowers : null;
+      return This != null ? This.builtTowers : null;
     }
   }
 

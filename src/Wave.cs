@@ -251,7 +251,7 @@ public class Wave
         e.offset = new Vector3((float)dict["off_x"], (float)dict["off_y"], (float)dict["off_z"]);
         var r = new Route();
         r.Load(dict["route"] as object[]);
-        e.route = r as Route;
+        e.route = r;
         e.isFlying = System.Convert.ToBoolean(dict["isFly"]);
         e.healthMultiply = (float)dict["healthM"];
         e.damageMultiply = (float)dict["damageM"];

@@ -6,7 +6,7 @@ public static class NGUITools
 	// A copy of the prefab under the parent, at its origin, on the parent's layer.
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
-		var go = (GameObject)Object.Instantiate(prefab);
+		var go = Object.Instantiate(prefab);
 		if (parent != null)
 		{
 			var t = go.transform;
