@@ -245,17 +245,17 @@ namespace UnityEngine
 				if (endOfFrame != (w is WaitForEndOfFrame)) continue;
 				if (w is WaitForSeconds && Time.time < co.wakeTime) continue;
 				if (w is Coroutine && !((Coroutine)w).done) continue;
-				Step(co, w);
+				Step(co);
 			}
 		}
-		internal static void Step(Coroutine co, object previous)
+		internal static void Step(Coroutine co)
 		{
 			while (co.stack.Count > 0 && !co.done)
 			{
 				var e = co.stack.Peek();
 				bool more;
 				try { more = e.MoveNext(); }
-				catch (Exception ex) { Debug.LogException(ex); more = false; co.stack.Clear(); break; }
+				catch (Exception ex) { Debug.LogException(ex); co.stack.Clear(); break; }
 				if (!more) { co.stack.Pop(); continue; }
 				var y = e.Current;
 				if (y is IEnumerator) { co.stack.Push((IEnumerator)y); continue; }

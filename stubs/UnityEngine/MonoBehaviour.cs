@@ -35,7 +35,7 @@ namespace UnityEngine
 			var co = new Coroutine { owner = this };
 			co.stack.Push(routine);
 			coroutines.Add(co);
-			Host.Step(co, null);
+			Host.Step(co);
 			return co;
 		}
 		public Coroutine StartCoroutine(string method) { return StartCoroutine(method, null); }

@@ -37,7 +37,6 @@ namespace UnityEngine
 			get
 			{
 				// Rotation matrix entries (row, column) of R = Ry * Rx * Rz.
-				float m01 = 2f * (x * y - w * z);
 				float m00 = 1f - 2f * (y * y + z * z);
 				float m02 = 2f * (x * z + w * y);
 				float m10 = 2f * (x * y + w * z);
