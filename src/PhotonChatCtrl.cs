@@ -216,7 +216,7 @@ public class PhotonChatCtrl : UnityEngine.MonoBehaviour, IChatClientListener
 			}
 			
 			// Any message from a friend with no known status marks them online.
-			if(GetFriendStatus(sender) == 0) // offline first time
+			if(GetFriendStatus(sender) == (int)FriendOnlineStatus.Offline) // offline first time
 			{
 				NewUserStatus(sender, (int)FriendOnlineStatus.Online);
 			}
