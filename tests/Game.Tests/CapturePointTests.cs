@@ -169,4 +169,75 @@ public class CapturePointTests : EngineTest
 		Host.RunFrames(2);
 		Assert.True(Vector3.Distance(teleport.transform.position, player.transform.position) < 0.1f);
 	}
+
+	// A bridge that opens while team 0 holds the point closes again (its collider blocks the way) once the point is lost.
+	[Fact]
+	public void BridgeClosesAgainWhenThePointIsLost()
+	{
+		BoxCollider gate = null;
+		Build(() =>
+		{
+			var go = new GameObject("Bridge");
+			gate = go.AddComponent<BoxCollider>();
+			var bridge = go.AddComponent<Bridge>();
+			bridge.hideWhenOpened = false;
+			bridge.fxsForActivation = new Bridge.BridgeParticle[0];
+			bridge.dependsOn = new[] { new Bridge.DependentPoint { point = point, isCaptured = true, team = 0 } };
+		});
+
+		Assert.True(Host.RunUntil(() => point.IsFullyCaptured(), 220));
+		Host.RunFrames(2);
+		Assert.False(gate.enabled);
+		PlayerLeaves();
+		guards.ForceSpawn();
+		Assert.True(Host.RunUntil(() => !point.IsCaptured(), 500));
+		Host.RunFrames(2);
+		Assert.True(gate.enabled);
+	}
+
+	// Team 0 holds the point; a guard takes it part way down and dies: the progress falls back to 0 and the point is
+	// lost (free again, its seeds closed), not left held at 0 %.
+	[Fact]
+	public void PointTakenPartWayDownFallsBackAndIsLost()
+	{
+		TowerSeedPoint seed = null;
+		Build(() =>
+		{
+			seed = new GameObject("Seed").AddComponent<TowerSeedPoint>();
+			seed.enabled = false;
+			foreach (var holder in point.teamActions)
+				holder.AddComponent<ActivateSeedsOnCaptured>().seeds = new[] { seed };
+		});
+		Assert.True(Host.RunUntil(() => point.IsFullyCaptured(), 220));
+		Assert.True(seed.enabled);
+
+		PlayerLeaves();
+		guards.ForceSpawn();
+		Assert.True(Host.RunUntil(() => point.capturedPercent < 60f, 500));
+		AIManager.GetAllEnemies().Single().unit.Damage(1000f, player.unit);
+		Assert.True(Host.RunUntil(() => point.capturedPercent == 0f, 400));
+		Host.RunFrames(2);
+		Assert.Equal(CapturePoint.State.Free, point.state);
+		Assert.False(seed.enabled);
+	}
+
+	// A guard that sees a point fully held by the other team walks onto it and takes it back for its team.
+	[Fact]
+	public void MonsterRetakesAPointHeldByTheOtherTeam()
+	{
+		Build(() =>
+		{
+			var capture = guardPrefab.AddComponent<CapturePointState>();
+			capture.priority = 1;
+			capture.AgroDistance = 10f;
+			guards.routes.points[0].teamPoints[0].startPoints[0].transform.position = new Vector3(0, 0, 8);
+		});
+		Assert.True(Host.RunUntil(() => point.IsFullyCaptured(), 220));
+		Assert.Equal(0, point.CapturedByTeam());
+
+		player.transform.position = new Vector3(60, 0, 60);
+		guards.ForceSpawn();
+		Assert.True(Host.RunUntil(() => !point.IsCaptured(), 600));
+		Assert.Equal(1, point.CapturedByTeam());
+	}
 }

@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -59,6 +61,31 @@ public class WaveTests : EngineTest
 		Time.timeSinceLevelLoad = 7200f;
 		Assert.True(Host.RunUntil(() => AIManager.GetAllEnemies().Count > count, 60));
 	}
+
+	// A unit whose only attack clips are variants (no base attack clip) swings, and the swing ends (it is not frozen).
+	[Fact]
+	public void UnitWithOnlyAttackVariantsSwingsAndStops()
+	{
+		MeleeAnimation ma = null;
+		Host.Build(() =>
+		{
+			var model = new GameObject("model");
+			model.transform.parent = new GameObject("Unit").transform;
+			var anim = model.AddComponent<Animation>();
+			foreach (var name in new[] { "idle", "run", "swing" })
+				anim.AddClip(new AnimationClip { name = name, length = 0.5f }, name);
+			ma = model.AddComponent<MeleeAnimation>();
+			ma.anim = anim;
+			ma.idle = anim.GetClip("idle");
+			ma.run = anim.GetClip("run");
+			ma.attackVariants = new[] { new MeleeAnimation.AnimVariation { clip = anim.GetClip("swing") } };
+		});
+		Host.RunFrames(2);
+		ma.Attack();
+		Assert.True(ma.SameAttackIsPlaying());
+		Host.RunSeconds(1f);
+		Assert.False(ma.SameAttackIsPlaying());
+	}
 }
 
 public class MonsterTargetTests : EngineTest
@@ -96,6 +123,30 @@ public class MonsterTargetTests : EngineTest
 
 		Assert.True(Host.RunUntil(() => goblinAI.GetCurentState() != null && goblinAI.GetCurentState().GetType().Name == "CapturePointState", 200));
 		Assert.True(Host.RunUntil(() => Vector3.Distance(goblinAI.transform.position, point.captureStandPoints[0].position) < 3.1f, 100));
+	}
+
+	// A monster still breaks a wall whose list of stand points has empty slots.
+	[Fact]
+	public void MonsterBreaksAWallWithEmptyStandPointSlots()
+	{
+		Walls.WallInfo wall = null;
+		Host.Build(() =>
+		{
+			var goblin = WaveScene.Monster("Goblin");
+			WaveScene.Managers(goblin);
+			WaveScene.Match(new Vector3(0, 0, 60));
+			wall = WaveScene.Wall(0, new Vector3(10, 0, 5), 30f);
+			wall.movePoints = new[] { wall.movePoints[0], null, null, null, null, null, null, null };
+			WaveScene.Walls(wall);
+			var start0 = WaveScene.Point("t0-start", Vector3.zero, WaveScene.Point("t0-end", new Vector3(20, 0, 0)));
+			var start1 = WaveScene.Point("t1-start", new Vector3(0, 0, 200), WaveScene.Point("t1-end", new Vector3(20, 0, 200)));
+			WaveScene.Waves(WaveScene.WavesXml, start0, start1, goblin);
+		});
+		Host.Frame();
+		Assert.True(Host.RunUntil(() => AIManager.GetAllEnemies().Count > 0, 300));
+		var goblinAI = AIManager.GetAllEnemies()[0];
+		Assert.True(Host.RunUntil(() => goblinAI.GetCurentState() != null && goblinAI.GetCurentState().GetType().Name == "AttackDoorState", 100));
+		Assert.True(Host.RunUntil(() => wall.wall.GetComponent<Health>().IsDead(), 200));
 	}
 }
 
@@ -182,5 +233,24 @@ public class WavesInfoTests : EngineTest
 		}
 		Assert.Equal(monsters, string.Join(" ", names));
 		Assert.Equal(delays, string.Join(" ", groupDelays));
+	}
+
+	// A file whose last wave delay is open-ended (end="0") loads, also under a German locale, and gives delays past
+	// its last listed wave.
+	[Fact]
+	public async Task OpenEndedWaveDelaysLoadAndGoOnPastTheFile()
+	{
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			var load = Task.Run(() => Load(Xml.Replace(@"end=""3"" data=""20 + 5""", @"end=""0"" data=""20 + 5""")));
+			Assert.Same(load, await Task.WhenAny(load, Task.Delay(5000)));
+			var info = await load;
+			Assert.Equal(85f, info.GetDelayTo(3));
+			Assert.Equal(1.5f, info.groups[1].healthMultiply);
+			Assert.Equal(0.5f, info.groups[1].delay);
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 }
