@@ -60,6 +60,54 @@ public class GunTests : EngineTest
 		Assert.Equal(100 - 10 * 1.5f * 2, s.monsterHealth.CurrHealth());
 	}
 
+	// After an hour of play a gun found or given at random is still made, also of a class whose only perk has
+	// a weight of 3.
+	[Fact]
+	public void RandomGunsAreMadeAfterAnHourWithAWeightedPerk()
+	{
+		CombatScene.Build();
+		Host.RunFrames(2);
+		Time.time = 3600f;
+		System.Array.Find(GunController.gunClasses, g => g.name == "rifle").availablePerks = new[] { new GunController.StringProbability { name = "crit", chance = 3 } };
+		for (int i = 0; i < 30; i++)
+			Assert.Equal("rifle", GunController.RandomizeGun("rifle").prototype);
+	}
+
+	// A shot that passes through the player's own tower does not make later shots pass through an enemy tower:
+	// the enemy tower in the line of fire takes them and spares the monster behind it.
+	[Fact]
+	public void ShotThroughOwnTowerDoesNotPassEnemyTowersLater()
+	{
+		var s = CombatScene.Build();
+		Host.RunFrames(2);
+		Health Tower(int team)
+		{
+			GameObject t = null;
+			Host.Build(() =>
+			{
+				t = CombatScene.Monster(new Vector3(0, 0, 5), GroupCtrl.BodyType.Mechanical, 100);
+				t.layer = LayerMask.NameToLayer("Tower");
+				t.GetComponent<Health>().myGroup = GroupCtrl.Group.Tower;
+				t.GetComponent<StaticBehaviourCtrl>().innerId = 8 + team;
+				t.AddComponent<Tower>();
+			});
+			UnitBase.Find(t).InitOther(team);
+			return t.GetComponent<Health>();
+		}
+		var own = Tower(0);
+		Fire(true);
+		Assert.True(Host.RunUntil(() => s.monsterHealth.CurrHealth() < 100, 20));
+		Fire(false);
+		Assert.Equal(100f, own.CurrHealth());
+		Object.Destroy(own.gameObject);
+		var enemy = Tower(1);
+		Host.Frame();   // the old tower goes and the new one's health starts full
+		float monster = s.monsterHealth.CurrHealth();
+		Fire(true);
+		Assert.True(Host.RunUntil(() => enemy.CurrHealth() < 100, 20));
+		Assert.Equal(monster, s.monsterHealth.CurrHealth());
+	}
+
 	// FireCtrlBase.CalculateDamage: every matching body-type entry multiplies; the best rolled critical applies
 	// once and marks custom; a critical already marked is not rolled again; heal factors add up in custom.
 	[Fact]

@@ -20,8 +20,9 @@ public class RemainingJobTests : EngineTest
 	}
 
 	// A rocket launcher's prefab: FireCtrlProjectilePlayer whose projectile prefab (a Projectile with its
-	// collider and a rigidbody without gravity) flies at projectileVelocity.
-	static GameObject LauncherPrefab()
+	// collider and a rigidbody without gravity) flies at projectileVelocity; with spawners, each shot fans out of
+	// that many multi-rocket spawners.
+	static GameObject LauncherPrefab(int spawners = 0)
 	{
 		var rocket = Host.Prefab(new GameObject("Rocket"));
 		rocket.AddComponent<SphereCollider>().radius = 0.1f;
@@ -33,7 +34,7 @@ public class RemainingJobTests : EngineTest
 		fire.projectilePrefab = rocket;
 		fire.projectileVelocity = 10f;
 		fire.lifeTime = 5f;
-		fire.multiRocketsSpawners = new Transform[0];
+		fire.multiRocketsSpawners = Enumerable.Range(0, spawners).Select(i => Go("rockets" + i, gun, new Vector3(i * 0.2f, 0, 0.5f)).transform).ToArray();
 		fire.frequency = 1f;
 		fire.shootingDistance = 30f;
 		fire.bodyTypeMultipliers = new[] { new FireCtrlBase.DamageMultiplierForBodyType { bodyType = GroupCtrl.BodyType.Mechanical, multiplier = 1.5f } };
@@ -69,6 +70,28 @@ public class RemainingJobTests : EngineTest
 		Assert.Equal(100 - 12 * 1.5f, s.monsterHealth.CurrHealth());   // Mechanical x1.5
 		Host.RunFrames(1);
 		Assert.True(rocket == null);                               // spent on impact
+		Errorless();
+	}
+
+	// A launcher with two multi-rocket spawners fired by free aim sends two rockets, one real and one decoy.
+	[Fact]
+	public void MultiRocketLauncherFiresARealRocketAndADecoy()
+	{
+		var s = CombatScene.Build();
+		var catalogue = Object.FindObjectOfType<GunController>();
+		catalogue.guns = catalogue.guns.Concat(new[] { Gun("launcher", new GunController.Prototype { type = GunController.Type.middle, prefab = LauncherPrefab(2),
+			damageMin = 10, damageMax = 20, clipSizeMin = 3, clipSizeMax = 6, reloadTimeMin = 1, reloadTimeMax = 2 }) }).ToArray();
+		Host.RunFrames(2);
+		s.localPlayer.gunController.AddGun(new GunController.SpecificGun { uniqueId = "launcher-0001", prototype = "launcher", damage = 12, clipSize = 3, reloadTime = 1, perks = new string[0] });
+		s.localPlayer.gunController.ChooseGun(1);
+		Host.RunSeconds(0.6f);   // switchFireDelay
+
+		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", true);
+		Assert.True(Host.RunUntil(() => Object.FindObjectOfType<Projectile>() != null, 10));
+		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", false);
+		var rockets = Object.FindObjectsOfType<Projectile>();
+		Assert.Equal(2, rockets.Length);
+		Assert.Single(rockets, r => !r.itsFacke);
 		Errorless();
 	}
 

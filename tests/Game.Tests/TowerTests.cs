@@ -67,6 +67,34 @@ public class TowerTests : EngineTest
 		Assert.Equal(1000 - 3 * TowerScene.TurretPrice, s.money.GetCurMoneyCount());
 	}
 
+	// Money that runs short while the turret is dragged or the upgrade panel is open buys nothing: the drop
+	// leaves no shell behind and the tower keeps its rank and its place.
+	[Fact]
+	public void MoneyShortAtTheDropOrUpgradeBuysNothing()
+	{
+		var s = TowerScene.Build();
+		Input.mousePosition = s.Screen(Vector3.zero);
+		UICamera.Notify(s.dragButton.gameObject, "OnPress", true);
+		UICamera.Notify(s.dragButton.gameObject, "OnDrag", new Vector2(5, 5));
+		Host.Frame();
+		s.money.curMoneyCount = TowerScene.TurretPrice - 1;
+		UICamera.Notify(s.dragButton.gameObject, "OnPress", false);
+		Host.Frame();
+		Assert.Empty(TowersController.towers);
+		Assert.Equal(TowerScene.TurretPrice - 1, s.money.GetCurMoneyCount());
+		Assert.Null(GameObject.Find("tower_shell"));
+
+		s.money.curMoneyCount = TowerScene.StartMoney;
+		s.Drag(new Vector3(2, 0, 0));
+		var built = TowersController.towers.Single();
+		var at = built.towerShell.transform.position;
+		s.Tap(at + Vector3.up);
+		s.money.curMoneyCount = TowerScene.TurretUpgradePrice - 1;
+		Assert.True(s.Click("Upgrade"));
+		Assert.Equal(0, built.tower.upgradeRank);
+		Assert.Equal(at, built.towerShell.transform.position);
+	}
+
 	// A node or seed point holds one tower: a drop on a taken node builds nothing, a drop near the seed point
 	// builds on it, an AI builds only on a free node of its team's layer, and a dead tower frees its place.
 	[Fact]
