@@ -67,4 +67,32 @@ public class AIPlayerTests : EngineTest
 		}, 1200));
 		Assert.False(sawForeign);
 	}
+
+	// An AI whose ability list names one ability twice picks what there is and goes on (it no longer hangs the game).
+	[Fact]
+	public void AIWithARepeatedAbilityNameStillPicksItsAbilities()
+	{
+		var s = AIScene.Build();
+		s.StartMatch();
+		var abilities = AIScene.AIPlayers().First().GetComponentInChildren<PlayerAIAbilities>();
+		abilities.possibleAbilities = new[] { "Blast", "Blast" };
+		Assert.True(System.Threading.Tasks.Task.Run(abilities.SelectRandomAbilities).Wait(5000), "picking abilities never ends");
+	}
+
+	// An AI in manual mode that holds its place and is teleported stays where it was put.
+	[Fact]
+	public void AIHoldingItsPlaceStaysWhereItIsTeleported()
+	{
+		var s = AIScene.Build();
+		s.StartMatch();
+		var enemy = AIScene.AIPlayers().First(a => a.teamID == 1);
+		var ai = enemy.GetComponentInChildren<PlayerAI>();
+		ai.manualMoveMode = true;
+		ai.GetMoveCtrl().MoveToPoint(enemy.transform.position, true);
+		Host.RunSeconds(1f);
+		var at = new Vector3(30, 0, 4);
+		ai.GetMoveCtrl().TeleportToPoint(at);
+		Host.RunSeconds(3f);
+		Assert.True(Vector3.Distance(at, enemy.transform.position) < 1f, "AI at " + enemy.transform.position);
+	}
 }

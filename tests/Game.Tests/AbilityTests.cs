@@ -78,6 +78,25 @@ public class AbilityTests : EngineTest
 		Assert.True(ability.curCoolDownTime <= 0);
 	}
 
+	// On a HUD with no move stick, a player who stops walking and casts brakes to a stand during the wind-up (it
+	// no longer walks on through it), then casts.
+	[Fact]
+	public void WindUpWithoutAMoveStickStopsThePlayerThenCasts()
+	{
+		var s = CombatScene.Build(CombatScene.AbilityPrefab());
+		Host.RunFrames(2);
+		s.player.GetComponent<PlayerInputController>().movementJoystick = null;
+		var ctrl = s.player.GetComponent<AbilityController>();
+		s.localPlayer.rage = 30;
+		Input.SetAxis("Vertical", 1);
+		Host.RunFrames(5);
+		Input.SetAxis("Vertical", 0);
+		ctrl.Cast("stomp");
+		Assert.True(Host.RunUntil(() => ctrl.GetPrecastInfo() == null, 20));
+		Assert.Equal(0f, s.player.GetComponent<Rigidbody>().velocity.magnitude, 1);
+		Assert.Equal(10f, s.localPlayer.rage, 1);
+	}
+
 	// AffectorsReceiver: damage over time hurts by rate x elapsed time until the affector runs out; an affector for
 	// enemies is refused from the receiver's own team; a dead unit takes no affector.
 	[Fact]

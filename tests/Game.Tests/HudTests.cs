@@ -65,4 +65,23 @@ public class HudTests : EngineTest
 		Assert.StartsWith("0 : 0", respawn.text);
 		Assert.False(localBar.gameObject.activeSelf);
 	}
+
+	// A tower marker with no built-tower record (a tower placed in the scene) is shown on the minimap at its place.
+	[Fact]
+	public void MinimapShowsATowerMarkerWithNoBuiltTowerRecord()
+	{
+		var s = AIScene.Build();
+		s.StartMatch();
+		MinimapObjectShower tower = null;
+		Host.Build(() =>
+		{
+			tower = new GameObject("LoneTower").AddComponent<MinimapObjectShower>();
+			tower.transform.position = new Vector3(10, 0, 10);
+			tower.type = MinimapObjectShower.minimapObjetType.tower;
+			tower.spriteTemplate = Player.localPlayer.GetComponent<MinimapObjectShower>().spriteTemplate;
+		});
+		Host.RunFrames(3);
+		Assert.True(tower.sprite.enabled);
+		Assert.Equal(new Vector3(120, 80, 0), tower.sprite.transform.localPosition);
+	}
 }

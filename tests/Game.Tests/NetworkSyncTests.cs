@@ -115,6 +115,32 @@ public class NetworkSyncTests : EngineTest
 		Assert.Equal(2, PhotonHost.sent.Count(s => s.method == "ReciveSynchData"));
 	}
 
+	// A joiner who asks for the state and leaves before it is synched no longer keeps the match paused for everyone.
+	[Fact]
+	public void JoinerWhoLeavesBeforeSynchingDoesNotHoldThePause()
+	{
+		LogIn("host");
+		EnterRoom();
+		CapturePoint point;
+		MonsterKiller counter;
+		BuildMatch("counter-" + System.Guid.NewGuid(), out point, out counter);
+		BuildPause();
+		Host.Build(() =>
+		{
+			Viewed<AIManager>("AIManager", 8).visibilityLayers = new string[0];
+			Viewed<HealthSync>("HealthSync", 9);
+		});
+		var late = PhotonHost.Join("match", "late", Props("pf-late", 1, 0));
+		late.SetCustomProperties(new Hashtable { { "needSynchStep1", true } });
+		Host.RunSeconds(0.5f);
+		Assert.True(PauseCtrl.pause);
+
+		PhotonHost.Leave(late);
+		Host.RunSeconds(6f);
+		Assert.False(PauseCtrl.pause);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
 	[Fact]
 	public void ReliableStreamCarriesCallsUntilAcknowledgedAndRunsThemOnce()
 	{
@@ -148,6 +174,32 @@ public class NetworkSyncTests : EngineTest
 		PhotonHost.sent.Clear();
 		Host.RunSeconds(2f);
 		Assert.DoesNotContain(PhotonHost.sent, s => s.method == "CallReliableRPC");
+	}
+
+	// The full health sync the master sends when a pause ends gives the other side the walls' health as it is.
+	[Fact]
+	public void FullHealthSyncReachesTheOtherSide()
+	{
+		EnterRoom();
+		PhotonHost.Join("match", "other", null);
+		Health wall = null;
+		Host.Build(() =>
+		{
+			Viewed<AIManager>("AIManager", 3).visibilityLayers = new string[0];
+			Viewed<TowersController>("TowersController", 4);
+			Viewed<HealthSync>("HealthSync", 5);
+			var info = WaveScene.Wall(0, Vector3.zero);
+			WaveScene.Walls(info);
+			wall = info.wall.GetComponent<Health>();
+		});
+		Host.RunFrames(2);
+
+		wall.SetHealth(40f, false);
+		HealthSync.SynchAllHealth();
+		var sent = PhotonHost.sent.Single(s => s.method == "RPCSynchAllHealth");
+		wall.SetHealth(100f, false);
+		Deliver(sent);
+		Assert.Equal(40f, wall.CurrHealth());
 	}
 
 	[Fact]

@@ -77,4 +77,19 @@ public class PlayerControlTests : EngineTest
 		Assert.False(player.health.IsDead());
 		Assert.False(CameraManager.This.tacticsMode);
 	}
+
+	// With the map's bounds set, the camera looking straight along +z still shows the player (it no longer flies off).
+	[Fact]
+	public void CameraWithBoundsLookingAlongZFollowsThePlayer()
+	{
+		MatchScene.Start(0, 0, false);
+		var camera = CameraManager.This;
+		var bounds = new GameObject("Bounds");
+		bounds.AddComponent<MeshRenderer>().bounds = new Bounds(Vector3.zero, new Vector3(200, 1, 200));
+		camera.constaint = bounds;
+		camera.transform.position = new Vector3(0, 20, -10);
+		camera.Start();
+		Host.RunSeconds(1);
+		Assert.InRange(camera.transform.position.x, Player.localPlayer.transform.position.x - 1f, Player.localPlayer.transform.position.x + 1f);
+	}
 }

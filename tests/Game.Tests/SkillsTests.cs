@@ -42,6 +42,9 @@ public class SkillsTests : EngineTest
 		Assert.Equal(1, LevelingSystem.towers[0].currentLevel);
 		Assert.Equal(1.1f, LevelingSystem.GetProgress("health", 0), 3);
 		Assert.Equal(1.1f, LevelingSystem.GetProgress("towerDamage", 0), 3);
+		// The levels bought count for the stats of player 0, the local player offline.
+		Assert.Equal(110f, new LevelingFloat(100f) { name = "health", playerId = 0 }.value, 3);
+		Assert.Equal(110, new LevelingInt(100) { name = "towerDamage", playerId = 0 }.value);
 
 		MenuPanels.Click(MenuPanels.skillCancel);
 		Assert.True(skills.quitPanel.activeSelf);
