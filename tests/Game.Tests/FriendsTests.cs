@@ -3,6 +3,7 @@ using ExitGames.Client.Photon.Chat;
 using PlayFab.Json;
 using UnityEngine;
 using Xunit;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 // Job 3: friends by PlayFab, private chat and room invitations over Photon Chat, from the main panel.
 public class FriendsTests : EngineTest
@@ -136,6 +137,49 @@ public class FriendsTests : EngineTest
 		MenuPanels.Press(badges.GetChild(0).Find("Decline").gameObject);
 		Host.Frame();
 		Assert.Equal("carol", badges.GetChild(0).GetComponent<InviteHandler>().fromLabel.text);
+	}
+
+	// A stranger who wrote and is then added shows as one friend row, not also as a stranger with an add button.
+	[Fact]
+	public void AnAddedSenderShowsOnce()
+	{
+		string bobId = FriendsPanels.SignUp("alice", "bob", dataFolder);
+		string aliceId = PlayFabCtrl.PlayFabId;
+		MenuPanels.Press(FriendsPanels.friendsButton);
+		ChatFriend.Connect(bobId).Send(aliceId, "[@type-message@]", "hi", "bob");
+		Assert.True(Host.RunUntil(() => FriendsPanels.Row("bob") != null, 10));
+
+		FriendsPanels.Row("bob").AddToFriend();
+		Assert.True(Host.RunUntil(() => PlayFabFriendsCtrl.friendList.Count == 1, 20));
+		Host.RunFrames(10);
+		var rows = FriendsPanels.friends.frendsListGrid.GetComponentsInChildren<FriendUnit>();
+		Assert.Single(rows, r => r.userName == "bob");
+	}
+
+	// A client in a friend's room keeps its slot when the lobby is rebuilt on a master switch, without crowding out others.
+	[Fact]
+	public void AJoinerKeepsItsSlotWhenTheMasterSwitches()
+	{
+		string bobId = FriendsPanels.SignUp("alice", "bob", dataFolder);
+		string aliceId = PlayFabCtrl.PlayFabId;
+		var bob = ChatFriend.Connect(bobId);
+		var bobPlayer = PhotonHost.Join("bobs-room", "bob", new Hashtable { { "team", 0 } });
+		var carl = PhotonHost.Join("bobs-room", "carl", new Hashtable { { "team", 1 } });
+		var dora = PhotonHost.Join("bobs-room", "dora", new Hashtable { { "team", 0 } });
+		bob.Invite(aliceId, "bob", "bobs-room");
+		Assert.True(Host.RunUntil(() => FriendsPanels.invitations.grid.transform.childCount == 1, 10));
+		MenuPanels.Press(FriendsPanels.invitations.grid.transform.GetChild(0).Find("Accept").gameObject);
+		Assert.True(Host.RunUntil(() => PhotonNetwork.inRoom && PhotonNetwork.room.name == "bobs-room", 300));
+		Host.RunFrames(3);
+		Assert.Equal(new[] { bobPlayer, dora }, MatchSlotsCtrl.GetTeam1Players());
+
+		PhotonNetwork.player.SetCustomProperties(new Hashtable { { "team", 1 }, { "seq_id", 1 } });
+		Host.RunFrames(3);
+		PhotonHost.Leave(bobPlayer);
+		Host.RunFrames(3);
+		// The stand-in server hands the master to carl but sends no OnMasterClientSwitched; the lobby gets it as PUN sends it.
+		Object.FindObjectOfType<MatchSlotsCtrl>().SendMessage("OnMasterClientSwitched", carl);
+		Assert.Contains(PhotonNetwork.player, MatchSlotsCtrl.GetTeam2Players());
 	}
 
 	// Opens the friends panel and adds bob by name; returns when his row shows.
