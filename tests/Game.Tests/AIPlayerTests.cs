@@ -4,7 +4,7 @@ using Xunit;
 
 public class AIPlayerTests : EngineTest
 {
-	// Job 20: GameManager gives the empty slots AI players; each gets a random gun with its stats, walks its
+	// GameManager gives the empty slots AI players; each gets a random gun with its stats, walks its
 	// net, fights, builds towers at its team's nodes, casts its ability and goes for bonuses.
 	[Fact]
 	public void AIPlayersArmWalkFightBuildCastAndTakeBonuses()

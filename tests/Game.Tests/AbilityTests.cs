@@ -5,7 +5,7 @@ using Xunit;
 
 public class AbilityTests : EngineTest
 {
-	// Job 14: the ability is pressed and released as its HUD button does; after the wind-up it spends rage, starts
+	// The ability is pressed and released as its HUD button does; after the wind-up it spends rage, starts
 	// its cooldown and puts its affectors on the enemy in its circle: a stun (the enemy player is disabled) and a
 	// slow, each ending after its time.
 	[Fact]

@@ -4,7 +4,7 @@ using PlayFab.ClientModels;
 using UnityEngine;
 using Xunit;
 
-// Job 5: the armory lists owned guns and gun classes, crafts a gun through the cloud script (GD taken) and sells
+// The armory lists owned guns and gun classes, crafts a gun through the cloud script (GD taken) and sells
 // one (GD returned).
 public class ArmoryTests : EngineTest
 {

@@ -38,7 +38,7 @@ public class CapturePointTests : EngineTest
 
 	void PlayerLeaves() { player.transform.position = new Vector3(30, 0, 30); }
 
-	// Job 17: the player standing on the point captures it for team 0 and its team-0 policy runs (seeds open to team
+	// The player standing on the point captures it for team 0 and its team-0 policy runs (seeds open to team
 	// 0); an allied unit of team 1 alone on it takes it down (lost: the seeds close) and captures it for team 1.
 	[Fact]
 	public void PlayerCapturesThePointAndAnotherTeamsUnitTakesIt()

@@ -126,7 +126,7 @@ public class CombatScene
 		if (loadout.Length == 0) loadout = new[] { Rifle() };
 		var s = new CombatScene();
 		PhotonNetwork.offlineMode = true;
-		PlayFabEquipmentCtrl.loaded = true;   // the menu has loaded the loadout (job 4)
+		PlayFabEquipmentCtrl.loaded = true;   // the menu has loaded the loadout
 		GameState.OnStartGame();
 		s.gunPrefab = GunPrefab();
 		s.swordPrefab = SwordPrefab();

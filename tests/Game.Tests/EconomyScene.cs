@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using static MatchScene;
 
-// Builds the parts of the match scene (scene 2) that the economy and victory jobs run on, as the scene holds
+// Builds the parts of the match scene (scene 2) that the economy and victory tests run on, as the scene holds
 // them: the main camera with MoneyController, the local player, both teams' MonsterKillers, the finish
 // controllers and the HUD with its finish board. Offline mode (one player, master) unless a test joins a room.
 public class EconomyScene

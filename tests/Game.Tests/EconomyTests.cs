@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 18: money ticks, gold mine, money per damage, kill rewards, talents, bonuses, reinforcements.
+// Money ticks, gold mine, money per damage, kill rewards, talents, bonuses, reinforcements.
 public class EconomyTests : EngineTest
 {
 	// A team 1 monster worth 15 money, 3 gold and 10 points to its killer; 2 money and 1 point per 50 damage.

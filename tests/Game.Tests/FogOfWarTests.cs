@@ -7,7 +7,7 @@ public class FogOfWarTests : EngineTest
 	static bool Shown(Component c) { return c.GetComponentsInChildren<Renderer>().All(r => r.enabled); }
 	static bool Hidden(Component c) { return c.GetComponentsInChildren<Renderer>().All(r => !r.enabled); }
 
-	// Job 21: an enemy player, tower, bridge and projectile are hidden outside the local team's vision and shown
+	// An enemy player, tower, bridge and projectile are hidden outside the local team's vision and shown
 	// inside it.
 	[Fact]
 	public void EnemyUnitsTowersBridgesAndShotsShowOnlyInsideTheTeamsVision()

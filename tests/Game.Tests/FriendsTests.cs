@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-// Job 3: friends by PlayFab, private chat and room invitations over Photon Chat, from the main panel.
+// Friends by PlayFab, private chat and room invitations over Photon Chat, from the main panel.
 public class FriendsTests : EngineTest
 {
 	[Fact]

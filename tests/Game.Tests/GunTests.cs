@@ -1,13 +1,15 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using static MatchScene;
 
 public class GunTests : EngineTest
 {
 	static void Fire(bool on) { UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", on); }
 
-	// Job 13: the player's gun comes from the equipped loadout; holding fire spends the clip, reloads from the
+	// The player's gun comes from the equipped loadout; holding fire spends the clip, reloads from the
 	// reserve and kills the target, each hit doing the gun's damage times the target's body-type multiplier.
 	[Fact]
 	public void PlayerFiresLoadoutGunReloadsAndKillsTarget()
@@ -177,5 +179,79 @@ public class GunTests : EngineTest
 		Host.RunFrames(2);
 		Assert.False(fire.IsReloading());
 		Assert.True(fire.magazineBulletCount < 2);
+	}
+
+	// A rocket launcher's prefab: FireCtrlProjectilePlayer whose projectile prefab (a Projectile with its
+	// collider and a rigidbody without gravity) flies at projectileVelocity; with spawners, each shot fans out of
+	// that many multi-rocket spawners.
+	static GameObject LauncherPrefab(int spawners = 0)
+	{
+		var rocket = Host.Prefab(new GameObject("Rocket"));
+		rocket.AddComponent<SphereCollider>().radius = 0.1f;
+		rocket.AddComponent<Rigidbody>().useGravity = false;
+		rocket.AddComponent<Projectile>();
+		var gun = Host.Prefab(new GameObject("Launcher"));
+		var fire = gun.AddComponent<FireCtrlProjectilePlayer>();
+		fire.spawnPoint = Go("spawn", gun, new Vector3(0, 0, 0.5f)).transform;
+		fire.projectilePrefab = rocket;
+		fire.projectileVelocity = 10f;
+		fire.lifeTime = 5f;
+		fire.multiRocketsSpawners = Enumerable.Range(0, spawners).Select(i => Go("rockets" + i, gun, new Vector3(i * 0.2f, 0, 0.5f)).transform).ToArray();
+		fire.frequency = 1f;
+		fire.shootingDistance = 30f;
+		fire.bodyTypeMultipliers = new[] { new FireCtrlBase.DamageMultiplierForBodyType { bodyType = GroupCtrl.BodyType.Mechanical, multiplier = 1.5f } };
+		return gun;
+	}
+
+	// A projectile gun added to the player's guns and chosen: each shot spawns a projectile that flies
+	// from the muzzle, strikes the target and does the gun's damage times the target's body-type multiplier.
+	[Fact]
+	public void ProjectileGunHitsTargetByBodyType()
+	{
+		var s = CombatScene.Build();
+		var catalogue = Object.FindObjectOfType<GunController>();
+		catalogue.guns = catalogue.guns.Concat(new[] { Gun("launcher", new GunController.Prototype { type = GunController.Type.middle, prefab = LauncherPrefab(),
+			damageMin = 10, damageMax = 20, clipSizeMin = 3, clipSizeMax = 6, reloadTimeMin = 1, reloadTimeMax = 2 }) }).ToArray();
+		Host.RunFrames(2);
+		var guns = s.localPlayer.gunController;
+		guns.AddGun(new GunController.SpecificGun { uniqueId = "launcher-0001", prototype = "launcher", damage = 12, clipSize = 3, reloadTime = 1, perks = new string[0] });
+		guns.ChooseGun(1);
+		Host.RunSeconds(0.6f);   // switchFireDelay
+		Assert.IsType<FireCtrlProjectilePlayer>(s.localPlayer.fireController);
+
+		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", true);
+		Projectile rocket = null;
+		Assert.True(Host.RunUntil(() => (rocket = Object.FindObjectOfType<Projectile>()) != null, 10));
+		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", false);
+		Assert.Equal(12f, rocket.damage);
+		float z = rocket.transform.position.z;
+		Host.RunFrames(2);
+		Assert.True(rocket.transform.position.z > z);            // it flies toward the target
+		Assert.Equal(100f, s.monsterHealth.CurrHealth());
+		Assert.True(Host.RunUntil(() => s.monsterHealth.CurrHealth() < 100, 60));
+		Assert.Equal(100 - 12 * 1.5f, s.monsterHealth.CurrHealth());   // Mechanical x1.5
+		Host.RunFrames(1);
+		Assert.True(rocket == null);                               // spent on impact
+	}
+
+	// A launcher with two multi-rocket spawners fired by free aim sends two rockets, one real and one decoy.
+	[Fact]
+	public void MultiRocketLauncherFiresARealRocketAndADecoy()
+	{
+		var s = CombatScene.Build();
+		var catalogue = Object.FindObjectOfType<GunController>();
+		catalogue.guns = catalogue.guns.Concat(new[] { Gun("launcher", new GunController.Prototype { type = GunController.Type.middle, prefab = LauncherPrefab(2),
+			damageMin = 10, damageMax = 20, clipSizeMin = 3, clipSizeMax = 6, reloadTimeMin = 1, reloadTimeMax = 2 }) }).ToArray();
+		Host.RunFrames(2);
+		s.localPlayer.gunController.AddGun(new GunController.SpecificGun { uniqueId = "launcher-0001", prototype = "launcher", damage = 12, clipSize = 3, reloadTime = 1, perks = new string[0] });
+		s.localPlayer.gunController.ChooseGun(1);
+		Host.RunSeconds(0.6f);   // switchFireDelay
+
+		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", true);
+		Assert.True(Host.RunUntil(() => Object.FindObjectOfType<Projectile>() != null, 10));
+		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", false);
+		var rockets = Object.FindObjectsOfType<Projectile>();
+		Assert.Equal(2, rockets.Length);
+		Assert.Single(rockets, r => !r.itsFacke);
 	}
 }

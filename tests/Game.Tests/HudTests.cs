@@ -1,10 +1,11 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static MatchScene;
 
 public class HudTests : EngineTest
 {
-	// Job 22: during a match with AI players the HUD follows the state: a bar over every player (fill = health,
+	// During a match with AI players the HUD follows the state: a bar over every player (fill = health,
 	// the local player's rage bar = rage), minimap markers by team and place, floating damage texts, the
 	// scheduled warning, the match and respawn timers and the ammo label.
 	[Fact]
@@ -83,5 +84,134 @@ public class HudTests : EngineTest
 		Host.RunFrames(3);
 		Assert.True(tower.sprite.enabled);
 		Assert.Equal(new Vector3(120, 80, 0), tower.sprite.transform.localPosition);
+	}
+
+	// An NGUI button prefab with handler T (UIButton on it, as the game's buttons have).
+	static T Button<T>(string name) where T : UIHandler
+	{
+		var go = Host.Prefab(new GameObject(name));
+		go.AddComponent<UISprite>();
+		go.AddComponent<UIButton>();
+		return go.AddComponent<T>();
+	}
+
+	static T Child<T>(string name, Component parent) where T : Component { return Go(name, parent.gameObject).AddComponent<T>(); }
+
+	// The HUD's bars as the fight HUD holds them, and the registry of button prefabs they are made from.
+	static (NGUIEquipController, NGUIAbilityController, NGUITalentsController) HudBars(GameObject ui)
+	{
+		var buttons = Go("GameButtonPrefabs").AddComponent<GameButtonPrefabs>();
+		buttons.selection = Host.Prefab(new GameObject("selection_sprite"));
+		buttons.selection.AddComponent<UISprite>();
+		var ability = Button<AbilityUIHandler>("AbilityBlast");
+		ability.abilityId = "Blast";
+		ability.timerLabel = Child<UILabel>("Timer", ability);
+		ability.mainSprite = Child<UISprite>("Main", ability);
+		ability.backSprite = Child<UISprite>("Back", ability);
+		var tower = Button<TowerUIHandler>("TowerBomb");
+		tower.towerType = Tower.Type.Type_Bomb;
+		tower.spawnedPoints = new GameObject[0];
+		Child<UILabel>("Price", tower);
+		var reinf = Button<ReinforcementUIHandler>("ReinforcementKnights");
+		reinf.id = "Knights";
+		reinf.cost = Child<UILabel>("Cost", reinf);
+		reinf.spawnedPoints = new GameObject[0];
+		var weapon = Button<WeaponUIHandler>("WeaponRifle");
+		weapon.id = "Rifle";
+		weapon.gameObject.AddComponent<DescriptionUnit>();
+		weapon.perkPos1 = Go("Perk1", weapon.gameObject).transform;
+		weapon.perkPos2 = Go("Perk2", weapon.gameObject).transform;
+		weapon.starsPos = Go("Stars", weapon.gameObject);
+		buttons.abilities = new[] { ability.gameObject };
+		buttons.aditionalAbilities = new GameObject[0];
+		buttons.towers = new[] { tower.gameObject };
+		buttons.reinforcements = new[] { reinf.gameObject };
+		buttons.weapons = new[] { weapon.gameObject };
+		buttons.perks = buttons.skills = new GameObject[0];
+
+		var equip = Go("Equipment", ui).AddComponent<NGUIEquipController>();
+		equip.equpmentSlots = Enumerable.Range(0, 5).Select(i => Go("Slot" + i, equip.gameObject)).ToArray();
+		equip.switchBtn = Go("Switch", equip.gameObject);
+		equip.firstSlot_small = Go("SmallSlot", equip.gameObject);
+		equip.firstSlot_small_back = Go("SmallBack", equip.gameObject);
+		equip.firstSlot_big = Go("BigSlot", equip.gameObject);
+		equip.firstSlot_big_back = Go("BigBack", equip.gameObject);
+		equip.reinforcements = new Reinforcement[0];
+		equip.defaultReinforcement = new string[0];
+
+		var abilities = Go("Abilities", ui).AddComponent<NGUIAbilityController>();
+		abilities.abilityPlaceholders = new System.Collections.Generic.List<Transform> { Go("Place0", abilities.gameObject).transform };
+		abilities.defaultAbilities = new GameObject[0];
+
+		var icon = Button<TalentUIHandler>("TalentCooldown");
+		icon.sprite = icon.GetComponent<UISprite>();
+		icon.radialCooldown = Child<UISprite>("Radial", icon);
+		icon.levelLabel = Child<UILabel>("Level", icon);
+		var talents = Go("Talents", ui).AddComponent<NGUITalentsController>();
+		talents.activeTalentsAnchor = Go("Anchor", talents.gameObject).transform;
+		talents.talentsButtonsTemplates = new System.Collections.Generic.List<TalentInfo> { new TalentInfo { type = Talent.TalentType.T_AbilityCooldown, button = icon.gameObject } };
+		return (equip, abilities, talents);
+	}
+
+	// With the menu's loadout (two rifles, the Blast ability, a bomb tower, knights) the equipment bar
+	// holds the guns (selected first), the reinforcement and the tower; a click on the gun switches it; a
+	// talent from TalentsManager shows its icon and time left; the ability button shows the cooldown of a cast.
+	[Fact]
+	public void HudBarsFollowLoadoutTalentsAndCooldown()
+	{
+		PlayFabEquipmentCtrl.loaded = true;
+		var s = AIScene.Build();
+		GunController.AddGun(new GunController.SpecificGun { uniqueId = "r1", prototype = "Rifle", damage = 10, clipSize = 10, reloadTime = 1, perks = new string[0] });
+		GunController.AddGun(new GunController.SpecificGun { uniqueId = "r2", prototype = "Rifle", damage = 20, clipSize = 30, reloadTime = 2, perks = new string[0] });
+		NGUIEquipController equip = null; NGUIAbilityController abilities = null; NGUITalentsController talents = null;
+		Host.Build(() =>
+		{
+			Equipment.This = Go("Equipment").AddComponent<Equipment>();
+			Equipment.Guns = new[] { "r1", "r2" };
+			Equipment.Abilities = new[] { "Blast" };
+			Equipment.Towers = new[] { Tower.Type.Type_Bomb };
+			Equipment.Reinforcement = new[] { "Knights" };
+			(equip, abilities, talents) = HudBars(s.hud);
+		});
+		Host.RunFrames(2);
+		var local = Player.localPlayer;
+		var slots = equip.equpmentSlots;
+		Assert.Equal("r1", slots[0].GetComponentInChildren<WeaponUIHandler>().specificGun.uniqueId);
+		Assert.Equal("r2", slots[1].GetComponentInChildren<WeaponUIHandler>().specificGun.uniqueId);
+		Assert.Equal("Knights", slots[2].GetComponentInChildren<ReinforcementUIHandler>().id);
+		Assert.Equal(Tower.Type.Type_Bomb, slots[3].GetComponentInChildren<TowerUIHandler>().towerType);
+		Assert.True(equip.switchBtn.activeSelf);
+
+		UICamera.Notify(slots[0].GetComponentInChildren<WeaponUIHandler>().gameObject, "OnPress", false);
+		Assert.Equal(1, local.gunController.SelectedGun);
+		Assert.Equal("r2", slots[0].GetComponentInChildren<WeaponUIHandler>().specificGun.uniqueId);
+		Assert.Equal("r1", slots[1].GetComponentInChildren<WeaponUIHandler>().specificGun.uniqueId);
+
+		var talentPrefab = Host.Prefab(new GameObject("CooldownTalent")).AddComponent<TalentAbilityCooldownFactor>();
+		talentPrefab.lifeTime = 10; talentPrefab.cooldownFactors = new[] { 0.5f };
+		var manager = local.GetComponent<TalentsManager>();
+		manager.talentPrefabs = new[] { new TalentsManager.TalentPrefab { type = Talent.TalentType.T_AbilityCooldown, prefab = talentPrefab.gameObject } };
+		manager.AddTalent(Talent.TalentType.T_AbilityCooldown);
+		Host.RunSeconds(1);
+		var talentIcon = talents.activeTalentsAnchor.GetComponentInChildren<TalentUIHandler>();
+		Assert.NotNull(talentIcon);
+		Assert.InRange(talentIcon.radialCooldown.fillAmount, 0.85f, 0.95f);   // 9 s of 10 left
+
+		var button = abilities.abilityPlaceholders[0].GetComponentInChildren<AbilityUIHandler>();
+		Assert.Equal("Blast", button.abilityId);
+		Assert.False(button.timerLabel.enabled);
+		Assert.False(NGUIAbilityController.AbilityIsCooldown(0));
+		UICamera.Notify(button.gameObject, "OnPress", true);
+		UICamera.Notify(button.gameObject, "OnPress", false);
+		Host.RunFrames(1);
+		Assert.True(NGUIAbilityController.AbilityIsCooldown(0));
+		Assert.True(button.timerLabel.enabled && button.backSprite.enabled);
+		Assert.Equal("2", button.timerLabel.text);            // 5 s halved by the talent
+		Assert.InRange(button.mainSprite.fillAmount, 0.45f, 0.55f);
+
+		Host.RunSeconds(9);
+		Assert.Null(talents.activeTalentsAnchor.GetComponentInChildren<TalentUIHandler>());   // the talent ran out
+		Assert.False(button.timerLabel.enabled);
+		Assert.Equal(1f, button.mainSprite.fillAmount);
 	}
 }

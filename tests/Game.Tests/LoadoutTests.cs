@@ -5,7 +5,7 @@ using PlayFab.ClientModels;
 using UnityEngine;
 using Xunit;
 
-// Job 4: the loadout (CharacterEquipmentPanel / SelectEquipment) puts items into slots; Equipment saves them to
+// The loadout (CharacterEquipmentPanel / SelectEquipment) puts items into slots; Equipment saves them to
 // PlayFab user data and the next login loads the same loadout.
 public class LoadoutTests : EngineTest
 {

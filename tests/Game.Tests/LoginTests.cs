@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 1: the start loads the menu; sign-up / sign-in through UserPanel, PlayFabCtrl, Photon and chat.
+// The start loads the menu; sign-up / sign-in through UserPanel, PlayFabCtrl, Photon and chat.
 public class LoginTests : EngineTest
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 11: scene 2 loads from a Photon room, every player is loaded and inited, GameManager spawns the local
+// Scene 2 loads from a Photon room, every player is loaded and inited, GameManager spawns the local
 // player at its team spawn and bots in the empty slots; TimeCtrl counts the match time.
 public class MatchStartTests : EngineTest
 {

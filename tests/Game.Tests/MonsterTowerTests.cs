@@ -35,7 +35,7 @@ public class MonsterTowerTests : EngineTest
 		return towers;
 	}
 
-	// Job 16: a tower built on a wave monster's way: the monster takes the tower's attack point, stands there and
+	// A tower built on a wave monster's way: the monster takes the tower's attack point, stands there and
 	// hits the tower until it dies and is removed, then walks on along its route.
 	[Fact]
 	public void WaveMonsterBreaksATowerOnItsWayAndWalksOn()
@@ -102,7 +102,7 @@ public class MonsterTowerTests : EngineTest
 		return turel;
 	}
 
-	// Job 17: a point's turret and tower-layer policies. Team 0 captures: its turret opens and shoots team 1's
+	// A point's turret and tower-layer policies. Team 0 captures: its turret opens and shoots team 1's
 	// unit, the listed layer goes to team 0 for teammates to build on. Team 0 loses it: its turret closes, the layer
 	// goes back (team 1, nobody builds). Team 1 captures: team 1's turret opens.
 	[Fact]

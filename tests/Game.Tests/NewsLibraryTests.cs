@@ -4,7 +4,7 @@ using PlayFab.ClientModels;
 using UnityEngine;
 using Xunit;
 
-// Job 9: title news with unread marks on the main panel and in the library, the library's categories and units,
+// Title news with unread marks on the main panel and in the library, the library's categories and units,
 // and the main panel's header (name, GD balance, level).
 public class NewsLibraryTests : EngineTest
 {

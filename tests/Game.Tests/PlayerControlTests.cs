@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 12: keys and the move stick move the local player, the camera follows it, the tactic camera switches,
+// Keys and the move stick move the local player, the camera follows it, the tactic camera switches,
 // and at zero health the player dies and respawns at its team spawn after the respawn time.
 public class PlayerControlTests : EngineTest
 {

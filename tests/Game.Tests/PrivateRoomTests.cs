@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 2: the main panel keeps a private room with 2x2 slots; AI players on; start loads the match (scene 2).
+// The main panel keeps a private room with 2x2 slots; AI players on; start loads the match (scene 2).
 public class PrivateRoomTests : EngineTest
 {
 	[Fact]

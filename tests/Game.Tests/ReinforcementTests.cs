@@ -152,7 +152,7 @@ public class ReinforcementScene
 
 public class ReinforcementTests : EngineTest
 {
-	// Job 18: the HUD's reinforcement button (from the loaded equipment) buys a group: its price leaves the money and
+	// The HUD's reinforcement button (from the loaded equipment) buys a group: its price leaves the money and
 	// two knights of the player's team, his own, walk the reinforcement's route.
 	[Fact]
 	public void ReinforcementButtonBuysAGroupThatWalksItsRoute()
@@ -215,7 +215,7 @@ public class ReinforcementTests : EngineTest
 		Assert.Equal(2, AIManager.GetAllEnemies().Count);
 	}
 
-	// Job 19: wave monsters that reach the end of their route walk into the team's base: each takes its victory
+	// Wave monsters that reach the end of their route walk into the team's base: each takes its victory
 	// points off that team, dies, and is shown as missed; then every tick costs the team a point per missed monster.
 	[Fact]
 	public void MonstersBreakingThroughCostTheirTeamPoints()

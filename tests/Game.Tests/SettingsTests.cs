@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 8: the settings panel changes SettingsCtrl's options and VolumeCtrl's volumes, saves them in PlayerPrefs;
+// The settings panel changes SettingsCtrl's options and VolumeCtrl's volumes, saves them in PlayerPrefs;
 // the next start loads them and QualityDisabler removes what a disabled option does not want; log out returns to login.
 public class SettingsTests : EngineTest
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 6: the shop's products buy catalog items with virtual currency through PlayFabInventoryCtrl.
+// The shop's products buy catalog items with virtual currency through PlayFabInventoryCtrl.
 public class ShopTests : EngineTest
 {
 	static ShopPanel shop { get { return MenuPanels.shop; } }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 7: the skills panel (AdjustSkills / AdjustSingleSkill) spends skill points on the LevelingSystem's player and
+// The skills panel (AdjustSkills / AdjustSingleSkill) spends skill points on the LevelingSystem's player and
 // tower skills. Each level the player reaches (the menu's level table, EX from PlayFab) gives its points once.
 public class SkillsTests : EngineTest
 {

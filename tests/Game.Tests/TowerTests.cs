@@ -4,7 +4,7 @@ using Xunit;
 
 public class TowerTests : EngineTest
 {
-	// The job: a turret dragged from its button onto a free node is bought and builds; tapped, it is upgraded to
+	// A turret dragged from its button onto a free node is bought and builds; tapped, it is upgraded to
 	// the next rank for that rank's price, and once the cancel window is over it is sold for its payback.
 	[Fact]
 	public void TurretIsBuiltUpgradedAndSoldThroughTheHud()

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 10: a new user's private room starts tutorial part 1 (scene 3); its steps run their actions and move on by
+// A new user's private room starts tutorial part 1 (scene 3); its steps run their actions and move on by
 // the events of triggers and buttons; finishing saves part 1 to PlayFab, the schematic's arrow returns to the menu,
 // whose private room then starts part 3 (the menu tutorial).
 public class TutorialTests : EngineTest

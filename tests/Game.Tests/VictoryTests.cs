@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 19: victory points -> FinishGameCtrl -> PlayFab finishGame, winner panel, finish board, level line, analytics, menu.
+// Victory points -> FinishGameCtrl -> PlayFab finishGame, winner panel, finish board, level line, analytics, menu.
 public class VictoryTests : EngineTest
 {
 	[Fact]

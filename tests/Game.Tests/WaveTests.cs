@@ -6,7 +6,7 @@ using Xunit;
 
 public class WaveTests : EngineTest
 {
-	// Job 16: the shipped wave file spawns on time along the routes; a monster walks its route, goes for the
+	// The shipped wave file spawns on time along the routes; a monster walks its route, goes for the
 	// player near it and hits him; a monster the player kills leaves its wave.
 	[Fact]
 	public void WaveSpawnsOnTimeWalksTheRouteAttacksThePlayerAndLosesKilledMonsters()
