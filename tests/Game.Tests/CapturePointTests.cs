@@ -38,19 +38,23 @@ public class CapturePointTests : EngineTest
 
 	void PlayerLeaves() { player.transform.position = new Vector3(30, 0, 30); }
 
+	// A closed seed that the point's team policies open while the point is captured.
+	TowerSeedPoint Seed()
+	{
+		var seed = new GameObject("Seed").AddComponent<TowerSeedPoint>();
+		seed.enabled = false;
+		foreach (var holder in point.teamActions)
+			holder.AddComponent<ActivateSeedsOnCaptured>().seeds = new[] { seed };
+		return seed;
+	}
+
 	// The player standing on the point captures it for team 0 and its team-0 policy runs (seeds open to team
 	// 0); an allied unit of team 1 alone on it takes it down (lost: the seeds close) and captures it for team 1.
 	[Fact]
 	public void PlayerCapturesThePointAndAnotherTeamsUnitTakesIt()
 	{
 		TowerSeedPoint seed = null;
-		Build(() =>
-		{
-			seed = new GameObject("Seed").AddComponent<TowerSeedPoint>();
-			seed.enabled = false;
-			foreach (var holder in point.teamActions)
-				holder.AddComponent<ActivateSeedsOnCaptured>().seeds = new[] { seed };
-		});
+		Build(() => seed = Seed());
 
 		Assert.True(Host.RunUntil(() => point.IsFullyCaptured(), 220));
 		Assert.Equal(0, point.CapturedByTeam());
@@ -201,13 +205,7 @@ public class CapturePointTests : EngineTest
 	public void PointTakenPartWayDownFallsBackAndIsLost()
 	{
 		TowerSeedPoint seed = null;
-		Build(() =>
-		{
-			seed = new GameObject("Seed").AddComponent<TowerSeedPoint>();
-			seed.enabled = false;
-			foreach (var holder in point.teamActions)
-				holder.AddComponent<ActivateSeedsOnCaptured>().seeds = new[] { seed };
-		});
+		Build(() => seed = Seed());
 		Assert.True(Host.RunUntil(() => point.IsFullyCaptured(), 220));
 		Assert.True(seed.enabled);
 

@@ -203,26 +203,34 @@ public class GunTests : EngineTest
 		return gun;
 	}
 
-	// A projectile gun added to the player's guns and chosen: each shot spawns a projectile that flies
-	// from the muzzle, strikes the target and does the gun's damage times the target's body-type multiplier.
-	[Fact]
-	public void ProjectileGunHitsTargetByBodyType()
+	// The combat scene with a launcher (that many spawners) added to the gun catalogue and the player's guns, chosen
+	// (damage 12).
+	static CombatScene LauncherScene(int spawners = 0)
 	{
 		var s = CombatScene.Build();
 		var catalogue = Object.FindObjectOfType<GunController>();
-		catalogue.guns = catalogue.guns.Concat(new[] { Gun("launcher", new GunController.Prototype { type = GunController.Type.middle, prefab = LauncherPrefab(),
+		catalogue.guns = catalogue.guns.Concat(new[] { Gun("launcher", new GunController.Prototype { type = GunController.Type.middle, prefab = LauncherPrefab(spawners),
 			damageMin = 10, damageMax = 20, clipSizeMin = 3, clipSizeMax = 6, reloadTimeMin = 1, reloadTimeMax = 2 }) }).ToArray();
 		Host.RunFrames(2);
 		var guns = s.localPlayer.gunController;
 		guns.AddGun(new GunController.SpecificGun { uniqueId = "launcher-0001", prototype = "launcher", damage = 12, clipSize = 3, reloadTime = 1, perks = new string[0] });
 		guns.ChooseGun(1);
 		Host.RunSeconds(0.6f);   // switchFireDelay
+		return s;
+	}
+
+	// A projectile gun added to the player's guns and chosen: each shot spawns a projectile that flies
+	// from the muzzle, strikes the target and does the gun's damage times the target's body-type multiplier.
+	[Fact]
+	public void ProjectileGunHitsTargetByBodyType()
+	{
+		var s = LauncherScene();
 		Assert.IsType<FireCtrlProjectilePlayer>(s.localPlayer.fireController);
 
-		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", true);
+		Fire(true);
 		Projectile rocket = null;
 		Assert.True(Host.RunUntil(() => (rocket = Object.FindObjectOfType<Projectile>()) != null, 10));
-		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", false);
+		Fire(false);
 		Assert.Equal(12f, rocket.damage);
 		float z = rocket.transform.position.z;
 		Host.RunFrames(2);
@@ -238,18 +246,11 @@ public class GunTests : EngineTest
 	[Fact]
 	public void MultiRocketLauncherFiresARealRocketAndADecoy()
 	{
-		var s = CombatScene.Build();
-		var catalogue = Object.FindObjectOfType<GunController>();
-		catalogue.guns = catalogue.guns.Concat(new[] { Gun("launcher", new GunController.Prototype { type = GunController.Type.middle, prefab = LauncherPrefab(2),
-			damageMin = 10, damageMax = 20, clipSizeMin = 3, clipSizeMax = 6, reloadTimeMin = 1, reloadTimeMax = 2 }) }).ToArray();
-		Host.RunFrames(2);
-		s.localPlayer.gunController.AddGun(new GunController.SpecificGun { uniqueId = "launcher-0001", prototype = "launcher", damage = 12, clipSize = 3, reloadTime = 1, perks = new string[0] });
-		s.localPlayer.gunController.ChooseGun(1);
-		Host.RunSeconds(0.6f);   // switchFireDelay
+		LauncherScene(2);
 
-		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", true);
+		Fire(true);
 		Assert.True(Host.RunUntil(() => Object.FindObjectOfType<Projectile>() != null, 10));
-		UICamera.Notify(NGUIMainHUD.FiringJoystick.gameObject, "OnPress", false);
+		Fire(false);
 		var rockets = Object.FindObjectsOfType<Projectile>();
 		Assert.Equal(2, rockets.Length);
 		Assert.Single(rockets, r => !r.itsFacke);
