@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Mutes its AudioSource while the fog of war hides the object and restores the volume from Start
+/// Mutes its AudioSource while the fog of war hides the object and restores the volume from Awake
 /// when it is shown again.
 /// </summary>
 public class FogOfWarSound : MonoBehaviour
@@ -11,11 +11,11 @@ public class FogOfWarSound : MonoBehaviour
     private bool fogOfVarInvisible = false;
     private float SavedVolume = 1f;
 
-    void Start()
+    void Awake()
     {
         source = this.gameObject.GetComponent<AudioSource>();
 
-        // The volume in Start is the one restored, so later volume changes on the source are lost
+        // The volume in Awake is the one restored, so later volume changes on the source are lost
         // after a hide.
         SavedVolume = source.volume;
 

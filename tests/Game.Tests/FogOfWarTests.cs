@@ -53,6 +53,28 @@ public class FogOfWarTests : EngineTest
 		Assert.True(Hidden(tower));
 	}
 
+	// A sound on a unit that is in the fog from its first frame is muted, and gets its volume back once seen.
+	[Fact]
+	public void ASoundInTheFogFromTheStartIsMutedUntilSeen()
+	{
+		AIScene.Build();
+		AudioSource source = null;
+		Host.Build(() =>
+		{
+			var bridge = new GameObject("Bridge").AddComponent<BridgeInvisibleCtrl>();
+			bridge.saveInFog = false;
+			bridge.gameObject.AddComponent<FogOfWarUnit>().radius = 2;
+			source = bridge.gameObject.AddComponent<AudioSource>();
+			source.volume = 0.8f;
+			bridge.gameObject.AddComponent<FogOfWarSound>();
+		});
+		Host.RunFrames(2);
+		Assert.Equal(0f, source.volume);
+		Player.localPlayer.transform.position = new Vector3(0, 0, 2);
+		Host.RunFrames(30);
+		Assert.Equal(0.8f, source.volume);
+	}
+
 	// Vision is the union of the local team's circles (2D distance below the circle's radius plus the unit's)
 	// and planes (bounds widened by the unit's radius); another team's sources do not count.
 	[Fact]
