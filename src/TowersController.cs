@@ -221,6 +221,10 @@ public class TowersController : Photon.MonoBehaviour
 
   public static void SetDamageModifier (int addPercent)
   {
+    foreach (BuiltTower bt in towers)
+    {
+      This.RemoveDamageMultiplier(bt.towerShell);
+    }
     This.damageAddPercent = addPercent;
     foreach (BuiltTower bt in towers)
     {

@@ -126,6 +126,17 @@ public class TowerTests : EngineTest
 		Assert.NotNull(first.towerNode.taken);
 	}
 
+	// A new damage bonus for the built towers replaces the one before it.
+	[Fact]
+	public void ATowerDamageBonusReplacesThePreviousOne()
+	{
+		var s = TowerScene.Build();
+		s.Drag(Vector3.zero);
+		TowersController.SetDamageModifier(50);
+		TowersController.SetDamageModifier(50);
+		Assert.Equal(1.5f, TowersController.towers.Single().tower.fireCtrl.damageMultiplier);
+	}
+
 	// The turret on the master takes the nearest enemies in range that it can see, as many as concurrentTargetsNumber,
 	// and its gun hits them: not a nearer one behind a wall, one out of range or one of its own team.
 	[Fact]
