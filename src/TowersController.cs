@@ -1192,8 +1192,16 @@ public class TowersController : Photon.MonoBehaviour
       singleTower[0] = towers[i].tower.playerId;
       singleTower[1] = towers[i].tower.teamId;
       singleTower[2] = towers[i].tower.uniqueId;
-      singleTower[3] = towers[i].towerNode.index;
-      singleTower[4] = towers[i].towerNode.layerUniqyeId;
+      // a tower on a seed keeps its seed index, one on a free point its position
+      if (towers[i].towerNode != null)
+      {
+        singleTower[3] = towers[i].towerNode.index;
+        singleTower[4] = towers[i].towerNode.layerUniqyeId;
+      }
+      else if (towers[i].towerSeed != null)
+        singleTower[3] = towers[i].towerSeed.index;
+      else
+        singleTower[3] = towers[i].towerShell.transform.position;
       singleTower[5] = (int)towers[i].tower.towerType;
       param[i] = singleTower;
     }
@@ -1206,14 +1214,19 @@ public class TowersController : Photon.MonoBehaviour
     foreach (object[] b in data)
     {
 
-      RPCBuiltOnNode(
-        0, 
-        (int)b[0], 
-        (int)b[1], 
-        (int)b[2], 
-        (int)b[3], 
-        (int)b[4], 
-        (int)b[5]);      
+      if (b[4] != null)
+        RPCBuiltOnNode(
+          0, 
+          (int)b[0], 
+          (int)b[1], 
+          (int)b[2], 
+          (int)b[3], 
+          (int)b[4], 
+          (int)b[5]);      
+      else if (b[3] is int)
+        RPCBuiltOnSeed(0, (int)b[0], (int)b[1], (int)b[2], (int)b[3], (int)b[5]);
+      else
+        RPCBuiltOnPoint(0, (int)b[0], (int)b[1], (int)b[2], (Vector3)b[3], (int)b[5]);
 
       GameObject ba = FindTower((int)b[2]);
       ba.GetComponentInChildren<Tower>().buildingTime.baseValue = 0f;

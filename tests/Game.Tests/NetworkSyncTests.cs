@@ -115,6 +115,22 @@ public class NetworkSyncTests : EngineTest
 		Assert.Equal(2, PhotonHost.sent.Count(s => s.method == "ReciveSynchData"));
 	}
 
+	// The towers sent to a joiner include those on a seed point and on a free point; each is built again in its place.
+	[Fact]
+	public void TowersOnNodesSeedsAndPointsAreSavedAndLoaded()
+	{
+		var s = TowerScene.Build();
+		s.money.curMoneyCount = 1000;
+		s.Drag(Vector3.zero);
+		s.Drag(s.seed.transform.position);
+		TowersController.BuildTower(Tower.Type.Type_Turret, new Vector3(-20, 0, 0));
+		var places = TowersController.towers.Select(t => t.towerShell.transform.position).ToList();
+
+		TowersController.Load(TowersController.Save());
+		Assert.Equal(places, TowersController.towers.Select(t => t.towerShell.transform.position));
+		Assert.Same(TowersController.towers[1], TowersController.seeds[0].taken);
+	}
+
 	// A joiner who asks for the state and leaves before it is synched no longer keeps the match paused for everyone.
 	[Fact]
 	public void JoinerWhoLeavesBeforeSynchingDoesNotHoldThePause()
